@@ -1,0 +1,10 @@
+namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
+{
+    public enum RecordState
+    {
+        Normal,
+        Selected,
+        Highlighted,
+        SelectedAndHighlighted
+    }
+}
