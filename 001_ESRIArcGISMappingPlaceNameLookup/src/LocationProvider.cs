@@ -179,8 +179,8 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup
                                     GetGlobalConfig(baseUrl, callback);
                                 return;
                             }
-                            callback(null);
                         }
+                        callback(null);
                     }
                 };
                 string configUrl = baseUrl + "/" + LOCATION_PROVIDERS_CONFIG_XML;
@@ -277,9 +277,9 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup
                     AddElement(providerElement, info.DisplayName, "DisplayName");
                     AddElement(providerElement, info.GeometryType, "GeometryType");
                     if (!string.IsNullOrEmpty(info.MinScale))
-                        providerElement.Add(new XElement("MinScale", info.MinScale));
+                        providerElement.Add(new XElement("MinimumScale", info.MinScale));
                     if (!string.IsNullOrEmpty(info.MaxScale))
-                        providerElement.Add(new XElement("MaxScale", info.MaxScale));
+                        providerElement.Add(new XElement("MaximumScale", info.MaxScale));
                     var elementFields = new XElement("Fields");
                     providerElement.Add(elementFields);
                     foreach (var f in info.Fields)

@@ -8,6 +8,7 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup {
     [EnumMember(Value = "none")]None,
     [EnumMember(Value = "coordinates")]Coordinates, 
     [EnumMember(Value = "address")]Address,
-    [EnumMember(Value = "lookup")]Lookup
+    [EnumMember(Value = "lookup")]Lookup,
+    [EnumMember(Value = "mixOfDataTypes")]MixOfDataTypes
   }
 }

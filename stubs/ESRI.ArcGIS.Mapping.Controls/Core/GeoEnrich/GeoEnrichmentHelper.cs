@@ -1,0 +1,112 @@
+// Stand-in for the mapping framework's enrichment client: posts the study areas to <LocationServer.Url>/GeoEnrichment/Enrich
+// over HTTP. The returned attributes are written into the request's own features (and under each requested variable id
+// whose last part names a returned field), and also handed back in the result.
+namespace ESRI.ArcGIS.Mapping.Core.GeoEnrich
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Text;
+    using System.Web.Script.Serialization;
+    using ESRI.ArcGIS.Client.Geometry;
+
+    public static class GeoEnrichmentHelper
+    {
+        public static LocationServer LocationServer { get; set; }
+
+        public static GeoEnrichmentResult GeoEnrich(GeoEnrichmentParameters parameters, string token)
+        {
+            var serializer = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
+            var studyAreas = parameters.Features.Select(f => new Dictionary<string, object>
+            {
+                { "geometry", serializer.DeserializeObject(f.Geometry.ToJson()) },
+                { "attributes", f.Attributes ?? new Dictionary<string, object>() }
+            }).ToArray();
+            var form = new Dictionary<string, string>
+            {
+                { "f", "json" },
+                { "studyAreas", serializer.Serialize(studyAreas) },
+                { "dataCollections", serializer.Serialize(parameters.EnrichmentPacks) },
+                { "analysisVariables", serializer.Serialize(parameters.EnrichmentAttributes.Select(a => a.Id).ToArray()) },
+                { "inSR", WkidText(parameters.InSR) },
+                { "outSR", WkidText(parameters.OutSR) },
+                { "useData", parameters.UseData },
+                { "token", token }
+            };
+            if (parameters.StudyAreaOptions != null)
+                form["studyAreasOptions"] = serializer.Serialize(new Dictionary<string, object>
+                {
+                    { "areaType", parameters.StudyAreaOptions.BufferType == BufferType.DriveTime ? "DriveTimeBuffer" : "RingBuffer" },
+                    { "bufferUnits", parameters.StudyAreaOptions.Units },
+                    { "bufferRadii", new[] { parameters.StudyAreaOptions.Radius } }
+                });
+
+            var body = string.Join("&", form.Where(p => p.Value != null).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
+            var request = WebRequest.Create(LocationServer.Url.TrimEnd('/') + "/GeoEnrichment/Enrich");
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            var bytes = Encoding.UTF8.GetBytes(body);
+            using (var stream = request.GetRequestStream())
+                stream.Write(bytes, 0, bytes.Length);
+            string json;
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                json = reader.ReadToEnd();
+
+            var root = serializer.DeserializeObject(json) as IDictionary<string, object>;
+            var result = new GeoEnrichmentResult();
+            if (root == null || root.ContainsKey("error"))
+            {
+                var error = root != null ? root["error"] as IDictionary<string, object> : null;
+                result.Error = error != null && error.ContainsKey("message") ? Convert.ToString(error["message"]) : "The enrichment request failed.";
+                return result;
+            }
+
+            var returned = ReturnedAttributes(root);
+            result.Features = new Feature[returned.Count];
+            for (int i = 0; i < returned.Count; i++)
+            {
+                var attributes = new Dictionary<string, object>(returned[i]);
+                foreach (var attribute in parameters.EnrichmentAttributes)
+                {
+                    string field = attribute.Id.Substring(attribute.Id.LastIndexOf('.') + 1);
+                    if (!attributes.ContainsKey(attribute.Id) && attributes.ContainsKey(field))
+                        attributes[attribute.Id] = attributes[field];
+                }
+                result.Features[i] = new Feature { Geometry = i < parameters.Features.Length ? parameters.Features[i].Geometry : null, Attributes = attributes };
+                if (i < parameters.Features.Length)
+                {
+                    if (parameters.Features[i].Attributes == null)
+                        parameters.Features[i].Attributes = new Dictionary<string, object>();
+                    foreach (var pair in attributes)
+                        parameters.Features[i].Attributes[pair.Key] = pair.Value;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The attributes of the features in results[0].value.FeatureSet[0].</summary>
+        static List<IDictionary<string, object>> ReturnedAttributes(IDictionary<string, object> root)
+        {
+            var list = new List<IDictionary<string, object>>();
+            var results = root.ContainsKey("results") ? root["results"] as IList : null;
+            var value = results != null && results.Count > 0 && results[0] is IDictionary<string, object> r && r.ContainsKey("value") ? r["value"] as IDictionary<string, object> : null;
+            var featureSets = value != null && value.ContainsKey("FeatureSet") ? value["FeatureSet"] as IList : null;
+            var featureSet = featureSets != null && featureSets.Count > 0 ? featureSets[0] as IDictionary<string, object> : null;
+            var features = featureSet != null && featureSet.ContainsKey("features") ? featureSet["features"] as IEnumerable : null;
+            if (features != null)
+                foreach (var f in features)
+                    if (f is IDictionary<string, object> feature && feature.ContainsKey("attributes") && feature["attributes"] is IDictionary<string, object> a)
+                        list.Add(a.ToDictionary(p => p.Key, p => p.Value is decimal d ? (object)(double)d : p.Value));
+            return list;
+        }
+
+        static string WkidText(SpatialReference spatialReference)
+        {
+            return spatialReference == null ? null : spatialReference.WKID.ToString();
+        }
+    }
+}

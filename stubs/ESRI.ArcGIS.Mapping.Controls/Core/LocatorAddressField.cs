@@ -1,0 +1,12 @@
+// Stand-in for the mapping framework: one address input field of a locator.
+namespace ESRI.ArcGIS.Mapping.Core
+{
+    using System.Runtime.Serialization;
+
+    [DataContract]
+    public class LocatorAddressField
+    {
+        [DataMember]
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the mapping framework: one tab of a web part ribbon, its groups and their scaling.
+namespace ESRI.ArcGIS.Mapping.Core
+{
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+
+    [DataContract]
+    public class RibbonTab
+    {
+        [DataMember]
+        public string Id { get; set; }
+
+        [DataMember]
+        public string Command { get; set; }
+
+        [DataMember]
+        public string Title { get; set; }
+
+        [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
+        public List<RibbonGroup> Groups { get; set; }
+
+        [DataMember]
+        public bool? IsAllowed { get; set; }
+
+        [DataMember]
+        public bool IsCustomTab { get; set; }
+
+        [DataMember]
+        public List<GroupScalingInfo> MaxSizeInfos { get; set; }
+
+        [DataMember]
+        public List<GroupScalingInfo> SizeInfos { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the mapping framework: lists the symbol set files embedded in the framework (each under Embedded.<Path with dots>).
+namespace ESRI.ArcGIS.Mapping.Core
+{
+    using System.Collections.Generic;
+
+    public class SymbolConfigProvider
+    {
+        public virtual IEnumerable<SymbolResourceDictionaryEntry> GetSymbolResourceDictionaryEntries()
+        {
+            return JsonSerializer.Deserialize<List<SymbolResourceDictionaryEntry>>(EmbeddedFile.Read("SymbolResourceDictionaries.json"));
+        }
+    }
+}
