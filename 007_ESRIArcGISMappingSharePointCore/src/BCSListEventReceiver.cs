@@ -11,7 +11,6 @@ using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.Office.Server.Administration;
-using ESRI.ArcGIS.Mapping.Client;
 using ESRI.ArcGIS.Mapping.Core;
 using System.Security.Cryptography.X509Certificates;
 

@@ -303,9 +303,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
         /// <summary>
         /// Builds one CAML query whose filter requires Title to differ from every kept identifier,
-        /// then deletes everything it returns. For ids A and B the filter is And(And(Neq A, Neq A),
-        /// Neq B), because the first identifier seeds the chain and the loop then adds every
-        /// identifier again. Values are XML-escaped, so an identifier such as 'A&amp;B' still
+        /// then deletes everything it returns. For ids A and B the filter is And(Neq A, Neq B), for
+        /// A alone Neq A. Values are XML-escaped, so an identifier such as 'A&amp;B' still
         /// compares as written.
         /// </summary>
         private static void deleteItems(SPList list, List<String> ids)
@@ -316,13 +315,15 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 using (new AllowUnsafeUpdateScope(list.ParentWeb))
                 {
 
-                    String combinedIdsQuery = String.Format("<Neq><FieldRef Name='Title' /><Value Type='Text'>{0}</Value></Neq>", System.Security.SecurityElement.Escape(ids[0]));
+                    String combinedIdsQuery = null;
                     foreach (String id in ids)
                     {
-                        combinedIdsQuery = "<And>" + combinedIdsQuery + String.Format("<Neq><FieldRef Name='Title' /><Value Type='Text'>{0}</Value></Neq>", System.Security.SecurityElement.Escape(id)) + "</And>";
+                        String neq = String.Format("<Neq><FieldRef Name='Title' /><Value Type='Text'>{0}</Value></Neq>", System.Security.SecurityElement.Escape(id));
+                        combinedIdsQuery = combinedIdsQuery == null ? neq : "<And>" + combinedIdsQuery + neq + "</And>";
                     }
                     SPQuery queryItem1 = new SPQuery();
-                    queryItem1.Query = "<Where>" + (ids.Count == 1 ? "<And>" : "") + combinedIdsQuery + (ids.Count == 1 ? "</And>" : "") + "</Where>";
+                    // With no identifiers left every item is stale, and an empty query returns them all.
+                    queryItem1.Query = combinedIdsQuery == null ? "" : "<Where>" + combinedIdsQuery + "</Where>";
 
 
                     //delete items if not in remainingIds

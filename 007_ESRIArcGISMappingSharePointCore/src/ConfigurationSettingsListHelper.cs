@@ -193,6 +193,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
             string bingkey = null;
             string gsURL = null;
+            string arcGISProxyUrl = null;
             SPFolder oldEsriMapsConfigurationFilesFolder = getFolderByName(web, "Esri Maps Configuration Files");
             if (oldEsriMapsConfigurationFilesFolder != null
                && oldEsriMapsConfigurationFilesFolder.Exists)
@@ -200,10 +201,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 // The key is read before the file is deleted. Reversing these two steps would lose
                 // the old value.
                 bingkey = getOldBingKey(oldEsriMapsConfigurationFilesFolder);
-                web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/BingKey.xml").Delete();
+                if (web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/BingKey.xml").Exists)
+                    web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/BingKey.xml").Delete();
                 // get the arcgis online proxy service url in the arcgisonline.xml
-                getOldArcGISProxyUrl(oldEsriMapsConfigurationFilesFolder);
-                web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/ArcGISOnline.xml").Delete();
+                arcGISProxyUrl = getOldArcGISProxyUrl(oldEsriMapsConfigurationFilesFolder);
+                if (web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/ArcGISOnline.xml").Exists)
+                    web.GetFile(oldEsriMapsConfigurationFilesFolder.Url + "/ArcGISOnline.xml").Delete();
 
             }
 
@@ -245,7 +248,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 SPListItem item = list.Items.Add();
                 if (item.Fields.ContainsField(ListConstants.Title))
                     item[ListConstants.Title] = "ArcGISProxy";
-                item[Core.ListConstants.ConfigurationSettingList_Value] = "";
+                item[Core.ListConstants.ConfigurationSettingList_Value] = arcGISProxyUrl ?? "";
                 item.Update();
             }
             else

@@ -41,7 +41,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
         /// <summary>
         /// Chooses the shape columns added to every method's type descriptors (BCSShapeX and
-        /// BCSShapeY for XYCoords, otherwise BCSShapeColumn) and decides the IsPointData method
+        /// BCSShapeY for LatLng, otherwise BCSShapeColumn) and decides the IsPointData method
         /// property.
         /// </summary>
         public BdcGeometryPattern GeometryPattern;
@@ -284,7 +284,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             // The extra shape descriptors come after the table fields and do not appear in the
             // FieldNames or FieldTypes properties, which getMethodProperties builds from
             // FieldInfos only.
-            if (this.GeometryPattern == BdcGeometryPattern.XYCoords)
+            if (this.GeometryPattern == BdcGeometryPattern.LatLng)
             {
                 returnTypeDescriptorProperties.Add(new Property() { Name = "BCSShapeX", Type = typeof(double).FullName });
                 returnTypeDescriptorProperties.Add(new Property() { Name = "BCSShapeY", Type = typeof(double).FullName });

@@ -269,6 +269,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                             }
                         }
 
+                        // With every value null there is nothing to set.
+                        if (command.Parameters.Count == 0)
+                        {
+                            return;
+                        }
                         // Drops the trailing comma left by the last appended assignment.
                         command.CommandText = command.CommandText.Substring(0, command.CommandText.Length - 1);
                         command.CommandText = command.CommandText + string.Format(" where [{0}]=@EnrichKey", idColumnName == null ? null : idColumnName.Replace("]", "]]"));

@@ -94,12 +94,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 byte[] existingContent = file.OpenBinary();
                 if (existingContent != null && defaultContentInBytes != null && !existingContent.SequenceEqual(defaultContentInBytes))
                 {
-                    // The backup name drops the last five characters of fileName and always ends
-                    // in .xaml. For example, Basic.xaml becomes Basic__backup_dd_MMM_HHh_mmm.xaml,
-                    // filled with the local day, month abbreviation, hour and minute; the double
-                    // underscore comes from the _backup literal. This means fileName must have at
-                    // least five characters.
-                    file.MoveTo(string.Format("{0}/{1}_{2}_{3}_{4}h_{5}m.xaml", folder.ServerRelativeUrl, fileName.Substring(0, fileName.Length - 5), "_backup", DateTime.Now.ToString("dd_MMM"), DateTime.Now.ToString("HH"), DateTime.Now.ToString("mm")));
+                    // The backup name keeps the extension. For example, Basic.xaml becomes
+                    // Basic_backup_dd_MMM_HHh_mmm.xaml, filled with the local day, month
+                    // abbreviation, hour and minute.
+                    file.MoveTo(string.Format("{0}/{1}{2}_{3}_{4}h_{5}m{6}", folder.ServerRelativeUrl, Path.GetFileNameWithoutExtension(fileName), "_backup", DateTime.Now.ToString("dd_MMM"), DateTime.Now.ToString("HH"), DateTime.Now.ToString("mm"), Path.GetExtension(fileName)));
                     folder.Files.Add(fileName, defaultContentInBytes, currentUser, currentUser,
                                              DateTime.Now.ToUniversalTime(), DateTime.Now.ToUniversalTime());
                 }
@@ -117,7 +115,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// <param name="web"></param>
         /// <param name="oldLsitName">previous name of list</param>
         /// <param name="newListName">name of the list to be renamed to</param>
-        public static void RenameList(SPWeb web, string oldLsitName, string newListName)
+        public static void RenameList(this SPWeb web, string oldLsitName, string newListName)
         {
             // If the target name is already taken, the rename counts as done, and any list still
             // under the old name is deleted so that only one of the two remains.

@@ -17,8 +17,7 @@ using ESRI.ArcGIS.Mapping.PlaceNameLookup;
 namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 {   
     /// <summary>
-    /// Only members marked DataMember take part in data contract serialization; WorkflowOptions
-    /// does not.
+    /// Only members marked DataMember take part in data contract serialization.
     /// </summary>
     [DataContract]
     public class LocationFieldConfiguration : System.ComponentModel.INotifyPropertyChanged
@@ -282,6 +281,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             }
         }
 
+        [DataMember]
         public WorkflowOptions WorkflowOptions
         {
             // Created lazily on first read, so callers always get an instance.

@@ -40,15 +40,15 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     locatorUrlList.Fields.Add(ListConstants.Title, SPFieldType.Text, true);
                 }
 
-                SPField displayNameField = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_DisplayName,
+                string displayNameField = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_DisplayName,
                     SPFieldType.Text, false);
 
                 var types = new StringCollection();
                 types.AddRange(new[] {"ArcGIS Server", "Bing Maps"});
 
-                SPField urlField = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_Url, SPFieldType.URL, false);
+                string urlField = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_Url, SPFieldType.URL, false);
    
-                SPField IsDefault = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_IsDefault, SPFieldType.Boolean, false);
+                string IsDefault = locatorUrlList.Fields.Add(ListConstants.LocatorConfigList_IsDefault, SPFieldType.Boolean, false);
 
                 // A null locator collection leaves the new list empty.
                 if (locators != null)

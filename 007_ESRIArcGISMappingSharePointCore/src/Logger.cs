@@ -50,7 +50,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
         private static void WriteMessage(string message, string description, SPSite site = null)
         {
-           ArcGISSharePointDiagnosticService.LogMessage(TraceSeverity.Medium, message);
+           ArcGISSharePointDiagnosticService.LogMessage(TraceSeverity.Medium, message + Environment.NewLine + description);
         }
     }
 
@@ -93,7 +93,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         {
             var traceCategory = Local.Areas[LOG_AREA].Categories[LOG_CATEGORY];
             if(traceCategory != null)
-                Local.WriteTrace(1, traceCategory, TraceSeverity.Medium, message, null);
+                Local.WriteTrace(1, traceCategory, traceSeverity, message, null);
         }
 
         /// <summary>

@@ -15,7 +15,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;
 using System.Xml.Linq;
 using System.Web;
-using ESRI.ArcGIS.Mapping.Client;
 using ESRI.ArcGIS.Mapping.Core;
 using System.Collections.Generic;
 using ESRI.ArcGIS.Mapping.SharePoint.Core.Resources;
@@ -169,7 +168,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                             // its path relative to the top web appended, e.g. a web at
                             // /sites/a/team under /sites/a gets the base name followed by "
                             // (/team)".
-                            string workflowTaskListName = web.Url.Equals(spWeb.Url) ? "Esri Maps Connect" : string.Format("{0} ({1})", "Esri Maps Connect", web.ServerRelativeUrl.Replace(spWeb.ServerRelativeUrl, ""));
+                            string workflowTaskListName = web.Url.Equals(spWeb.Url) ? "Esri Maps Connect" : string.Format("{0} ({1})", "Esri Maps Connect", web.ServerRelativeUrl.Substring(spWeb.ServerRelativeUrl.TrimEnd('/').Length));
 
                             // The task and history lists are created when absent, because the
                             // association below needs both.

@@ -59,7 +59,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// In WebApplication scenario, where we create the SPSite instance (with a Guid URL) we need to dispose
         /// In all cases we still need to dispose the Site object so the RootWeb can be disposed by garbage collection
         /// </summary>
-        public static SPWeb GetSPWebNoDisposeRequired(SPSite site)
+        public static SPWeb GetSPWebNoDisposeRequired(this SPSite site)
         {
             // A null site yields a null web, which callers must check before use.
             if (site == null)
@@ -73,7 +73,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// <summary>
         /// We can't dipose the Site of Feature.Parent of an activated feature so we need separate method
         /// </summary>
-        public static SPSite GetSPSiteNoDisposeRequired(SPFeature feature)
+        public static SPSite GetSPSiteNoDisposeRequired(this SPFeature feature)
         {
             if (feature == null)
             {

@@ -51,5 +51,17 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
             return null;
         }
+
+        /// <summary>
+        /// The column that holds a place-name lookup's geometry as JSON: the one named by the
+        /// location field's shape mapping, else "Shape"; null when the list lacks it.
+        /// </summary>
+        public static SPField GetShapeColumn(this SPList list)
+        {
+            var locationField = SharepointUtils.GetFirstFieldOfTypeName(list, SPConstants.LocationOnMapCustomFieldTypeName) as ILocationOnMapCustomField;
+            var mapping = locationField != null && locationField.LocationFieldConfiguration != null ? locationField.LocationFieldConfiguration.ShapeFieldMapping : null;
+            string name = mapping != null && mapping.IsConfigured ? mapping.ShapeFieldName : SPConstants.ShapeColumn;
+            return list.Fields.ContainsField(name) ? list.Fields.GetField(name) : null;
+        }
     }
 }

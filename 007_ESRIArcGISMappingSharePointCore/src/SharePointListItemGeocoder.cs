@@ -396,7 +396,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// the read throws. Non-Note fields are looked up by the given name and then read by their
         /// InternalName.
         /// </summary>
-        private string getFieldValueForListItem(SPListItem spListItem, string fieldName)
+        internal static string getFieldValueForListItem(SPListItem spListItem, string fieldName)
         {
             if (spListItem == null)
             {

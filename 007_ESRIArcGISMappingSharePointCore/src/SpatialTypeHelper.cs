@@ -8,6 +8,7 @@
  * service request per value. Batch methods project a whole list in one request and depend on
  * result positions matching input positions.
  */
+using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Client.Tasks;
 using Microsoft.BusinessData.Runtime;

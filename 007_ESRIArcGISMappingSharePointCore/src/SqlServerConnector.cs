@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using Microsoft.BusinessData.MetadataModel;
 using System.Collections.Generic;
 using System.Linq;
+using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Mapping.Core;
 
@@ -120,6 +121,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                             {
                                 parameter = new SqlParameter(GeoEnrichmentSharePointHelper.RemoveUnregularChars(fieldNamesAsArray[i]), DBNull.Value);
                             }
+                            else
+                            {
+                                continue;
+                            }
                         }
                         else
                         {
@@ -179,6 +184,89 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         }
         public override void executeDeleter(IMethodInstance methodInstance, INamedPropertyDictionary miProperties, object[] args)
         { 
+        }
+
+        /// <summary>
+        /// ReadList: every row of the table, returned in the last argument as DynamicType[].
+        /// </summary>
+        public override void executeFinder(IMethodInstance methodInstance, INamedPropertyDictionary miProperties, object[] args)
+        {
+            args[args.Length - 1] = readRows(miProperties, false, null).ToArray();
+        }
+
+        /// <summary>
+        /// ReadItem: the row whose identifier is the first argument, returned in the last argument,
+        /// or null when there is none.
+        /// </summary>
+        public override void executeSpecificFinder(IMethodInstance methodInstance, INamedPropertyDictionary miProperties, object[] args)
+        {
+            args[args.Length - 1] = readRows(miProperties, true, args[0]).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Reads the model's fields of each row plus its shape as WKB with its SRID. The shapes
+        /// are projected to GCS through the geometry service in one request and stored as
+        /// BCSShapeX/BCSShapeY for point data, otherwise as JSON in BCSShapeColumn.
+        /// </summary>
+        private List<DynamicType> readRows(INamedPropertyDictionary miProperties, bool byId, object idValue)
+        {
+            string connectionString = miProperties["ConnectionString"] as string;
+            string tableName = BdcDbHelper.getTableFullName(miProperties["TableName"] as string);
+            string shapeColumnName = miProperties["ShapeColumnName"] as string;
+            string idColumnName = miProperties["IdColumnName"] as string;
+            bool isPointData = (bool)(miProperties["IsPointData"]);
+            string geometryServiceUrl = miProperties["GeometryServiceUrl"] as string;
+            string[] fieldNames = getFieldNamesAsArray(miProperties["FieldNames"] as string).Where(o => o != shapeColumnName).ToArray();
+
+            List<DynamicType> rows = new List<DynamicType>();
+            List<Graphic> graphics = new List<Graphic>();
+            List<int> nonNullGeometryIndex = new List<int>();
+            using (SqlConnection sqlConnection = new SqlConnection(connectionString))
+            {
+                sqlConnection.Open();
+                SqlCommand sqlCommand = new SqlCommand();
+                sqlCommand.Connection = sqlConnection;
+                sqlCommand.CommandText = String.Format("select {0}[{1}].STAsBinary() as BCSShapeWkb, [{1}].STSrid as BCSShapeSrid from {2}",
+                    string.Concat(fieldNames.Select(o => "[" + o.Replace("]", "]]") + "], ").ToArray()), shapeColumnName.Replace("]", "]]"), tableName);
+                if (byId)
+                {
+                    sqlCommand.CommandText += String.Format(" where [{0}] = @IdColumnValue", idColumnName.Replace("]", "]]"));
+                    sqlCommand.Parameters.AddWithValue("@IdColumnValue", idValue);
+                }
+                using (SqlDataReader reader = sqlCommand.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        DynamicType row = new DynamicType();
+                        for (int i = 0; i < fieldNames.Length; i++)
+                        {
+                            row[fieldNames[i]] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                        }
+                        int wkb = fieldNames.Length;
+                        if (!reader.IsDBNull(wkb))
+                        {
+                            Geometry geometry = GeometryFromWKB.Parse((byte[])reader.GetValue(wkb));
+                            geometry.SpatialReference = new SpatialReference(Convert.ToInt32(reader.GetValue(wkb + 1)));
+                            graphics.Add(new Graphic() { Geometry = geometry });
+                            nonNullGeometryIndex.Add(rows.Count);
+                        }
+                        rows.Add(row);
+                    }
+                }
+            }
+
+            if (graphics.Count > 0)
+            {
+                if (isPointData)
+                {
+                    SpatialTypeHelper.setShapeXYColumns(ref rows, graphics, nonNullGeometryIndex, geometryServiceUrl);
+                }
+                else
+                {
+                    SpatialTypeHelper.setShapeColumns(ref rows, graphics, nonNullGeometryIndex, geometryServiceUrl);
+                }
+            }
+            return rows;
         }
         /// <summary>
         /// Collects the text inside each double-bracket pair, so '[[ID]],[[Owner Name]]' yields ID

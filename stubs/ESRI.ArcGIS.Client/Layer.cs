@@ -5,5 +5,36 @@ namespace ESRI.ArcGIS.Client
 
     public abstract class Layer : DependencyObject
     {
+        /// <summary>
+        /// The layer's id in the map.
+        /// </summary>
+        public string ID { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        /// <summary>
+        /// The spatial reference of the layer's data once it is initialized.
+        /// </summary>
+        public ESRI.ArcGIS.Client.Geometry.SpatialReference SpatialReference { get; set; }
+
+        /// <summary>
+        /// The error that stopped the layer from initializing, or null.
+        /// </summary>
+        public System.Exception InitializationFailure { get; set; }
+
+        public bool IsInitialized { get; private set; }
+
+        public event System.EventHandler<System.EventArgs> Initialized;
+
+        /// <summary>
+        /// Marks the layer initialized and raises Initialized; a layer overrides it to load its data first.
+        /// </summary>
+        public virtual void Initialize()
+        {
+            IsInitialized = true;
+            var handler = Initialized;
+            if (handler != null)
+                handler(this, System.EventArgs.Empty);
+        }
     }
 }

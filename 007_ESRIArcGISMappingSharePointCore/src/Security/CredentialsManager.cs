@@ -59,7 +59,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                         if (!String.IsNullOrEmpty(encryptedJsonStr))
                         {
                             var credentialsJsonStr = StringCipher.Decrypt(encryptedJsonStr, ConfigSettingsListPropertyPhrase);
-                            if (!String.IsNullOrEmpty(encryptedJsonStr))
+                            if (!String.IsNullOrEmpty(credentialsJsonStr))
                             {
                                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                                 Dictionary<string, object> fieldMappings =

@@ -13,7 +13,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
     public enum PermissionsLevel
     {
         Workflow,
-        AppLogin
+        AppLogin,
+        // The levels the pages and web parts ask for: each hands the app login to a browser.
+        Browse = AppLogin,
+        Read = AppLogin,
+        ReadOnly = AppLogin,
+        ReadWrite = AppLogin
     }
 
     public interface ITokenGenerator

@@ -8,6 +8,11 @@ namespace ESRI.ArcGIS.Mapping.Core
     [DataContract]
     public class ConfigurationStore
     {
+        /// <summary>
+        /// The store the application's configuration store provider gave last (its geometry service projects layers).
+        /// </summary>
+        public static ConfigurationStore Current { get; set; }
+
         [DataMember]
         public List<LocatorInfo> Locators { get; set; }
 

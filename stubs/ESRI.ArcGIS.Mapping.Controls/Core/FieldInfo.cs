@@ -4,12 +4,38 @@ namespace ESRI.ArcGIS.Mapping.Core
     using System.Runtime.Serialization;
 
     [DataContract]
-    public class FieldInfo
+    public class FieldInfo : System.ComponentModel.INotifyPropertyChanged
     {
+        private string displayName;
+        private bool visibleOnMapTip;
+
         [DataMember]
         public string Name { get; set; }
 
         [DataMember]
-        public string DisplayName { get; set; }
+        public string DisplayName
+        {
+            get { return displayName; }
+            set { displayName = value; OnPropertyChanged("DisplayName"); }
+        }
+
+        [DataMember]
+        public ESRI.ArcGIS.Client.Extensibility.FieldType FieldType { get; set; }
+
+        [DataMember]
+        public bool VisibleOnMapTip
+        {
+            get { return visibleOnMapTip; }
+            set { visibleOnMapTip = value; OnPropertyChanged("VisibleOnMapTip"); }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
     }
 }

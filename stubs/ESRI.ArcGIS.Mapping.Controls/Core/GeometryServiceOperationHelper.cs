@@ -16,6 +16,73 @@ namespace ESRI.ArcGIS.Mapping.Core
 
         public string GeometryServiceUrl { get; private set; }
 
+        public event System.EventHandler<ProjectGraphicsCompletedEventArgs> ProjectGraphicsCompleted;
+
+        public event System.EventHandler<ProjectPointsCompletedEventArgs> ProjectPointsCompleted;
+
+        /// <summary>
+        /// Raised instead of a completion when the geometry service request fails.
+        /// </summary>
+        public event System.EventHandler<ExceptionEventArgs> ProjectFailed;
+
+        public void ProjectGraphics(IList<Graphic> graphics, SpatialReference outSpatialReference)
+        {
+            ProjectGraphics(graphics, outSpatialReference, null);
+        }
+
+        /// <summary>
+        /// Projects the graphics on a worker thread; ProjectGraphicsCompleted comes back on the caller's
+        /// synchronization context (the UI thread) with new graphics in the same order.
+        /// </summary>
+        public void ProjectGraphics(IList<Graphic> graphics, SpatialReference outSpatialReference, object userState)
+        {
+            var input = graphics.ToList();
+            RunAsync(userState, () => new GeometryService(GeometryServiceUrl).Project(input, outSpatialReference, null, false),
+                result => ProjectGraphicsCompleted, result => new ProjectGraphicsCompletedEventArgs { Graphics = result, UserState = userState });
+        }
+
+        /// <summary>
+        /// Projects the points on a worker thread; ProjectPointsCompleted comes back on the caller's synchronization
+        /// context with the projected points in the same order.
+        /// </summary>
+        public void ProjectPoints(PointCollection points, SpatialReference outSpatialReference, object userState)
+        {
+            var input = points.Select(p => new Graphic { Geometry = p }).ToList();
+            RunAsync(userState, () => new GeometryService(GeometryServiceUrl).Project(input, outSpatialReference, null, false),
+                result => ProjectPointsCompleted,
+                result => new ProjectPointsCompletedEventArgs { Points = new PointCollection(result.Select(g => g.Geometry).OfType<MapPoint>()), UserState = userState });
+        }
+
+        private void RunAsync<TArgs>(object userState, System.Func<IList<Graphic>> project,
+            System.Func<IList<Graphic>, System.EventHandler<TArgs>> handler, System.Func<IList<Graphic>, TArgs> args) where TArgs : System.EventArgs
+        {
+            var operation = System.ComponentModel.AsyncOperationManager.CreateOperation(userState);
+            System.Threading.ThreadPool.QueueUserWorkItem(state =>
+            {
+                IList<Graphic> result;
+                try
+                {
+                    result = project();
+                }
+                catch (System.Exception ex)
+                {
+                    operation.PostOperationCompleted(o =>
+                    {
+                        var failed = ProjectFailed;
+                        if (failed != null)
+                            failed(this, new ExceptionEventArgs(ex, userState));
+                    }, null);
+                    return;
+                }
+                operation.PostOperationCompleted(o =>
+                {
+                    var completed = handler(result);
+                    if (completed != null)
+                        completed(this, args(result));
+                }, null);
+            });
+        }
+
         /// <summary>
         /// The candidates in the same order with their locations projected in one request;
         /// candidates without a location keep none.

@@ -8,5 +8,11 @@ namespace ESRI.ArcGIS.Mapping.Core
     {
         [DataMember]
         public string Name { get; set; }
+
+        /// <summary>
+        /// The name the user sees for the field.
+        /// </summary>
+        [DataMember]
+        public string Alias { get; set; }
     }
 }

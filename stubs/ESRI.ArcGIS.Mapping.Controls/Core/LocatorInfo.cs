@@ -15,6 +15,9 @@ namespace ESRI.ArcGIS.Mapping.Core
         public string DisplayName { get; set; }
 
         [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
         public string Url { get; set; }
 
         [DataMember]

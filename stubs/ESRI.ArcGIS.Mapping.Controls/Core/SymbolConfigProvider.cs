@@ -9,5 +9,22 @@ namespace ESRI.ArcGIS.Mapping.Core
         {
             return JsonSerializer.Deserialize<List<SymbolResourceDictionaryEntry>>(EmbeddedFile.Read("SymbolResourceDictionaries.json"));
         }
+
+        /// <summary>
+        /// Raised with the symbol sets once GetSymbolCategoriesAsync has listed them.
+        /// </summary>
+        public event System.EventHandler<GetSymbolCategoriesCompletedEventArgs> GetSymbolCategoriesCompleted;
+
+        public virtual void GetSymbolCategoriesAsync()
+        {
+            OnGetSymbolCategoriesCompleted(new GetSymbolCategoriesCompletedEventArgs { SymbolResourceDictionaries = GetSymbolResourceDictionaryEntries() });
+        }
+
+        protected void OnGetSymbolCategoriesCompleted(GetSymbolCategoriesCompletedEventArgs e)
+        {
+            var handler = GetSymbolCategoriesCompleted;
+            if (handler != null)
+                handler(this, e);
+        }
     }
 }

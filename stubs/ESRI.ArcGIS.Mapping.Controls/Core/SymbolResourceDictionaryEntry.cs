@@ -7,6 +7,9 @@ namespace ESRI.ArcGIS.Mapping.Core
     public class SymbolResourceDictionaryEntry
     {
         [DataMember]
+        public string ID { get; set; }
+
+        [DataMember]
         public string Path { get; set; }
 
         [DataMember]

@@ -1,0 +1,27 @@
+// Stand-in for the mapping framework: reads localized strings from a subclass's resource file (ResourceFileName in
+// Assembly) for the current UI culture.
+namespace ESRI.ArcGIS.Mapping.Core
+{
+    using System.Globalization;
+    using System.Reflection;
+    using System.Resources;
+
+    public abstract class StringResourcesManagerBase
+    {
+        private ResourceManager resourceManager;
+
+        public abstract Assembly Assembly { get; }
+
+        public abstract string ResourceFileName { get; }
+
+        /// <summary>
+        /// The string of that key for the current UI culture, or null when the resources hold none.
+        /// </summary>
+        public string Get(string key)
+        {
+            if (resourceManager == null)
+                resourceManager = new ResourceManager(ResourceFileName, Assembly);
+            return resourceManager.GetString(key, CultureInfo.CurrentUICulture);
+        }
+    }
+}

@@ -1,0 +1,75 @@
+// Stand-in for the event receivers registered on a list or web (in-memory farm).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public class SPEventReceiverDefinitionCollection : IEnumerable
+    {
+        private readonly List<SPEventReceiverDefinition> store;
+        private readonly SPList list;
+
+        internal SPEventReceiverDefinitionCollection(List<SPEventReceiverDefinition> store, SPList list)
+        {
+            this.store = store;
+            this.list = list;
+        }
+
+        public int Count { get { return store.Count; } }
+
+        public SPEventReceiverDefinition this[int index] { get { return store[index]; } }
+
+        public SPEventReceiverDefinition this[Guid eventReceiverId]
+        {
+            get
+            {
+                SPEventReceiverDefinition def = store.FirstOrDefault(d => d.Id == eventReceiverId);
+                if (def == null)
+                    throw new ArgumentException("The event receiver " + eventReceiverId + " does not exist.");
+                return def;
+            }
+        }
+
+        // A new definition, kept once its Update is called.
+        public SPEventReceiverDefinition Add()
+        {
+            return NewDefinition();
+        }
+
+        public void Add(SPEventReceiverType receiverType, string assembly, string className)
+        {
+            SPEventReceiverDefinition def = NewDefinition();
+            def.Type = receiverType;
+            def.Assembly = assembly;
+            def.Class = className;
+            def.Update();
+        }
+
+        private SPEventReceiverDefinition NewDefinition()
+        {
+            SPEventReceiverDefinition def = new SPEventReceiverDefinition(store);
+            if (list != null)
+            {
+                def.HostId = list.ID;
+                def.HostType = SPEventHostType.List;
+            }
+            else
+            {
+                def.HostType = SPEventHostType.Web;
+            }
+            return def;
+        }
+
+        public bool EventReceiverDefinitionExist(Guid eventReceiverId)
+        {
+            return store.Any(d => d.Id == eventReceiverId);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return store.ToList().GetEnumerator();
+        }
+    }
+}

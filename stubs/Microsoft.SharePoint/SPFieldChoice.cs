@@ -1,0 +1,17 @@
+// Stand-in for a choice field (in-memory farm).
+namespace Microsoft.SharePoint
+{
+    public class SPFieldChoice : SPFieldMultiChoice
+    {
+        public SPFieldChoice(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { SetAttr("Type", "Choice"); }
+
+        public SPFieldChoice(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        internal override SPFieldType BaseType { get { return SPFieldType.Choice; } }
+
+        internal override object ToStored(object value)
+        {
+            return value == null ? null : value.ToString();
+        }
+    }
+}
