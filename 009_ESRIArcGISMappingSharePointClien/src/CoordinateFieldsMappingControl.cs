@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using ESRI.ArcGIS.Mapping.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
@@ -118,6 +119,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
         
             LongitudeComboBox = GetTemplateChild(PART_LONGITUDECOMBOBOX) as ComboBox;
             shapeComboBox = GetTemplateChild(PART_SHAPECOMBOBOX) as ComboBox;
+            LatitudeComboBox.SelectionChanged += LatitudeComboBox_SelectionChanged;
+            LongitudeComboBox.SelectionChanged += LongitudeComboBox_SelectionChanged;
             coordinatesbutton.Unchecked += (s, e) => Bind();
             coordinatesbutton.Checked += (s, e) => Bind();
             Bind();

@@ -16,10 +16,12 @@ using ESRI.ArcGIS.Client.Toolkit.DataSources;
 using ESRI.ArcGIS.Mapping.Controls.Design;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.DataSources;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using Microsoft.SharePoint.Client;
 using SP = Microsoft.SharePoint.Client;
 using System.ComponentModel;
 using PointCollection = ESRI.ArcGIS.Client.Geometry.PointCollection;
+using ExceptionEventArgs = ESRI.ArcGIS.Mapping.Core.ExceptionEventArgs;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
 {

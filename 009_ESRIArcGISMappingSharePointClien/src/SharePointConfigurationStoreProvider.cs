@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ESRI.ArcGIS.Mapping.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using Microsoft.SharePoint.Client;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Resources;
 using System.Windows.Threading;

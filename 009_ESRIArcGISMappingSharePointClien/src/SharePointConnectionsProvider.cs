@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ESRI.ArcGIS.Mapping.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using Microsoft.SharePoint.Client;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Resources;
 using System.Linq.Expressions;
@@ -118,6 +119,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                     //Remove spaces since we don't use spaces in enum names.
                     if (connectionType != null)
                         connectionType = connectionType.Replace(" ", "");
+                    connectionType = Enum.GetNames(typeof(ConnectionType)).FirstOrDefault(n => string.Equals(n, connectionType, StringComparison.OrdinalIgnoreCase));
                     if (connectionType != null && Enum.IsDefined(typeof(ConnectionType), connectionType))
                     {
                         connection.ConnectionType = (ConnectionType)Enum.Parse(typeof(ConnectionType), connectionType, false);

@@ -7,6 +7,7 @@ using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.Core.DataSources;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Resources;
 using Microsoft.SharePoint.Client;
 using Site = Microsoft.SharePoint.Client.Site;
@@ -163,7 +164,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                 graphicLayer.XColumnName = "ShapeX";
             }
 
-            GeometryType geomType = LayerUtils.GetGeometryTypeFromGraphic(graphicLayer.Graphics.ElementAtOrDefault(0));
+            GeometryType geomType = graphicLayer.ShapeColumnName == null ? GeometryType.Point : graphicLayer.GeometryTypeInShapeColumn;
 
             string sharepointLayerName = string.Format("{0}.{1}", listTitle, viewTitle);
 
@@ -202,6 +203,55 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             return resource;
         }
 
+        /// <summary>
+        /// Lists the resources under a resource: under a site (the project resource of a SharePoint
+        /// connection), its lists that have a configured Location column; under such a list, its
+        /// views, as the resources layers are created from.
+        /// </summary>
+        public override void GetChildResourcesAsync(Resource parentResource, Filter filter, object userState)
+        {
+            if (parentResource.ResourceType == ResourceType.SharePointList)
+            {
+                getViews(parentResource, userState);
+                return;
+            }
+
+            string siteUrl = parentResource.Url.TrimEnd('/');
+            var clientContext = new ClientContext(siteUrl);
+            ListCollection lists = clientContext.Web.Lists;
+            clientContext.Load(lists, ls => ls.Include(l => l.Title, l => l.Id, l => l.DefaultViewUrl, l => l.Fields));
+            clientContext.ExecuteQueryAsync(
+                (o, e) => handleQueryResponse(siteUrl, new Uri(siteUrl).AbsolutePath, lists, userState),
+                (o, e) => OnGetCatalogFailed(new ExceptionEventArgs(e.Exception, userState)));
+        }
+
+        private void getViews(Resource listResource, object userState)
+        {
+            var vals = (object[])listResource.Tag;
+            string siteUrl = (string)vals[0];
+            string listTitle = (string)vals[3];
+            var clientContext = new ClientContext(siteUrl);
+            List list = clientContext.Web.Lists.GetById((Guid)vals[2]);
+            ViewCollection views = list.Views;
+            clientContext.Load(views, vs => vs.Include(v => v.Id, v => v.Title, v => v.ViewFields, v => v.ViewQuery, v => v.DefaultView));
+            clientContext.ExecuteQueryAsync((o, e) =>
+            {
+                var childResources = views.Select(view => new Resource
+                {
+                    DisplayName = view.Title,
+                    ResourceType = ResourceType.SharePointView,
+                    Url = view.DefaultView ? listResource.Url : listResource.Url.Replace("AllItems.aspx", string.Concat(SharepointUtils.HandleQueryParam(view.Title), ".aspx")),
+                    Tag = new object[] { siteUrl, vals[1], vals[2], view.Id, listTitle, view.Title, vals[4], view.ViewFields, vals[5], view.ViewQuery }
+                }).ToList();
+                OnGetCatalogCompleted(new GetCatalogCompletedEventArgs
+                {
+                    ChildResources = childResources,
+                    UserState = userState,
+                    Error = childResources.Count == 0 ? string.Format(Strings.ExceptionNoViewsFoundInList, listTitle) : null
+                });
+            }, (o, e) => OnGetCatalogFailed(new ExceptionEventArgs(e.Exception, userState)));
+        }
+
         private void handleQueryResponse(string siteUrl, string siteServerRelativeUrl, ListCollection collList, object userState)
         {
             var childResources = new List<Resource>();
@@ -226,7 +276,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                             {
                                 DisplayName = list.Title,
                                 ResourceType = ResourceType.SharePointList,
-                                Url = string.Format("{0}/{1}", siteUrl, list.DefaultViewUrl),
+                                Url = new Uri(new Uri(siteUrl), list.DefaultViewUrl).ToString(),
                                 Tag = new object[] {
                                     siteUrl,
                                     siteServerRelativeUrl,

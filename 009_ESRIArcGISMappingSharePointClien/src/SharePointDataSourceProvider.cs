@@ -46,7 +46,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                 return new SharePointDataSource();
             }
 
-            return base.CreateNewInstance(dataSourceId);
+            return base.GetDataSource(dataSourceId);
         }
 
         public override ConnectionType MapDataSourceToConnectionType(IDataSourceWithResources dataSourceWithResources)

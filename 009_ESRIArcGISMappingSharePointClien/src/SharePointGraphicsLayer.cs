@@ -5,6 +5,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
     using System.Globalization;
     using System.Linq;
     using ESRI.ArcGIS.Mapping.Core;
+    using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
     public abstract partial class SharePointGraphicsLayer : CustomGraphicsLayer
     {
@@ -233,7 +234,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             ESRI.ArcGIS.Client.Geometry.SpatialReference spatialReference)
         {
             double temp;
-            double x = 0;
+            double x = double.NaN;
             object xVal;
             if (result.TryGetValue(xFieldName, out xVal) && xVal != null && double.TryParse(xVal.ToString(),
                                                                                             NumberStyles.Any,
@@ -242,11 +243,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             {
                 x = temp;
             }
-            if (x == 0)
+            if (double.IsNaN(x))
             {
                 return null;
             }
-            double y = 0;
+            double y = double.NaN;
             object yVal;
             if (result.TryGetValue(yFieldName, out yVal) && yVal != null && double.TryParse(yVal.ToString(),
                                                                                             NumberStyles.Any,
@@ -254,7 +255,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             {
                 y = temp;
             }
-            if (y == 0)
+            if (double.IsNaN(y))
             {
                 return null;
             }

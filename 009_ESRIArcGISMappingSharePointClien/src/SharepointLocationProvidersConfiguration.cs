@@ -56,5 +56,14 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             }
         }
 
+        /// <summary>
+        /// Keeps the custom providers as the user configuration XML that the next
+        /// GetLocationProviderInfos reads back.
+        /// </summary>
+        public override void StoreCustomLocationProviderInfos(IEnumerable<LocationProviderInfo> locationProviderInfos)
+        {
+            userConfigXml = StoreLocationProviderInfos(locationProviderInfos).ToString();
+        }
+
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.SharePoint.Client;
 
 using ESRI.ArcGIS.Mapping.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
 {

@@ -10,5 +10,10 @@ namespace ESRI.ArcGIS.Client
             get { return graphics; }
             set { graphics = value ?? new GraphicCollection(); }
         }
+
+        /// <summary>
+        /// Gives each graphic the symbol it is drawn with.
+        /// </summary>
+        public IRenderer Renderer { get; set; }
     }
 }

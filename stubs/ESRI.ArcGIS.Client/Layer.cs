@@ -13,6 +13,11 @@ namespace ESRI.ArcGIS.Client
         public bool Visible { get; set; } = true;
 
         /// <summary>
+        /// How opaque the layer is drawn, from 0 (transparent) to 1.
+        /// </summary>
+        public double Opacity { get; set; } = 1;
+
+        /// <summary>
         /// The spatial reference of the layer's data once it is initialized.
         /// </summary>
         public ESRI.ArcGIS.Client.Geometry.SpatialReference SpatialReference { get; set; }

@@ -29,6 +29,12 @@ namespace Microsoft.SharePoint
 
         public Guid ListId { get { return List == null ? Guid.Empty : List.ID; } }
 
+        // The server-relative url of the current item (the page a web part is on).
+        public string ListItemServerRelativeUrl
+        {
+            get { return ListItem == null ? null : Web.ServerRelativeUrl.TrimEnd('/') + "/" + ListItem.Url; }
+        }
+
         public SPListItem ListItem { get; set; }
     }
 }

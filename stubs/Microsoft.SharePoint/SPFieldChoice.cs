@@ -7,6 +7,9 @@ namespace Microsoft.SharePoint
 
         public SPFieldChoice(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
 
+        // Whether users may type a value that is not one of the choices.
+        public bool FillInChoice { get { return BoolAttr("FillInChoice"); } set { SetBoolAttr("FillInChoice", value); } }
+
         internal override SPFieldType BaseType { get { return SPFieldType.Choice; } }
 
         internal override object ToStored(object value)

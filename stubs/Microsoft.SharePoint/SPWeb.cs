@@ -66,6 +66,11 @@ namespace Microsoft.SharePoint
 
         public SPListCollection Lists { get { return new SPListCollection(this); } }
 
+        public Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(string strUrl, System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new Microsoft.SharePoint.WebPartPages.SPLimitedWebPartManager(this, strUrl, scope);
+        }
+
         public bool AllowUnsafeUpdates { get; set; }
 
         public SPPropertyBag Properties { get { return properties; } }

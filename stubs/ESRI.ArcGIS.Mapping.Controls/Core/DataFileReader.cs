@@ -22,7 +22,14 @@ namespace ESRI.ArcGIS.Mapping.Core
                     else
                         onRead(e.Result);
                 };
-                client.DownloadStringAsync(new Uri(file.Path, UriKind.RelativeOrAbsolute));
+                try
+                {
+                    client.DownloadStringAsync(new Uri(file.Path, UriKind.RelativeOrAbsolute));
+                }
+                catch (Exception ex)
+                {
+                    onFailed(ex);
+                }
                 return;
             }
             AsyncOperation operation = AsyncOperationManager.CreateOperation(null);

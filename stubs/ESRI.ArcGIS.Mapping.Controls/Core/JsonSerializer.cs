@@ -16,6 +16,15 @@ namespace ESRI.ArcGIS.Mapping.Core
             }
         }
 
+        public static string Serialize<T>(T value, System.Collections.Generic.IEnumerable<System.Type> knownTypes)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(typeof(T), knownTypes).WriteObject(stream, value);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+
         public static T Deserialize<T>(string json)
         {
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))

@@ -18,7 +18,7 @@ namespace System.Windows.Browser
 
         public string TagName { get; private set; }
 
-        public HtmlElement Parent { get; private set; }
+        internal HtmlElement Parent { get; private set; }
 
         internal IEnumerable<HtmlElement> Children
         {

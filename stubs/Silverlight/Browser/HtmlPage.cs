@@ -6,7 +6,7 @@ namespace System.Windows.Browser
     public static class HtmlPage
     {
         private static readonly HtmlDocument document = new HtmlDocument();
-        private static readonly HtmlWindow window = new HtmlWindow();
+        private static readonly HtmlWindow window = new HtmlWindow(document);
         private static readonly HtmlElement plugin;
 
         static HtmlPage()

@@ -10,11 +10,6 @@ namespace System.Windows.Browser
             return WebUtility.HtmlEncode(html);
         }
 
-        public static string HtmlDecode(string html)
-        {
-            return WebUtility.HtmlDecode(html);
-        }
-
         public static string UrlEncode(string url)
         {
             return WebUtility.UrlEncode(url);

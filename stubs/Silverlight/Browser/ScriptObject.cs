@@ -21,7 +21,7 @@ namespace System.Windows.Browser
         /// <summary>
         /// The application object this script object exposes, or null for a page object.
         /// </summary>
-        public object ManagedObject { get; private set; }
+        internal object ManagedObject { get; private set; }
 
         public virtual object GetProperty(string name)
         {

@@ -1,22 +1,16 @@
-// Stand-in for Silverlight's HyperlinkButton: a button that, when clicked, navigates the named frame to its NavigateUri
+// Stand-in for Silverlight's HyperlinkButton (drawn as a WPF button): a button that, when clicked, navigates the named frame to its NavigateUri
 // (or, with no target, the window's navigation service).
-using System.Windows.Controls.Primitives;
 using System.Windows.Navigation;
 
 namespace System.Windows.Controls
 {
-    public class HyperlinkButton : ButtonBase
+    public class HyperlinkButton : Button
     {
         public static readonly DependencyProperty NavigateUriProperty =
             DependencyProperty.Register("NavigateUri", typeof(Uri), typeof(HyperlinkButton), new PropertyMetadata(null));
 
         public static readonly DependencyProperty TargetNameProperty =
             DependencyProperty.Register("TargetName", typeof(string), typeof(HyperlinkButton), new PropertyMetadata(null));
-
-        static HyperlinkButton()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(HyperlinkButton), new FrameworkPropertyMetadata(typeof(Button)));
-        }
 
         public Uri NavigateUri
         {

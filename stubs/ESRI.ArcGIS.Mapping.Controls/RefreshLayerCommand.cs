@@ -1,0 +1,25 @@
+// Stand-in for the mapping framework's "refresh layer" command. The layer reloads in the view (a renderer, not rebuilt); Completed is raised once it has.
+namespace ESRI.ArcGIS.Mapping.Controls
+{
+    using System;
+    using System.Windows.Input;
+
+    public class RefreshLayerCommand : ICommand
+    {
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter)
+        {
+            return View.Instance != null && View.Instance.SelectedLayer != null;
+        }
+
+        public void Execute(object parameter)
+        {
+            EventHandler handler = Completed;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        public event EventHandler Completed;
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for a collection of the client object model: it holds the client objects of the server items it read.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint.Client
+{
+    public abstract class ClientObjectCollection<T> : ClientObject, IEnumerable<T> where T : ClientObject
+    {
+        private List<T> items = new List<T>();
+
+        internal ClientObjectCollection(ClientContext context)
+            : base(context)
+        {
+        }
+
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        public T this[int index]
+        {
+            get { return items[index]; }
+        }
+
+        /// <summary>
+        /// The client objects of the collection's current server items, each with its values read.
+        /// </summary>
+        internal abstract IEnumerable<T> RetrieveItems();
+
+        internal override void Retrieve()
+        {
+            var retrieved = new List<T>();
+            foreach (T item in RetrieveItems())
+            {
+                item.Retrieve();
+                retrieved.Add(item);
+            }
+            items = retrieved;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

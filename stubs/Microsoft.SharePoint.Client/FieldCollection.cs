@@ -1,0 +1,25 @@
+// Stand-in for the fields of a list in the client object model.
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class FieldCollection : ClientObjectCollection<Field>
+    {
+        private readonly List list;
+
+        internal FieldCollection(ClientContext context, List list)
+            : base(context)
+        {
+            this.list = list;
+        }
+
+        internal override IEnumerable<Field> RetrieveItems()
+        {
+            foreach (SPField field in ServerBridge.GetFields(list.ServerObject))
+            {
+                SPField server = field;
+                yield return new Field(Context, () => server);
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the instances of a LOB system in the client object model.
+using System.Collections.Generic;
+using Microsoft.SharePoint.Client;
+
+namespace Microsoft.BusinessData.MetadataModel.Collections
+{
+    public class LobSystemInstanceCollection : ClientObjectCollection<LobSystemInstance>
+    {
+        private readonly LobSystem lobSystem;
+
+        internal LobSystemInstanceCollection(ClientContext context, LobSystem lobSystem)
+            : base(context)
+        {
+            this.lobSystem = lobSystem;
+        }
+
+        internal override IEnumerable<LobSystemInstance> RetrieveItems()
+        {
+            foreach (ILobSystemInstance instance in ServerBridge.GetLobSystemInstances(lobSystem.ServerObject))
+            {
+                ILobSystemInstance server = instance;
+                yield return new LobSystemInstance(Context, () => server);
+            }
+        }
+    }
+}

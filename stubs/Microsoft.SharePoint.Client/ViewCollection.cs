@@ -1,0 +1,30 @@
+// Stand-in for the views of a list in the client object model.
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class ViewCollection : ClientObjectCollection<View>
+    {
+        private readonly List list;
+
+        internal ViewCollection(ClientContext context, List list)
+            : base(context)
+        {
+            this.list = list;
+        }
+
+        public View GetByTitle(string title)
+        {
+            return new View(Context, () => ServerBridge.GetView(list.ServerObject, title));
+        }
+
+        internal override IEnumerable<View> RetrieveItems()
+        {
+            foreach (SPView view in ServerBridge.GetViews(list.ServerObject))
+            {
+                SPView server = view;
+                yield return new View(Context, () => server);
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+// Tests of the SharePoint graphics layers' geometry: rows of a web part connection become graphics from X/Y or Shape columns.
+using System.Collections.Generic;
+using System.Linq;
+using ESRI.ArcGIS.Client.Geometry;
+using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using Xunit;
+
+namespace Tests.ClientCore
+{
+    public class SharePointGraphicsLayerTests
+    {
+        [Fact]
+        public void CoordinateRowsBecomePointsAndRowsWithoutCoordinatesAreSkipped()
+        {
+            var layer = new MapWebPartConnectionLayer
+            {
+                XColumnName = "ShapeX",
+                YColumnName = "ShapeY",
+                LayerSpatialReference = new SpatialReference(4326),
+                Data = new List<Dictionary<string, object>>
+                {
+                    new Dictionary<string, object> { { "Title", "Greenwich" }, { "ShapeX", "0" }, { "ShapeY", "51.48" } },
+                    new Dictionary<string, object> { { "Title", "No location" }, { "ShapeX", "" }, { "ShapeY", "3" } },
+                    new Dictionary<string, object> { { "Title", "Quito" }, { "ShapeX", -78.5 }, { "ShapeY", 0 } },
+                }
+            };
+
+            layer.Initialize();
+
+            Assert.Equal(new[] { "Greenwich", "Quito" }, layer.Graphics.Select(g => (string)g.Attributes["Title"]).ToArray());
+            var greenwich = (MapPoint)layer.Graphics[0].Geometry;
+            Assert.Equal(0, greenwich.X);
+            Assert.Equal(51.48, greenwich.Y);
+            Assert.Equal(4326, greenwich.SpatialReference.WKID);
+            Assert.Equal(0, ((MapPoint)layer.Graphics[1].Geometry).Y);
+        }
+
+        [Fact]
+        public void ShapeRowsKeepTheFirstRowsGeometryTypeAndTheirOwnSpatialReference()
+        {
+            var layer = new MapWebPartConnectionLayer
+            {
+                ShapeColumnName = "Shape",
+                LayerSpatialReference = new SpatialReference(4326),
+                Data = new List<Dictionary<string, object>>
+                {
+                    new Dictionary<string, object> { { "Shape", "{\"x\":500000,\"y\":4649776,\"spatialReference\":{\"wkid\":32633}}" } },
+                    new Dictionary<string, object> { { "Shape", "{\"x\":2.35,\"y\":48.85}" } },
+                    new Dictionary<string, object> { { "Shape", "{\"rings\":[[[0,0],[0,1],[1,1],[0,0]]]}" } },
+                    new Dictionary<string, object> { { "Shape", null } },
+                }
+            };
+
+            layer.Initialize();
+
+            Assert.Equal(2, layer.Graphics.Count);
+            Assert.All(layer.Graphics, g => Assert.IsType<MapPoint>(g.Geometry));
+            Assert.Equal(new[] { 32633, 4326 }, layer.Graphics.Select(g => g.Geometry.SpatialReference.WKID).OrderByDescending(w => w).ToArray());
+        }
+    }
+}
