@@ -99,6 +99,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.DynamicContentLoader
                 {
                     this.SymbolSelectorControl.GeometryType = graphicLayer.GetGeometryType();
                     this.SymbolSelectorControl.Symbol = SymbolUtils.GetDefaultSymbol(graphicLayer);
+                    this.SymbolSelectorControl.Visibility = Visibility.Visible;
                 }
                 else
                 {

@@ -8,6 +8,7 @@ using System.Windows.Browser;
 using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
 
@@ -17,7 +18,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
 
         public App() {
             Startup += Application_Startup;
-            UnhandledException += Application_UnhandledException;
+            this.UnhandledException += Application_UnhandledException;
             InitializeComponent();
         }
 
@@ -32,7 +33,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
 
                 String newCultureName = newCulture.Name;
 
-                ESRI.ArcGIS.Mapping.Core.SatelliteResources.Xap resources = new SatelliteResources.Xap();
+                ESRI.ArcGIS.Mapping.Core.SatelliteResources.Xap resources = new ESRI.ArcGIS.Mapping.Core.SatelliteResources.Xap();
                 // Falls back from the full culture name to its two-letter language name; if
                 // neither is supported, startup goes on with no satellite resources loaded.
                 if (!resources.IsSupportedLanguage(newCultureName)) {
@@ -89,7 +90,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
             MainPage page = new MainPage();
             page.DataContext = app.ViewModel;
             Utility.SetRTL(page);
-            RootVisual = page;
+            this.RootVisual = page;
             app.RootVisual = page.LayoutRoot;
         }
 
@@ -107,7 +108,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
         }
 
         public void NavigateToUrl(Uri uri) {
-            INavigationContainer container = RootVisual as INavigationContainer;
+            INavigationContainer container = this.RootVisual as INavigationContainer;
             if (container != null) {
                 container.NavigateToUrl(uri);
             }

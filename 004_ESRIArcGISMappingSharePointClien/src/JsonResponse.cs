@@ -206,10 +206,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
             return serializer.SaveObject<PublishParameters>(this);
         }
 
-        public static AnalyzeResponse FromJson(string json)
+        public static PublishParameters FromJson(string json)
         {
             JsonSerializer serializer = new JsonSerializer();
-            return serializer.LoadObject<AnalyzeResponse>(json);
+            return serializer.LoadObject<PublishParameters>(json);
         }
     }
 

@@ -69,7 +69,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
     {
       if (ContentFrame != null)
       {
-        ContentFrame.Navigate(uri);
+        // The steps name their pages without the extension ("/LocatorWizardStep"); the frame
+        // loads them from their .xaml files.
+        ContentFrame.Navigate(new Uri(uri.OriginalString + ".xaml", UriKind.Relative));
       }
     }
 

@@ -3,6 +3,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
     using System.Collections.Generic;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+    using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
     /// <summary>
     /// Reads the wizard's startup settings from hidden fields on the hosting page, adding

@@ -17,13 +17,13 @@ using System.Windows.Browser;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Extensibility;
 using ESRI.ArcGIS.Client.FeatureService;
-using ESRI.ArcGIS.Client.FeatureService.Symbols;
 using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Client.Toolkit;
 using ESRI.ArcGIS.Mapping.Controls.ArcGISOnline;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.PlaceNameLookup;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using Miroren;
 using System.Text;
 using System.Runtime.Serialization;
@@ -52,7 +52,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                 if (_fields != value)
                 {
                     _fields = value;
-                    OnPropertyChanged("FieldNames");
+                    OnPropertyChanged("Fields");
                 }
             }
         }
@@ -398,10 +398,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                                                                                    if (!string.IsNullOrEmpty(analyzeResult.Error.Message))
                                                                                    {
                                                                                        var errMsg = analyzeResult.Error.Message;
+                                                                                       MessageBoxDialog.Show(errMsg, null, true);
                                                                                    }
                                                                                    else
                                                                                    {
                                                                                        string error = string.Format(StringResourcesManager.Instance.Get("AnalyzeErrorBody"), analyzeResult.Error.Code, analyzeResult.Error.Details);                                                                                       
+                                                                                       MessageBoxDialog.Show(error, null, true);
                                                                                    }
                                                                                }
                                                                                else
@@ -547,7 +549,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                                                                      return;
                                                                  }
                                                                  var info = WebUtil.ReadObject<GeocodeServiceInfo>(e.Result);
-                                                                 if (info != null && info.CountryCodes == null)
+                                                                 if (info == null || info.CountryCodes == null)
                                                                  {
                                                                      GlobalGeocoderUiVisibility = Visibility.Collapsed;
                                                                      IsSingleColumn = false;

@@ -169,7 +169,7 @@ namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
                 e.Handled = true;
                 if (e.ExceptionObject != null)
                 {
-                    Logger.Instance.LogError(e.ExceptionObject);
+                    ESRI.ArcGIS.Mapping.Controls.Logger.Instance.LogError(e.ExceptionObject);
                     MessageBoxDialog.Show(e.ExceptionObject.Message, null, true);
                 }
             }

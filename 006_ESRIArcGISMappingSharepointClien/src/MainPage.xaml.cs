@@ -32,7 +32,7 @@ namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
             ViewModel.Instance.Fields = parser.Fields;
             ViewModel.Instance.StartupConfigurationStoreFileUrl = parser.StartupConfigurationStoreFileUrl;
             ViewModel.Instance.HiddenLocationFieldConfigurationFieldClientID = parser.HiddenLocationFieldConfigurationFieldClientID;
-            ViewModel.Instance.LocationFieldConfiguration = parser.LocationFieldConfiguration;
+            ViewModel.Instance.LocationFieldConfiguration = parser.LocationFieldConfiguration ?? ViewModel.Instance.LocationFieldConfiguration;
             ViewModel.Instance.ConfigurationStore = parser.ConfigurationStore;
 
             if (ViewModel.Instance.LocationFieldConfiguration != null)
@@ -126,7 +126,7 @@ namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
             e.Handled = true;
             if (e.Exception != null)
             {
-                Logger.Instance.LogError(e.Exception);
+                ESRI.ArcGIS.Mapping.Controls.Logger.Instance.LogError(e.Exception);
                 MessageBoxDialog.Show(e.Exception.Message, null, true);
             }
         }

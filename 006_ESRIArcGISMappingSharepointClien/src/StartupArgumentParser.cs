@@ -3,6 +3,7 @@ namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
     using System.Collections.Generic;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+    using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
     /// <summary>
     /// Helper class for parsing the Silverlight initialization parameters and the values of hidden fields on the hosting page.

@@ -12,6 +12,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
 {
@@ -58,7 +59,7 @@ namespace ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor
         if (!ReferenceEquals(_fields, value))
         {
           _fields = value;
-          OnPropertyChanged("FieldNames");
+          OnPropertyChanged("Fields");
         }
       }
     }

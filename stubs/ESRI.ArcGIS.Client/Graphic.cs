@@ -8,5 +8,48 @@ namespace ESRI.ArcGIS.Client
         public ESRI.ArcGIS.Client.Geometry.Geometry Geometry { get; set; }
 
         public IDictionary<string, object> Attributes { get; } = new Dictionary<string, object>();
-    }
+    
+        public bool Selected { get; set; }
+
+        private object mapTip;
+        private object mouseLeftButtonUp;
+
+        public ESRI.ArcGIS.Client.Symbols.Symbol Symbol { get; set; }
+
+        /// <summary>
+        /// The element shown when the mouse rests on the graphic. (WPF-typed members keep untyped fields, so that the type
+        /// loads where WPF does not run.)
+        /// </summary>
+        public System.Windows.FrameworkElement MapTip
+        {
+            get { return mapTip as System.Windows.FrameworkElement; }
+            set { mapTip = value; }
+        }
+
+        public void Select()
+        {
+            Selected = true;
+        }
+
+        public void UnSelect()
+        {
+            Selected = false;
+        }
+
+        /// <summary>
+        /// Raised by the map when the left mouse button is released over the graphic.
+        /// </summary>
+        public event System.Windows.Input.MouseButtonEventHandler MouseLeftButtonUp
+        {
+            add { mouseLeftButtonUp = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp + value; }
+            remove { mouseLeftButtonUp = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp - value; }
+        }
+
+        public void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var handler = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp;
+            if (handler != null)
+                handler(this, e);
+        }
+}
 }

@@ -3,7 +3,7 @@ namespace ESRI.ArcGIS.Client
 {
     using System.Windows;
 
-    public abstract class Layer : DependencyObject
+    public abstract class Layer : DependencyObject, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// The layer's id in the map.
@@ -41,5 +41,14 @@ namespace ESRI.ArcGIS.Client
             if (handler != null)
                 handler(this, System.EventArgs.Empty);
         }
-    }
+    
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+}
 }

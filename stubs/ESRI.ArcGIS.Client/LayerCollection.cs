@@ -5,5 +5,13 @@ namespace ESRI.ArcGIS.Client
 
     public class LayerCollection : ObservableCollection<Layer>
     {
-    }
+    
+        /// <summary>
+        /// The layer with the given ID, or null.
+        /// </summary>
+        public Layer this[string id]
+        {
+            get { return System.Linq.Enumerable.FirstOrDefault(this, l => l.ID == id); }
+        }
+}
 }

@@ -7,6 +7,8 @@ namespace ESRI.ArcGIS.Client.Extensibility
         Text,
         Integer,
         Double,
-        Number
+        Number,
+        Decimal,
+        DateTime
     }
 }

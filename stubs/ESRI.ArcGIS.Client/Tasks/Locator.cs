@@ -54,5 +54,79 @@ namespace ESRI.ArcGIS.Client.Tasks
                 }
             return result;
         }
-    }
+    
+        public event EventHandler<AddressToLocationsEventArgs> AddressToLocationsCompleted;
+
+        public event EventHandler<AddressEventArgs> LocationToAddressCompleted;
+
+        public event EventHandler<TaskFailedEventArgs> Failed;
+
+        /// <summary>
+        /// Runs AddressToLocations on a worker thread and raises AddressToLocationsCompleted (or Failed) on the thread's
+        /// synchronization context (the dispatcher when started from the UI thread).
+        /// </summary>
+        public void AddressToLocationsAsync(AddressToLocationsParameters parameters, object userState = null)
+        {
+            run(() => AddressToLocations(parameters), results => raise(AddressToLocationsCompleted, new AddressToLocationsEventArgs(results, userState)), userState);
+        }
+
+        /// <summary>
+        /// Asks &lt;url&gt;/reverseGeocode for the address nearest the point, within the distance given (in metres), and
+        /// raises LocationToAddressCompleted (or Failed).
+        /// </summary>
+        public void LocationToAddressAsync(MapPoint location, double distance, object userState = null)
+        {
+            run(() => LocationToAddress(location, distance), address => raise(LocationToAddressCompleted, new AddressEventArgs(address, userState)), userState);
+        }
+
+        public Address LocationToAddress(MapPoint location, double distance)
+        {
+            var form = new Dictionary<string, string>
+            {
+                { "location", string.Format(CultureInfo.InvariantCulture, "{0},{1}", location.X, location.Y) },
+                { "distance", distance.ToString(CultureInfo.InvariantCulture) },
+                { "outSR", RestRequest.SpatialReferenceText(location.SpatialReference) },
+                { "token", Token }
+            };
+            if (location.SpatialReference != null)
+                form["location"] = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(GeometryJson.Write(location));
+            var root = RestRequest.Post(Url.TrimEnd('/') + "/reverseGeocode", form);
+            var attributes = new Dictionary<string, object>();
+            if (root.TryGetValue("address", out var a) && a is IDictionary<string, object> values)
+                foreach (var pair in values)
+                    attributes[pair.Key] = pair.Value is decimal d ? (object)(double)d : pair.Value;
+            var point = root.TryGetValue("location", out var l) ? GeometryJson.Read(l as IDictionary<string, object>) as MapPoint : null;
+            if (point != null && point.SpatialReference == null)
+                point.SpatialReference = location.SpatialReference;
+            return new Address(attributes, point);
+        }
+
+        private void run<T>(Func<T> request, Action<T> completed, object userState)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+            {
+                Action report;
+                try
+                {
+                    T result = request();
+                    report = () => completed(result);
+                }
+                catch (Exception ex)
+                {
+                    report = () => raise(Failed, new TaskFailedEventArgs(ex, userState));
+                }
+                if (context != null)
+                    context.Post(__ => report(), null);
+                else
+                    report();
+            });
+        }
+
+        private void raise<T>(EventHandler<T> handler, T args) where T : EventArgs
+        {
+            if (handler != null)
+                handler(this, args);
+        }
+}
 }

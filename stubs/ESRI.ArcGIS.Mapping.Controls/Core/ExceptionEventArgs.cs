@@ -5,6 +5,11 @@ namespace ESRI.ArcGIS.Mapping.Core
 
     public class ExceptionEventArgs : EventArgs
     {
+        public ExceptionEventArgs(Exception exception)
+            : this(exception, null)
+        {
+        }
+
         public ExceptionEventArgs(Exception exception, object userState)
         {
             Exception = exception;

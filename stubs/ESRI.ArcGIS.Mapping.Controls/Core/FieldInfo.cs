@@ -29,6 +29,9 @@ namespace ESRI.ArcGIS.Mapping.Core
             set { visibleOnMapTip = value; OnPropertyChanged("VisibleOnMapTip"); }
         }
 
+        [System.Runtime.Serialization.DataMember]
+        public bool VisibleInAttributeDisplay { get; set; } = true;
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         private void OnPropertyChanged(string propertyName)

@@ -113,5 +113,145 @@ namespace ESRI.ArcGIS.Mapping.Core
         {
             return (bool)layer.GetValue(PopUpsOnClickProperty);
         }
-    }
+    
+        public static readonly DependencyProperty AutoUpdateIntervalProperty =
+            DependencyProperty.RegisterAttached("AutoUpdateInterval", typeof(double), typeof(LayerExtensions), new PropertyMetadata(0.0));
+
+        public static readonly DependencyProperty AutoUpdateOnExtentChangedProperty =
+            DependencyProperty.RegisterAttached("AutoUpdateOnExtentChanged", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty IsEditableProperty =
+            DependencyProperty.RegisterAttached("IsEditable", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty IsPopupEnabledProperty =
+            DependencyProperty.RegisterAttached("IsPopupEnabled", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty IsMapTipDirtyProperty =
+            DependencyProperty.RegisterAttached("IsMapTipDirty", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty RendererAttributeDisplayNameProperty =
+            DependencyProperty.RegisterAttached("RendererAttributeDisplayName", typeof(string), typeof(LayerExtensions), new PropertyMetadata(null));
+
+        /// <summary>
+        /// The auto-update interval in milliseconds (0: no auto update).
+        /// </summary>
+        public static double GetAutoUpdateInterval(this Layer layer)
+        {
+            return (double)layer.GetValue(AutoUpdateIntervalProperty);
+        }
+
+        public static void SetAutoUpdateInterval(this Layer layer, double value)
+        {
+            layer.SetValue(AutoUpdateIntervalProperty, value);
+        }
+
+        public static bool GetAutoUpdateOnExtentChanged(this Layer layer)
+        {
+            return (bool)layer.GetValue(AutoUpdateOnExtentChangedProperty);
+        }
+
+        public static void SetAutoUpdateOnExtentChanged(this Layer layer, bool value)
+        {
+            layer.SetValue(AutoUpdateOnExtentChangedProperty, value);
+        }
+
+        public static bool GetIsEditable(this Layer layer)
+        {
+            return (bool)layer.GetValue(IsEditableProperty);
+        }
+
+        public static void SetIsPopupEnabled(this Layer layer, bool value)
+        {
+            layer.SetValue(IsPopupEnabledProperty, value);
+        }
+
+        public static void SetUsePopupFromWebMap(this Layer layer, bool value)
+        {
+            layer.SetValue(UsePopupFromWebMapProperty, value);
+        }
+
+        public static void SetLayerInfos(this Layer layer, System.Collections.ObjectModel.Collection<LayerInformation> value)
+        {
+            layer.SetValue(LayerInfosProperty, value);
+        }
+
+        public static void SetIdentifyLayerIds(this Layer layer, System.Collections.ObjectModel.Collection<int> value)
+        {
+            layer.SetValue(IdentifyLayerIdsProperty, value);
+        }
+
+        public static void SetPopUpsOnClick(this GraphicsLayer layer, bool value)
+        {
+            layer.SetValue(PopUpsOnClickProperty, value);
+        }
+
+        /// <summary>
+        /// Marks the layer's map tip as needing to be built again (after its fields or pop-up settings changed).
+        /// </summary>
+        public static void SetIsMapTipDirty(this GraphicsLayer layer, bool value)
+        {
+            layer.SetValue(IsMapTipDirtyProperty, value);
+        }
+
+        public static bool GetIsMapTipDirty(this GraphicsLayer layer)
+        {
+            return (bool)layer.GetValue(IsMapTipDirtyProperty);
+        }
+
+        /// <summary>
+        /// The display name of the attribute the layer's renderer classifies by, when it was set.
+        /// </summary>
+        public static string GetRendererAttributeDisplayName(this GraphicsLayer layer)
+        {
+            return (string)layer.GetValue(RendererAttributeDisplayNameProperty);
+        }
+
+        public static void SetRendererAttributeDisplayName(this GraphicsLayer layer, string value)
+        {
+            layer.SetValue(RendererAttributeDisplayNameProperty, value);
+        }
+
+        public static bool GetUseClustering(this GraphicsLayer layer)
+        {
+            return layer.Clusterer != null;
+        }
+
+        public static int GetClusterMaxPoints(this GraphicsLayer layer)
+        {
+            FlareClusterer clusterer = layer.Clusterer as FlareClusterer;
+            return clusterer == null ? 0 : clusterer.MaximumFlareCount;
+        }
+
+        public static void ChangeClusterMaxPoints(this GraphicsLayer layer, int value)
+        {
+            FlareClusterer clusterer = layer.Clusterer as FlareClusterer;
+            if (clusterer != null)
+                clusterer.MaximumFlareCount = value;
+        }
+
+        public static int GetClusterRadius(this GraphicsLayer layer)
+        {
+            return layer.Clusterer == null ? 0 : layer.Clusterer.Radius;
+        }
+
+        public static void ChangeClusterRadius(this GraphicsLayer layer, int value)
+        {
+            if (layer.Clusterer != null)
+                layer.Clusterer.Radius = value;
+        }
+
+        public static void ChangeClusterFlareBackground(this GraphicsLayer layer, System.Windows.Media.Color color)
+        {
+            FlareClusterer clusterer = layer.Clusterer as FlareClusterer;
+            if (clusterer != null)
+                clusterer.FlareBackground = new System.Windows.Media.SolidColorBrush(color);
+        }
+
+        public static void ChangeClusterFlareForeground(this GraphicsLayer layer, System.Windows.Media.Color color)
+        {
+            FlareClusterer clusterer = layer.Clusterer as FlareClusterer;
+            if (clusterer != null)
+                clusterer.FlareForeground = new System.Windows.Media.SolidColorBrush(color);
+        }
+}
 }

@@ -7,5 +7,10 @@ namespace ESRI.ArcGIS.Mapping.Core
         {
             return EmbeddedFile.Read("DefaultLayout.xaml");
         }
-    }
+    
+        /// <summary>
+        /// The URL of the layout file the view loads (the default layout when none is given).
+        /// </summary>
+        public string FileUrl { get; set; }
+}
 }

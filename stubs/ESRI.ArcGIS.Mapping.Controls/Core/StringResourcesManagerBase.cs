@@ -23,5 +23,14 @@ namespace ESRI.ArcGIS.Mapping.Core
                 resourceManager = new ResourceManager(ResourceFileName, Assembly);
             return resourceManager.GetString(key, CultureInfo.CurrentUICulture);
         }
-    }
+    
+        /// <summary>
+        /// The string for the key, or the key itself when the resources have none.
+        /// </summary>
+        public string GetSafe(string key)
+        {
+            string value = key == null ? null : Get(key);
+            return value ?? key;
+        }
+}
 }

@@ -7,5 +7,10 @@ namespace ESRI.ArcGIS.Mapping.Core
         public static void Initialize()
         {
         }
-    }
+    
+        public static System.Net.WebClient CreateWebClient()
+        {
+            return new System.Net.WebClient();
+        }
+}
 }

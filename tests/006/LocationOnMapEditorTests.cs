@@ -1,0 +1,109 @@
+// Tests of the location column editor: its startup parser with the editor's keys (each value in a hidden input named by
+// the init parameters) and once with empty values, and the view model's change reports that rewrite the column setting.
+namespace LocationOnMapEditorTests
+{
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Windows.Browser;
+    using ESRI.ArcGIS.Mapping.Core;
+    using ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor;
+    using ESRI.ArcGIS.Mapping.SharePoint.Core;
+    using Xunit;
+
+    public class LocationOnMapEditorTests
+    {
+        static Dictionary<string, string> hostPage(IDictionary<string, string> values)
+        {
+            // The page is one for the whole test run, so each call names its inputs apart.
+            string prefix = System.Guid.NewGuid().ToString("N") + "_";
+            var initParams = new Dictionary<string, string>();
+            foreach (KeyValuePair<string, string> value in values)
+            {
+                HtmlElement input = HtmlPage.Document.CreateElement("input");
+                input.Id = prefix + value.Key;
+                input.SetAttribute("value", value.Value);
+                HtmlPage.Document.Body.AppendChild(input);
+                initParams[value.Key] = input.Id;
+            }
+            return initParams;
+        }
+
+        static Dictionary<string, string> editorValues()
+        {
+            var configuration = new LocationFieldConfiguration();
+            configuration.CoordinateFieldsMapping = new CoordinateFieldsMapping { XCoordinateFieldName = "Lon", YCoordinateFieldName = "Lat" };
+            return new Dictionary<string, string>
+            {
+                { "SiteUrl", "http://127.0.0.1/sites/geo" },
+                { "RootSiteUrl", "http://127.0.0.1" },
+                { "LocationFieldConfiguration", JsonSerializer.Serialize(configuration) },
+                { "Fields", JsonSerializer.Serialize(new List<FieldInfo> { new FieldInfo { Name = "Lon", DisplayName = "Longitude" } }) },
+                { "StartupConfigurationStoreFileUrl", "http://127.0.0.1/config.xml" },
+                { "HiddenLocationFieldConfigurationsFieldClientID", "ctl00_hdnConfig" },
+                { "HiddenValidationFailedFieldClientID", "ctl00_hdnFailed" },
+                { "DisabledMessage", "Disabled" },
+                { "SiteColumenNotApplicableMessage", "Not applicable" },
+                { "IsEnabled", "false" },
+                { "IsSiteColumnApplicable", "false" },
+                { "IsAddingSiteColumn", "false" },
+                { "ConfigurationStore", JsonSerializer.Serialize(new ConfigurationStore { ArcGISConnection = "http://127.0.0.1/portal" }) },
+            };
+        }
+
+        [Fact]
+        public void ParserReadsTheEditorsValues()
+        {
+            var parser = new StartupArgumentParser();
+            parser.Parse(hostPage(editorValues()));
+
+            Assert.Equal("http://127.0.0.1/sites/geo", parser.SiteUrl);
+            Assert.Equal("Lat", parser.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName);
+            Assert.Equal("Longitude", parser.Fields[0].DisplayName);
+            Assert.Equal("http://127.0.0.1/config.xml", parser.StartupConfigurationStoreFileUrl);
+            Assert.Equal("ctl00_hdnConfig", parser.HiddenLocationFieldConfigurationFieldClientID);
+            Assert.Equal("ctl00_hdnFailed", parser.HiddenValidationFailedFieldClientID);
+            Assert.Equal("Disabled", parser.DisabledMessage);
+            Assert.Equal("Not applicable", parser.SiteColumenNotApplicableMessage);
+            Assert.False(parser.IsEnabled);
+            Assert.False(parser.IsSiteColumnApplicable);
+            Assert.False(parser.IsAddingSiteColumn);
+            Assert.Equal("http://127.0.0.1/portal", parser.ConfigurationStore.ArcGISConnection);
+        }
+
+        [Fact]
+        public void ParserWithEmptyValuesKeepsTheDefaults()
+        {
+            var values = editorValues();
+            foreach (string key in new List<string>(values.Keys))
+                values[key] = "";
+            var parser = new StartupArgumentParser();
+            parser.Parse(hostPage(values));
+
+            Assert.Null(parser.LocationFieldConfiguration);
+            Assert.Null(parser.Fields);
+            Assert.Null(parser.ConfigurationStore);
+            Assert.True(parser.IsEnabled);
+            Assert.True(parser.IsSiteColumnApplicable);
+            Assert.True(parser.IsAddingSiteColumn);
+        }
+
+        [Fact]
+        public void ViewModelReportsNewFieldsAndMappingEdits()
+        {
+            var changes = new List<string>();
+            PropertyChangedEventHandler handler = (s, e) => changes.Add(e.PropertyName);
+            ViewModel.Instance.PropertyChanged += handler;
+            try
+            {
+                ViewModel.Instance.Fields = new List<FieldInfo> { new FieldInfo { Name = "Lat" } };
+                ViewModel.Instance.CoordinateFieldsMapping.XCoordinateFieldName = "Lon";
+            }
+            finally
+            {
+                ViewModel.Instance.PropertyChanged -= handler;
+            }
+
+            Assert.Equal(new[] { "Fields", "CoordinateFieldsMapping" }, changes);
+        }
+    }
+}
