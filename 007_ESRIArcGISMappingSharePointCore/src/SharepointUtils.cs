@@ -156,10 +156,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// </summary>
         public static void CreateShapeColumnsForList(SPList list, ref LocationFieldConfiguration configuration)
         {
-            configuration.CreateFieldsAutomatically = true;
             string x, y;
             bool xIsText, yIsText;
-            EnsureShapeColumnsForListExist(list, configuration, out x, out y, out xIsText, out yIsText);
+            ensureShapeColumns(list, configuration, true, out x, out y, out xIsText, out yIsText);
         }
 
         /// <summary>
@@ -170,6 +169,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// </summary>
         public static bool EnsureShapeColumnsForListExist(SPList list, LocationFieldConfiguration configuration, out string xColumn, out string yColumn, out bool xIsText, out bool yIsText)
         {
+            return ensureShapeColumns(list, configuration, configuration.CreateFieldsAutomatically, out xColumn, out yColumn, out xIsText, out yIsText);
+        }
+
+        private static bool ensureShapeColumns(SPList list, LocationFieldConfiguration configuration, bool create, out string xColumn, out string yColumn, out bool xIsText, out bool yIsText)
+        {
             xColumn = null;
             yColumn = null;
             xIsText = false;
@@ -178,8 +182,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             {
                 configuration.CoordinateFieldsMapping = new CoordinateFieldsMapping { XCoordinateFieldName = SPConstants.ShapeX, YCoordinateFieldName = SPConstants.ShapeY };
             }
-            SPField x = ensureNumberColumn(list, configuration.CoordinateFieldsMapping.XCoordinateFieldName, configuration.CreateFieldsAutomatically);
-            SPField y = ensureNumberColumn(list, configuration.CoordinateFieldsMapping.YCoordinateFieldName, configuration.CreateFieldsAutomatically);
+            SPField x = ensureNumberColumn(list, configuration.CoordinateFieldsMapping.XCoordinateFieldName, create);
+            SPField y = ensureNumberColumn(list, configuration.CoordinateFieldsMapping.YCoordinateFieldName, create);
             if (x == null || y == null)
             {
                 return false;

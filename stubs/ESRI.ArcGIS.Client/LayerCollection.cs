@@ -13,5 +13,34 @@ namespace ESRI.ArcGIS.Client
         {
             get { return System.Linq.Enumerable.FirstOrDefault(this, l => l.ID == id); }
         }
+
+        /// <summary>
+        /// Raised once every layer of the collection has initialized (right away for layers already initialized).
+        /// </summary>
+        public event System.EventHandler LayersInitialized
+        {
+            add
+            {
+                layersInitialized += value;
+                checkInitialized();
+            }
+            remove { layersInitialized -= value; }
+        }
+
+        private System.EventHandler layersInitialized;
+
+        protected override void InsertItem(int index, Layer item)
+        {
+            base.InsertItem(index, item);
+            if (item != null && !item.IsInitialized)
+                item.Initialized += (o, e) => checkInitialized();
+        }
+
+        private void checkInitialized()
+        {
+            var handler = layersInitialized;
+            if (handler != null && System.Linq.Enumerable.All(this, l => l == null || l.IsInitialized || l.InitializationFailure != null))
+                handler(this, System.EventArgs.Empty);
+        }
 }
 }

@@ -3,6 +3,8 @@ using System;
 
 namespace Microsoft.SharePoint
 {
+    // Serializable: pages keep it in view state.
+    [Serializable]
     public struct SPContentTypeId
     {
         private readonly string id;

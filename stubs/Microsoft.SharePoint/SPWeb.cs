@@ -104,6 +104,9 @@ namespace Microsoft.SharePoint
 
         public SPWorkflowAssociationCollection WorkflowAssociations { get { return new SPWorkflowAssociationCollection(AssociationStore, this, null); } }
 
+        // The site workflows started on this web.
+        public SPWorkflowCollection Workflows { get { return new SPWorkflowCollection(SPWorkflowManager.Of(ID)); } }
+
         public SPUser CurrentUser { get { return SiteData.EnsureUser(SPFarm.Local.CurrentUserLogin); } }
 
         public SPUserCollection SiteUsers { get { return new SPUserCollection(SiteData.Users); } }

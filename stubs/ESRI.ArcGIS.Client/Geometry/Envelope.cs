@@ -45,5 +45,24 @@ namespace ESRI.ArcGIS.Client.Geometry
                 return null;
             return new Envelope(list.Min(p => p.X), list.Min(p => p.Y), list.Max(p => p.X), list.Max(p => p.Y)) { SpatialReference = geometry.SpatialReference };
         }
-    }
+    
+        /// <summary>
+        /// The envelope with the two points as opposite corners.
+        /// </summary>
+        public Envelope(MapPoint point1, MapPoint point2)
+            : this(System.Math.Min(point1.X, point2.X), System.Math.Min(point1.Y, point2.Y), System.Math.Max(point1.X, point2.X), System.Math.Max(point1.Y, point2.Y))
+        {
+            SpatialReference = point1.SpatialReference;
+        }
+
+        public double Width
+        {
+            get { return XMax - XMin; }
+        }
+
+        public double Height
+        {
+            get { return YMax - YMin; }
+        }
+}
 }

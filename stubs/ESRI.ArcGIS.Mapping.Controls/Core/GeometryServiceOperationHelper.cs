@@ -25,6 +25,11 @@ namespace ESRI.ArcGIS.Mapping.Core
         /// </summary>
         public event System.EventHandler<ExceptionEventArgs> ProjectFailed;
 
+        /// <summary>
+        /// Raised, like ProjectFailed, when a geometry service operation fails.
+        /// </summary>
+        public event System.EventHandler<ExceptionEventArgs> GeometryServiceOperationFailed;
+
         public void ProjectGraphics(IList<Graphic> graphics, SpatialReference outSpatialReference)
         {
             ProjectGraphics(graphics, outSpatialReference, null);
@@ -71,6 +76,9 @@ namespace ESRI.ArcGIS.Mapping.Core
                         var failed = ProjectFailed;
                         if (failed != null)
                             failed(this, new ExceptionEventArgs(ex, userState));
+                        var operationFailed = GeometryServiceOperationFailed;
+                        if (operationFailed != null)
+                            operationFailed(this, new ExceptionEventArgs(ex, userState));
                     }, null);
                     return;
                 }
