@@ -188,6 +188,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             {
                 SetNamedThreadData("LocationFieldConfiguration", configurationJson);
                 SetFieldAttribute("LocationFieldConfiguration", configurationJson);
+                _locationFieldConfiguration = null;
             }
         }
 

@@ -506,7 +506,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             List<string> rootNames = null;
             if (!isEditMode)
             {
-                RibbonBuilder.FilterRibbonBasedOnAllowedCandidates(xmlDoc, allowedControls, ribbon.ActiveTabId, componentId, out rootNames);
+                RibbonBuilder.FilterRibbonBasedOnAllowedCandidates(xmlDoc, allowedControls, ribbon != null ? ribbon.ActiveTabId : null, componentId, out rootNames);
                 var hasTabs = xmlDoc.DocumentElement.ChildNodes.Count > 0;
                 if (!hasTabs)
                 {
@@ -517,13 +517,13 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             {
                 additionalConfigurationCommands = RibbonBuilder.MakeExtensionControlsConfigurableInEditMode(xmlDoc,SPRibbon.GetWebPartPageComponentId(this));
             }
-            if (!isEditMode && !string.IsNullOrEmpty(ribbon.ActiveTabId))
+            if (!isEditMode && ribbon != null && !string.IsNullOrEmpty(ribbon.ActiveTabId))
             {
                 if (ribbon.ActiveTabId.StartsWith("ESRI", StringComparison.Ordinal))
                 {
                     if (rootNames == null || !rootNames.Contains(ribbon.ActiveTabId))
                     {
-                        if (rootNames.Count > 0)
+                        if (rootNames != null && rootNames.Count > 0)
                         {
                             ribbon.MakeTabAvailable(rootNames[0]);
                             ribbon.SetInitialTabId(rootNames[0], string.Empty);
@@ -709,6 +709,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
         #endregion
 
         #region Data Connection
+        [ConnectionConsumer("Table", "MapWebPartTableConsumer", typeof(MapWebPartConsumerConnectionPoint), AllowsMultipleConnections = true)]
         public void SetConnectionInterface(IWebPartTable tableProvider)
         {
             if (tableProvider != null)

@@ -1,5 +1,3 @@
-using ESRI.ArcGIS.Mapping.Client;
-using ESRI.ArcGIS.Mapping.Client.Extensibility;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using Microsoft.SharePoint;
@@ -47,7 +45,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
 
 		public override bool SupportsConnection(System.Web.UI.Control control, ConnectionInterfaceCollection secondaryInterfaces)
 		{
-			return control is XsltListViewWebPart;
+			return control is MapWebPart;
 		}
 	}
 }

@@ -153,7 +153,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
         private static List<FormUIElement> GetFormUIElements(Page page, ListFieldIterator listIterator)
         {
             if(listIterator == null)
-                listIterator = WebControlUtils.RecurseFindParentControlByType(page, typeof(ListFieldIterator)) as ListFieldIterator;
+                listIterator = WebControlUtils.RecurseFindChildControlByType(page, typeof(ListFieldIterator)) as ListFieldIterator;
 
             if(listIterator == null )
                 return null;

@@ -68,6 +68,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.GeocodeWorkflow
             if (string.IsNullOrEmpty(CreateTaskAction_TaskProperties.AssignedTo))
                 CreateTaskAction_TaskProperties.AssignedTo = workflowProperties.Originator;
 
+            if (String.IsNullOrEmpty(address) == true)
+                address = Core.Resources.Strings.UnknownAddress;
+
             if (string.IsNullOrEmpty(workflowAssociationData.Title))
                 CreateTaskAction_TaskProperties.Title = Core.Resources.Strings.ReviewAddressMatchCandidates;
             else
@@ -75,9 +78,6 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.GeocodeWorkflow
 
             CreateTaskAction_TaskProperties.PercentComplete = 0;
             CreateTaskAction_TaskProperties.DueDate = workflowAssociationData.DueDate;
-
-            if (String.IsNullOrEmpty(address) == true)
-                address = Core.Resources.Strings.UnknownAddress;
 
             if (String.IsNullOrEmpty(workflowAssociationData.Description) == true)
                 CreateTaskAction_TaskProperties.Description = Core.Resources.Strings.ReviewMatchCandidatesFor + address;

@@ -9,8 +9,9 @@ namespace Microsoft.SharePoint.WebPartPages
         private readonly Button ok = new Button { ID = "OKBtn" };
         private readonly Button apply = new Button { ID = "AppBtn" };
 
-        public ToolPane()
+        protected override void CreateChildControls()
         {
+            base.CreateChildControls();
             Controls.Add(ok);
             Controls.Add(apply);
         }

@@ -18,6 +18,7 @@ using ESRI.ArcGIS.Client.Extensibility;
 using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.WebParts;
 using ESRI.ArcGIS.Mapping.Core;
+using Resources = ESRI.ArcGIS.Mapping.SharePoint.Core.Resources;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.pages
 {
@@ -159,8 +160,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
             // association data. Otherwise it gets the stored data of the existing one.
             if (associationParams.AssociationGuid != Guid.Empty)
             {
-                var list = Web.Lists[associationParams.TargetListGuid];
-                SPWorkflowAssociation assoc = list.WorkflowAssociations[associationParams.AssociationGuid];
+                SPWorkflowAssociation assoc = GetAssociations()[associationParams.AssociationGuid];
                 if (assoc != null && !string.IsNullOrEmpty(assoc.AssociationData))
                 {
                     SilverlightControlHost.InitializationData.Add("GeocodeWorkflowAssociationData", assoc.AssociationData);
@@ -349,8 +349,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                     if (associationParams.AssociationGuid != Guid.Empty)
                     {
                         //Remove Existing Association
-                        SPList list = Web.Lists[associationParams.TargetListGuid];
-                        list.WorkflowAssociations.Remove(associationParams.AssociationGuid);
+                        GetAssociations().Remove(associationParams.AssociationGuid);
                         associationParams.AssociationGuid = new Guid();
                     }
 
@@ -414,13 +413,13 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                 if (webToWorkOn != null && webToWorkOn.Lists != null)
                 {
                     var configList = webToWorkOn.Lists.TryGetList(ListConstants.ConfigurationSettingList);
-                    SPListItemCollection listItems = configList.Items;
-                    // The URL is read from the first item's value field. If the list or the item
+                    SPListItemCollection listItems = configList != null ? configList.Items : null;
+                    // The URL is read from the GeometryService item's value field. If the list or the item
                     // is missing, or parsing fails, the configuration keeps whatever URL it
                     // already had.
                     if (configList != null && listItems != null && configList.Fields.ContainsField(ListConstants.ConfigurationSettingList_Value) && listItems.Count > 0)
                     {
-                        var item = listItems[0];
+                        var item = listItems.Cast<SPListItem>().First(item1 => object.Equals(item1[ListConstants.Title], "GeometryService"));
                         var urlValue = new SPFieldUrlValue(item[ListConstants.ConfigurationSettingList_Value] as string);
                         if (urlValue != null)
                         {
@@ -455,6 +454,25 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                 }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// The associations that hold one of this association's type: the list's, the list content type's,
+        /// the site content type's or the web's.
+        /// </summary>
+        private SPWorkflowAssociationCollection GetAssociations()
+        {
+            switch (associationParams.AssociationType)
+            {
+                case WorkflowAssociationType.ListAssociation:
+                    return Web.Lists[associationParams.TargetListGuid].WorkflowAssociations;
+                case WorkflowAssociationType.ListContentTypeAssociation:
+                    return Web.Lists[associationParams.TargetListGuid].ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
+                case WorkflowAssociationType.SiteContentTypeAssociation:
+                    return Web.ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
+                default:
+                    return Web.WorkflowAssociations;
+            }
         }
 
         private SPWorkflowAssociation associateWorkflow()

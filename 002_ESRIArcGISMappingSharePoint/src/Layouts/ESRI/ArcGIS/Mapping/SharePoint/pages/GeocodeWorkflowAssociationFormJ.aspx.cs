@@ -284,8 +284,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
 
                     if (associationParams.AssociationGuid != Guid.Empty)
                     {
-                        SPList list = Web.Lists[associationParams.TargetListGuid];
-                        list.WorkflowAssociations.Remove(associationParams.AssociationGuid);
+                        GetAssociations().Remove(associationParams.AssociationGuid);
                         associationParams.AssociationGuid = Guid.Empty;
                     }
                     // Recreate the field as per updated configuration
@@ -580,27 +579,25 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
         {
             if (associationParams.AssociationGuid != Guid.Empty)
             {
-                SPWorkflowAssociationCollection associations;
-                switch (associationParams.AssociationType)
-                {
-                    case WorkflowAssociationType.ListAssociation:
-                        associations = Web.Lists[associationParams.TargetListGuid].WorkflowAssociations;
-                        break;
-                    case WorkflowAssociationType.ListContentTypeAssociation:
-                        associations = Web.Lists[associationParams.TargetListGuid].ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
-                        break;
-                    case WorkflowAssociationType.SiteContentTypeAssociation:
-                        associations = Web.ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
-                        break;
-                    default:
-                        associations = Web.WorkflowAssociations;
-                        break;
-                }
-
-                return associations[associationParams.AssociationGuid];
+                return GetAssociations()[associationParams.AssociationGuid];
             }
 
             return null;
+        }
+
+        private SPWorkflowAssociationCollection GetAssociations()
+        {
+            switch (associationParams.AssociationType)
+            {
+                case WorkflowAssociationType.ListAssociation:
+                    return Web.Lists[associationParams.TargetListGuid].WorkflowAssociations;
+                case WorkflowAssociationType.ListContentTypeAssociation:
+                    return Web.Lists[associationParams.TargetListGuid].ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
+                case WorkflowAssociationType.SiteContentTypeAssociation:
+                    return Web.ContentTypes[associationParams.ContentTypeId].WorkflowAssociations;
+                default:
+                    return Web.WorkflowAssociations;
+            }
         }
 
         private void CreateTaskList()

@@ -4,6 +4,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
 using ESRI.ArcGIS.Mapping.SharePoint.Core;
+using Resources = ESRI.ArcGIS.Mapping.SharePoint.Core.Resources;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.pages
 {
