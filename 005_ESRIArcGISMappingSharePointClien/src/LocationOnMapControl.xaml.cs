@@ -21,6 +21,9 @@ using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.Core.Symbols;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
+using SharePointListItem = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.SharePointListItem;
+using ExceptionEventArgs = ESRI.ArcGIS.Mapping.Core.ExceptionEventArgs;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField.Resources;
 using Microsoft.BusinessData.MetadataModel;
 using Microsoft.BusinessData.MetadataModel.Collections;
@@ -70,6 +73,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
         private Microsoft.BusinessData.MetadataModel.LobSystemInstance lsi;
         private ClientContext context;
         internal EditGeometry Editor;
+        // The Fix Location handlers, kept so that unchecking the button removes them again.
+        private MouseEventHandler fixLocationMouseMove;
+        private EventHandler<ESRI.ArcGIS.Client.Map.MouseEventArgs> fixLocationMouseClick;
+        private MouseButtonEventHandler fixLocationMouseLeftButtonUp;
+        private GraphicsLayer fixLocationGraphicsLayer;
+        private GraphicsLayer.MouseButtonEventHandler fixLocationGraphicMouseLeftButtonDown;
         internal Graphic graphicBeingMoved;
         private string lastGeocodedAddress;
         private bool isAutomatedClick;
@@ -1351,7 +1360,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
                 Editor = new EditGeometry(Map);
                 Editor.IsEnabled = true;
                 Editor.GeometryEdit += new EventHandler<EditGeometry.GeometryEditEventArgs>(editor_EditCompleted);
-                Map.MouseMove += new MouseEventHandler((o, e1) =>
+                Map.MouseMove += fixLocationMouseMove = new MouseEventHandler((o, e1) =>
                 {
                     if (graphicBeingMoved != null)
                     {
@@ -1360,8 +1369,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
                         graphicBeingMoved.Geometry = Map.ScreenToMap(e1.GetPosition(Map));
                     }
                 });
-                Map.MouseClick += new EventHandler<ESRI.ArcGIS.Client.Map.MouseEventArgs>((o, e1) => Editor.StopEdit());
-                Map.MouseLeftButtonUp += new MouseButtonEventHandler((o, e1) =>
+                Map.MouseClick += fixLocationMouseClick = new EventHandler<ESRI.ArcGIS.Client.Map.MouseEventArgs>((o, e1) => Editor.StopEdit());
+                Map.MouseLeftButtonUp += fixLocationMouseLeftButtonUp = new MouseButtonEventHandler((o, e1) =>
                 {
                     if (graphicBeingMoved != null)
                     {
@@ -1376,8 +1385,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
                         graphicBeingMoved = null;
                     }
                 });
-                var graphicsLayer = Map.Layers[SelectedCandidateGraphicsLayerId] as GraphicsLayer;
-                graphicsLayer.MouseLeftButtonDown += new GraphicsLayer.MouseButtonEventHandler((o, e1) =>
+                var graphicsLayer = fixLocationGraphicsLayer = Map.Layers[SelectedCandidateGraphicsLayerId] as GraphicsLayer;
+                graphicsLayer.MouseLeftButtonDown += fixLocationGraphicMouseLeftButtonDown = new GraphicsLayer.MouseButtonEventHandler((o, e1) =>
                 {
                     // The event is marked handled so the map does not pan while a graphic is
                     // grabbed. Points are dragged directly; other shapes go through the geometry
@@ -1436,6 +1445,21 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void btnFixLocation_UnChecked(object sender, RoutedEventArgs e)
         {
+            if (Editor != null)
+            {
+                Editor.StopEdit();
+                Editor.IsEnabled = false;
+                Editor.GeometryEdit -= editor_EditCompleted;
+                Editor = null;
+            }
+            Map.MouseMove -= fixLocationMouseMove;
+            Map.MouseClick -= fixLocationMouseClick;
+            Map.MouseLeftButtonUp -= fixLocationMouseLeftButtonUp;
+            if (fixLocationGraphicsLayer != null)
+            {
+                fixLocationGraphicsLayer.MouseLeftButtonDown -= fixLocationGraphicMouseLeftButtonDown;
+                fixLocationGraphicsLayer = null;
+            }
             OperationMode = OperationMode.Normal;
             enableDisableButtonBasedOnOperationMode();
             refreshMapTip();
@@ -2340,7 +2364,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
         private AddressToLocationsParameters readAddressInputFromFormFields(out string address)
         {
             address = null;
-            if (LocationFieldConfiguration == null || LocationFieldConfiguration.CoordinateFieldsMapping == null)
+            if (LocationFieldConfiguration == null || LocationFieldConfiguration.AddressFieldsMapping == null)
             {
                 return null;
             }

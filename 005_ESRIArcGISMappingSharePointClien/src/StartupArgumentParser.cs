@@ -11,6 +11,9 @@ using System;
 using System.Collections.Generic;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
+using SharePointListItem = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.SharePointListItem;
+using SharepointUtils = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.SharepointUtils;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
 {

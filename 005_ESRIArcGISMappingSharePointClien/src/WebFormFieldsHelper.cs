@@ -14,6 +14,7 @@ using System.Linq;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
 {

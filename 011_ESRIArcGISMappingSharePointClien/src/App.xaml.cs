@@ -14,6 +14,7 @@ using ESRI.ArcGIS.Client.Extensibility;
 using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Client.Application.Layout;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart.Resources;
+using Logger = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Logger;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 {

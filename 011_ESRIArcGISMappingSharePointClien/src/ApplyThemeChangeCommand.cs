@@ -4,6 +4,7 @@ using System.Windows.Media;
 using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 {

@@ -11,9 +11,7 @@ using System.Windows.Media;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Application;
 using ESRI.ArcGIS.Client.Application.Controls;
-using ESRI.ArcGIS.Client.Application.Controls.ToolPanels;
 using ESRI.ArcGIS.Client.Extensibility;
-using ESRI.ArcGIS.Client.Portal;
 using ESRI.ArcGIS.Client.Tasks;
 using ESRI.ArcGIS.Client.Toolkit.DataSources;
 using ESRI.ArcGIS.Mapping.Controls;
@@ -22,9 +20,12 @@ using ESRI.ArcGIS.Mapping.DataSources;
 using ESRI.ArcGIS.Mapping.GP;
 using ESRI.ArcGIS.Mapping.Identify;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using MapWebPartConsumerConnectionLayerInfo = ESRI.ArcGIS.Mapping.SharePoint.Core.MapWebPartConsumerConnectionLayerInfo;
+using MapWebPartStartupOptions = ESRI.ArcGIS.Mapping.SharePoint.Core.MapWebPartStartupOptions;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart.Resources;
-using ESRI.ArcGIS.Mapping.Windowing;
 using Miroren;
+using ExceptionEventArgs = ESRI.ArcGIS.Mapping.Core.ExceptionEventArgs;
+using Logger = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Logger;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 {
@@ -151,10 +152,31 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
         private void View_ConfigurationLoaded(object sender, EventArgs e)
         {
             loadToolsConfiguration();
+            addConnectedLayers();
 
             RibbonCommandHelper.InvokeJavascriptMethod("_signalLoadComplete", RibbonCommandHelper.GetExecutableCommandsJson());
 
             Five20Environment.ConfigurationUrls.GeometryServer = View.GeometryServiceUrl;
+        }
+
+        // Adds the layers of the web parts connected to this one (handed in at startup); RefreshLayers later replaces them in place.
+        private void addConnectedLayers()
+        {
+            if (string.IsNullOrEmpty(parser.MapWebPartConnectedLayers))
+            {
+                return;
+            }
+
+            var infoLayers = JsonSerializer.Deserialize<List<MapWebPartConsumerConnectionLayerInfo>>(parser.MapWebPartConnectedLayers, new Type[] { typeof(DBNull) });
+            if (infoLayers == null)
+            {
+                return;
+            }
+
+            foreach (var layerInfo in infoLayers)
+            {
+                View.Map.Layers.Add(convertConnectedLayerInfoToMapLayer(parser.RootSiteUrl, layerInfo));
+            }
         }
 
         private void loadToolsConfiguration()
@@ -248,7 +270,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
         private MapWebPartConnectionLayer convertConnectedLayerInfoToMapLayer(string rootSiteUrl, MapWebPartConsumerConnectionLayerInfo layerInfo)
         {
-            var layer = new MapWebPartConnectionLayer { ID = layerInfo.ID, Data = layerInfo.Data, Fields = layerInfo.Fields, XColumnName = layerInfo.XColumnName, YColumnName = layerInfo.YColumnName, ShapeColumnName = layerInfo.ShapeColumnName, MapSpatialReference = View.Map.SpatialReference, LayerSpatialReference = layerInfo.LayerSpatialReference ?? ESRI.ArcGIS.Mapping.SharePoint.Client.Core.SPConstants.GCSSpatialReference };
+            var layer = new MapWebPartConnectionLayer { ID = layerInfo.ID, Data = layerInfo.Data, Fields = layerInfo.Fields, XColumnName = layerInfo.XColumnName, YColumnName = layerInfo.YColumnName, ShapeColumnName = layerInfo.ShapeColumnName, MapSpatialReference = View.Map.SpatialReference, LayerSpatialReference = layerInfo.LayerSpatialReference ?? ESRI.ArcGIS.Mapping.SharePoint.Core.SPConstants.GCSSpatialReference };
             layer.SetGeometryType(ESRI.ArcGIS.Mapping.Core.GeometryType.Point);
             layer.SetValue(MapApplication.LayerNameProperty, layerInfo.LayerDisplayName);
 
@@ -691,7 +713,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             string rendererType = "";
             string rendererAttrDisplayName = "";
             string fields = null;
-            PollIntervalType pollIntervalType = PollIntervalType.Second;
+            PollIntervalType pollIntervalType = PollIntervalType.Seconds;
             if (this.View.SelectedLayer != null)
             {
                 Collection<FieldInfo> fieldInfos = null;
@@ -734,16 +756,17 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
                 if (GenericCommand.IsAutoUpdateLayer(this.View.SelectedLayer))
                 {
+                    pollIntervalType = this.View.SelectedLayer.GetAutoUpdateInterval() >= 60 * 1000 ? PollIntervalType.Minutes : PollIntervalType.Seconds;
                     if (RibbonCommandHelper.Instance != null)
                     {
                         double autoRefreshValue = this.View.SelectedLayer.GetAutoUpdateInterval();
                         if (autoRefreshValue >= 60 * 1000)
                         {
-                            RibbonCommandHelper.Instance.InvokeJavascriptMethod("_setLayerPollIntervalTypeExt", new object[] { PollIntervalType.Minute.ToString() });
+                            RibbonCommandHelper.Instance.InvokeJavascriptMethod("_setLayerPollIntervalTypeExt", new object[] { PollIntervalType.Minutes.ToString() });
                         }
                         else
                         {
-                            RibbonCommandHelper.Instance.InvokeJavascriptMethod("_setLayerPollIntervalTypeExt", new object[] { PollIntervalType.Second.ToString() });
+                            RibbonCommandHelper.Instance.InvokeJavascriptMethod("_setLayerPollIntervalTypeExt", new object[] { PollIntervalType.Seconds.ToString() });
                         }
                     }
                 }

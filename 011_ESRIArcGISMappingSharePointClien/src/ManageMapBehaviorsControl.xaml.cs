@@ -61,7 +61,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 {
                     if (extensionBehaviors != null)
                     {
-                        string jsonString = JsonSerializer.Serialize<List<ExtensionBehavior>>(extensionBehaviors);
+                        string jsonString = JsonSerializer.Serialize<List<ExtensionBehavior>>(extensionBehaviors.ToList());
                         hiddenField.SetAttribute("value", jsonString);
                     }
                 }

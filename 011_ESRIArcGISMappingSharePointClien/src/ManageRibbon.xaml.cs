@@ -15,7 +15,6 @@ using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart.Resources;
 
 using System.ComponentModel;
-using ESRI.ArcGIS.Mapping.Controls.GP;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Tasks;
 
@@ -310,12 +309,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             foreach (RibbonGroup group in tab.Groups)
             {
                 if (group == null)
-                    return;
+                    continue;
 
                 group.IsAllowed = true;
 
                 if (group.Controls == null)
-                    return;
+                    continue;
 
                 foreach (RibbonControl control in group.Controls)
                 {
@@ -344,12 +343,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             foreach (RibbonGroup group in tab.Groups)
             {
                 if (group == null)
-                    return;
+                    continue;
 
                 group.IsAllowed = false;
 
                 if (group.Controls == null)
-                    return;
+                    continue;
 
                 foreach (RibbonControl control in group.Controls)
                 {
@@ -745,7 +744,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 }
                 string message = Strings.MsgAreYouSureDeleteTab;
                 string caption = Strings.MsgConfirmDelete;
-                MessageBoxButton button = MessageBoxButton.OK | MessageBoxButton.Cancel;
+                MessageBoxButton button = MessageBoxButton.OKCancel;
                 
 
                 MessageBoxClosedEventHandler evt = delegate(object obj, MessageBoxClosedArgs args1)
@@ -800,7 +799,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 }
                 string message = Strings.MsgAreYouSureDeleteGroup;
                 string caption = Strings.MsgConfirmDelete;
-                MessageBoxButton button = MessageBoxButton.OK | MessageBoxButton.Cancel;
+                MessageBoxButton button = MessageBoxButton.OKCancel;
 
                 MessageBoxClosedEventHandler evt = delegate(object obj, MessageBoxClosedArgs args1)
                 {
@@ -860,7 +859,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 }
                 string message = Strings.MsgAreYouSureDeleteButton;
                 string caption = Strings.MsgConfirmDelete;
-                MessageBoxButton button = MessageBoxButton.OK | MessageBoxButton.Cancel;
+                MessageBoxButton button = MessageBoxButton.OKCancel;
 
                 MessageBoxClosedEventHandler evt = delegate(object obj, MessageBoxClosedArgs args1)
                 {
@@ -1123,18 +1122,19 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             parentNode.Items.Insert(itemIndex - 1, selectedNode);
 
             selectedNode.IsSelected = true;
+            object neighbour = (parentNode.Items[itemIndex] as TreeViewItem).Header;
 
             //reorder the configuration structure
 
             RibbonTab parentRibbonTab = parentNode.Header as RibbonTab;
             if (parentRibbonTab != null && parentRibbonTab.Groups != null)
             {
-                RibbonGroup ribbonGroup = parentRibbonTab.Groups.ElementAtOrDefault(itemIndex);
+                RibbonGroup ribbonGroup = selectedNode.Header as RibbonGroup;
 
                 if (ribbonGroup != null)
                 {
                     parentRibbonTab.Groups.Remove(ribbonGroup);
-                    parentRibbonTab.Groups.Insert(itemIndex - 1, ribbonGroup);
+                    parentRibbonTab.Groups.Insert(parentRibbonTab.Groups.IndexOf(neighbour as RibbonGroup), ribbonGroup);
 
                     saveConfiguration();
                 }
@@ -1145,12 +1145,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             RibbonGroup parentRibbonGroup = parentNode.Header as RibbonGroup;
             if (parentRibbonGroup != null && parentRibbonGroup.Controls != null)
             {
-                RibbonControl ribbonControl = parentRibbonGroup.Controls.ElementAtOrDefault(itemIndex);
+                RibbonControl ribbonControl = selectedNode.Header as RibbonControl;
 
                 if (ribbonControl != null)
                 {
                     parentRibbonGroup.Controls.Remove(ribbonControl);
-                    parentRibbonGroup.Controls.Insert(itemIndex - 1, ribbonControl);
+                    parentRibbonGroup.Controls.Insert(parentRibbonGroup.Controls.IndexOf(neighbour as RibbonControl), ribbonControl);
 
                     saveConfiguration();
                 }
@@ -1161,12 +1161,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             {
                 if (this.ribbonConfiguration.Tabs != null)
                 {
-                    RibbonTab ribbonTab = this.ribbonConfiguration.Tabs.ElementAtOrDefault(itemIndex);
+                    RibbonTab ribbonTab = selectedNode.Header as RibbonTab;
 
                     if (ribbonTab != null)
                     {
                         this.ribbonConfiguration.Tabs.Remove(ribbonTab);
-                        this.ribbonConfiguration.Tabs.Insert(itemIndex - 1, ribbonTab);
+                        this.ribbonConfiguration.Tabs.Insert(this.ribbonConfiguration.Tabs.IndexOf(neighbour as RibbonTab), ribbonTab);
 
                         saveConfiguration();
                     }
@@ -1188,7 +1188,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
             int itemIndex = parentNode.Items.IndexOf(selectedNode);
 
-            if (itemIndex < 0 || itemIndex >= parentNode.Items.Count)
+            if (itemIndex < 0 || itemIndex >= parentNode.Items.Count - 1)
                 return;
 
             parentNode.Items.RemoveAt(itemIndex);
@@ -1196,18 +1196,19 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             parentNode.Items.Insert(itemIndex + 1, selectedNode);
 
             selectedNode.IsSelected = true;
+            object neighbour = (parentNode.Items[itemIndex] as TreeViewItem).Header;
 
             //reorder the configuration structure
 
             RibbonTab parentRibbonTab = parentNode.Header as RibbonTab;
             if (parentRibbonTab != null && parentRibbonTab.Groups != null)
             {
-                RibbonGroup ribbonGroup = parentRibbonTab.Groups.ElementAtOrDefault(itemIndex);
+                RibbonGroup ribbonGroup = selectedNode.Header as RibbonGroup;
 
                 if (ribbonGroup != null)
                 {
                     parentRibbonTab.Groups.Remove(ribbonGroup);
-                    parentRibbonTab.Groups.Insert(itemIndex + 1, ribbonGroup);
+                    parentRibbonTab.Groups.Insert(parentRibbonTab.Groups.IndexOf(neighbour as RibbonGroup) + 1, ribbonGroup);
 
                     saveConfiguration();
                 }
@@ -1218,12 +1219,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             RibbonGroup parentRibbonGroup = parentNode.Header as RibbonGroup;
             if (parentRibbonGroup != null && parentRibbonGroup.Controls != null)
             {
-                RibbonControl ribbonControl = parentRibbonGroup.Controls.ElementAtOrDefault(itemIndex);
+                RibbonControl ribbonControl = selectedNode.Header as RibbonControl;
 
                 if (ribbonControl != null)
                 {
                     parentRibbonGroup.Controls.Remove(ribbonControl);
-                    parentRibbonGroup.Controls.Insert(itemIndex + 1, ribbonControl);
+                    parentRibbonGroup.Controls.Insert(parentRibbonGroup.Controls.IndexOf(neighbour as RibbonControl) + 1, ribbonControl);
 
                     saveConfiguration();
                 }
@@ -1234,12 +1235,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             {
                 if (this.ribbonConfiguration.Tabs != null)
                 {
-                    RibbonTab ribbonTab = this.ribbonConfiguration.Tabs.ElementAtOrDefault(itemIndex);
+                    RibbonTab ribbonTab = selectedNode.Header as RibbonTab;
 
                     if (ribbonTab != null)
                     {
                         this.ribbonConfiguration.Tabs.Remove(ribbonTab);
-                        this.ribbonConfiguration.Tabs.Insert(itemIndex + 1, ribbonTab);
+                        this.ribbonConfiguration.Tabs.Insert(this.ribbonConfiguration.Tabs.IndexOf(neighbour as RibbonTab) + 1, ribbonTab);
 
                         saveConfiguration();
                     }

@@ -1,6 +1,7 @@
 using System;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 {

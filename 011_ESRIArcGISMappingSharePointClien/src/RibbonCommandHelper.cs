@@ -8,6 +8,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.GP;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+    using MapWebPartStartupOptions = ESRI.ArcGIS.Mapping.SharePoint.Core.MapWebPartStartupOptions;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart.Resources;
     using System;
     using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
     using System.Windows.Markup;
     using System.Windows.Media;
     using System.Windows.Browser;
+    using ExceptionEventArgs = ESRI.ArcGIS.Mapping.Core.ExceptionEventArgs;
+    using Logger = ESRI.ArcGIS.Mapping.SharePoint.Client.Core.Logger;
 
     internal class RibbonCommandHelper
     {
@@ -929,6 +932,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                     if (string.IsNullOrEmpty(typeValue))
                     {
                         args.SetProperty("Value", 0d);
+                        break;
                     }
                     // Default to seconds
                     double valueToSetOnTheSpinner = 30;

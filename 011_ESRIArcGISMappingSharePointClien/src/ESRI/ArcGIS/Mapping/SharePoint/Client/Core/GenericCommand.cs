@@ -88,7 +88,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                 case RibbonCommandType.PointLayer:
                     return (GeometryType == GeometryType.Point);
                 case RibbonCommandType.PolylineLayer:
-                    return (GeometryType == GeometryType.Line);
+                    return (GeometryType == GeometryType.Polyline);
                 case RibbonCommandType.PolygonLayer:
                     return (GeometryType == GeometryType.Polygon);
                 case RibbonCommandType.SimpleRenderer:
