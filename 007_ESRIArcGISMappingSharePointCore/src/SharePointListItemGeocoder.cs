@@ -553,8 +553,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     null,
                     new Type[] { typeof(Uri), typeof(System.Net.ServicePoint) },
                     null);
+                // Mono's HttpWebRequest has no (Uri, ServicePoint) constructor; its (Uri) one builds the same request.
+                var args = ctor != null ? new object[] { builder.Uri, null } : new object[] { builder.Uri };
+                ctor = ctor ?? typeof(System.Net.HttpWebRequest).GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new Type[] { typeof(Uri) }, null);
 
-                var req = (ctor.Invoke(new object[] { builder.Uri, null })) as System.Net.HttpWebRequest;
+                var req = (ctor.Invoke(args)) as System.Net.HttpWebRequest;
                 if (req != null) {
                     // Set referer in case cross site scripting block is turned on.
                     req.Referer = SPConstants.ESRI_MAPS_FOR_SHAREPOINT_REFERER;

@@ -38,6 +38,7 @@ namespace Tests.ClientCore
         [Fact]
         public void MappedListsViewsAndTheLayerOfAViewComeFromTheSite()
         {
+            SPFarm.Reset();
             SPWeb web = SPFarm.Local.CreateSite("http://catalog.test").RootWeb;
             SPList stores = web.Lists[web.Lists.Add("Stores", "", SPListTemplateType.GenericList)];
             stores.Fields.Add("Lat", SPFieldType.Number, false);
