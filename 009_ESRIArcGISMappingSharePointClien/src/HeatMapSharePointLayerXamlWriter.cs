@@ -1,12 +1,11 @@
 /*
  * Writes a HeatMapSharePointLayer's SharePoint attributes (site, list, view, location columns,
  * view query and spatial references) into a map-document XAML, beside the layer attributes the
- * base writer puts out.
+ * base writer puts out; spatial references are written as the list layer's writer writes them.
  */
 using System.Collections.Generic;
 using System.Xml;
 using ESRI.ArcGIS.Client;
-using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Mapping.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
@@ -71,23 +70,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                     writer.WriteAttributeString("ViewQuery", heatMapLayer.ViewQuery);
                 }
 
-                writeSpatialReferenceAsAttribute("MapSpatialReference", heatMapLayer.MapSpatialReference);
-                writeSpatialReferenceAsAttribute("LayerSpatialReference", heatMapLayer.LayerSpatialReference);
-            }
-        }
-
-        private void writeSpatialReferenceAsAttribute(string propertyName, SpatialReference sRef)
-        {
-            if (sRef == null)
-                return;
-
-            if (!string.IsNullOrEmpty(sRef.WKT))
-            {
-                writer.WriteAttributeString(propertyName, sRef.WKT);
-            }
-            else if (sRef.WKID != 0)
-            {
-                writer.WriteAttributeString(propertyName, sRef.WKID.ToString());
+                SharePointListGraphicsLayerXamlWriter.WriteSpatialReferenceAsAttribute(writer, Namespaces, "MapSpatialReference", heatMapLayer.MapSpatialReference);
+                SharePointListGraphicsLayerXamlWriter.WriteSpatialReferenceAsAttribute(writer, Namespaces, "LayerSpatialReference", heatMapLayer.LayerSpatialReference);
             }
         }
     }

@@ -89,7 +89,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             }
         }
 
-        private void WriteSpatialReferenceAsAttribute(XmlWriter writer, Dictionary<string, string> Namespaces, string propertyName, SpatialReference sRef)
+        internal static void WriteSpatialReferenceAsAttribute(XmlWriter writer, Dictionary<string, string> Namespaces, string propertyName, SpatialReference sRef)
         {
             if (sRef == null)
                 return;

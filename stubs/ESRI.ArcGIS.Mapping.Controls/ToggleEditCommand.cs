@@ -1,23 +1,7 @@
-// Stand-in for the mapping framework's command that shows or hides the editor panel. The action runs in the view (a renderer, not rebuilt): the stand-in counts how often it ran.
+// Stand-in for the mapping framework's command that shows or hides the editor panel. The action runs in the view (a renderer, not rebuilt): the stand-in counts how often it ran (ViewActionCommand).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
-    using System;
-    using System.Windows.Input;
-
-    public class ToggleEditCommand : ICommand
+    public class ToggleEditCommand : ViewActionCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            ExecutedCount++;
-        }
-
-        public int ExecutedCount { get; private set; }
     }
 }

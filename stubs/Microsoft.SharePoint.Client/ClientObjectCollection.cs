@@ -29,6 +29,18 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         internal abstract IEnumerable<T> RetrieveItems();
 
+        /// <summary>
+        /// The client objects of the server items given, each made from a getter of its own server item.
+        /// </summary>
+        internal static IEnumerable<T> FromServerItems<TServer>(IEnumerable<TServer> serverItems, Func<Func<TServer>, T> newItem)
+        {
+            foreach (TServer item in serverItems)
+            {
+                TServer server = item;
+                yield return newItem(() => server);
+            }
+        }
+
         internal override void Retrieve()
         {
             var retrieved = new List<T>();

@@ -15,11 +15,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<Field> RetrieveItems()
         {
-            foreach (SPField field in ServerBridge.GetFields(list.ServerObject))
-            {
-                SPField server = field;
-                yield return new Field(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetFields(list.ServerObject), server => new Field(Context, server));
         }
     }
 }

@@ -15,11 +15,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<File> RetrieveItems()
         {
-            foreach (SPFile file in ServerBridge.GetFiles(folder.ServerObject))
-            {
-                SPFile server = file;
-                yield return new File(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetFiles(folder.ServerObject), server => new File(Context, server));
         }
     }
 }

@@ -26,11 +26,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<List> RetrieveItems()
         {
-            foreach (SPList list in ServerBridge.GetLists(web.ServerObject))
-            {
-                SPList server = list;
-                yield return new List(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetLists(web.ServerObject), server => new List(Context, server));
         }
     }
 }

@@ -17,11 +17,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<ListItem> RetrieveItems()
         {
-            foreach (SPListItem item in ServerBridge.GetItems(list.ServerObject, query))
-            {
-                SPListItem server = item;
-                yield return new ListItem(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetItems(list.ServerObject, query), server => new ListItem(Context, server));
         }
     }
 }

@@ -20,11 +20,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<View> RetrieveItems()
         {
-            foreach (SPView view in ServerBridge.GetViews(list.ServerObject))
-            {
-                SPView server = view;
-                yield return new View(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetViews(list.ServerObject), server => new View(Context, server));
         }
     }
 }

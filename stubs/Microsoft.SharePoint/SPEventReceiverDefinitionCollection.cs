@@ -1,31 +1,25 @@
 // Stand-in for the event receivers registered on a list or web (in-memory farm).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Microsoft.SharePoint
 {
-    public class SPEventReceiverDefinitionCollection : IEnumerable
+    public class SPEventReceiverDefinitionCollection : SPInMemoryCollection<SPEventReceiverDefinition>
     {
-        private readonly List<SPEventReceiverDefinition> store;
         private readonly SPList list;
 
         internal SPEventReceiverDefinitionCollection(List<SPEventReceiverDefinition> store, SPList list)
+            : base(store)
         {
-            this.store = store;
             this.list = list;
         }
-
-        public int Count { get { return store.Count; } }
-
-        public SPEventReceiverDefinition this[int index] { get { return store[index]; } }
 
         public SPEventReceiverDefinition this[Guid eventReceiverId]
         {
             get
             {
-                SPEventReceiverDefinition def = store.FirstOrDefault(d => d.Id == eventReceiverId);
+                SPEventReceiverDefinition def = items.FirstOrDefault(d => d.Id == eventReceiverId);
                 if (def == null)
                     throw new ArgumentException("The event receiver " + eventReceiverId + " does not exist.");
                 return def;
@@ -49,7 +43,7 @@ namespace Microsoft.SharePoint
 
         private SPEventReceiverDefinition NewDefinition()
         {
-            SPEventReceiverDefinition def = new SPEventReceiverDefinition(store);
+            SPEventReceiverDefinition def = new SPEventReceiverDefinition(items);
             if (list != null)
             {
                 def.HostId = list.ID;
@@ -64,12 +58,7 @@ namespace Microsoft.SharePoint
 
         public bool EventReceiverDefinitionExist(Guid eventReceiverId)
         {
-            return store.Any(d => d.Id == eventReceiverId);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return store.ToList().GetEnumerator();
+            return items.Any(d => d.Id == eventReceiverId);
         }
     }
 }

@@ -1,32 +1,26 @@
 // Stand-in for a set of webs (in-memory farm): a site collection's webs, or a web's sub-webs, where Add creates one.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Microsoft.SharePoint
 {
-    public class SPWebCollection : IEnumerable
+    public class SPWebCollection : SPInMemoryCollection<SPWeb>
     {
-        private readonly List<SPWeb> webs;
         private readonly SPWeb parent;
 
         internal SPWebCollection(List<SPWeb> webs, SPWeb parent)
+            : base(webs)
         {
-            this.webs = webs;
             this.parent = parent;
         }
-
-        public int Count { get { return webs.Count; } }
-
-        public SPWeb this[int index] { get { return webs[index]; } }
 
         public SPWeb this[string strName]
         {
             get
             {
-                SPWeb web = webs.FirstOrDefault(w => string.Equals(w.Name, strName, StringComparison.OrdinalIgnoreCase)
-                                                     || string.Equals(w.ServerRelativeUrl.TrimEnd('/'), strName.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+                SPWeb web = items.FirstOrDefault(w => string.Equals(w.Name, strName, StringComparison.OrdinalIgnoreCase)
+                                                      || string.Equals(w.ServerRelativeUrl.TrimEnd('/'), strName.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
                 if (web == null)
                     throw new System.IO.FileNotFoundException("There is no Web named \"" + strName + "\".");
                 return web;
@@ -37,7 +31,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                SPWeb web = webs.FirstOrDefault(w => w.ID == id);
+                SPWeb web = items.FirstOrDefault(w => w.ID == id);
                 if (web == null)
                     throw new System.IO.FileNotFoundException("There is no Web with the id " + id + ".");
                 return web;
@@ -61,11 +55,6 @@ namespace Microsoft.SharePoint
             parent.Children.Add(web);
             parent.SiteData.Webs.Add(web);
             return web;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return webs.ToList().GetEnumerator();
         }
     }
 }

@@ -1,30 +1,18 @@
 // Stand-in for SQL Server's SqlGeography, a geography (round-earth) value with its SRID. Shapes are held as NetTopologySuite
-// geometries: WKB is read and written by its WKB reader and writer, MakeValid is its GeometryFixer, and Deserialize
-// reads SQL Server's own binary form.
-using System;
+// geometries (SqlSpatialValue holds what both spatial types share); Deserialize reads SQL Server's own binary form.
 using System.Data.SqlTypes;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.Geometries.Utilities;
-using NetTopologySuite.IO;
 
 namespace Microsoft.SqlServer.Types
 {
-    public class SqlGeography : INullable
+    public class SqlGeography : SqlSpatialValue
     {
-        private readonly Geometry shape;
-        private readonly int srid;
-
         private SqlGeography(Geometry shape, int srid)
+            : base(shape, srid)
         {
-            this.shape = shape;
-            this.srid = srid;
         }
 
         public static SqlGeography Null { get { return new SqlGeography(null, 0); } }
-
-        public bool IsNull { get { return shape == null; } }
-
-        public SqlInt32 STSrid { get { return IsNull ? SqlInt32.Null : new SqlInt32(srid); } }
 
         // A point at a latitude and longitude; its WKB holds the longitude as x and the latitude as y.
         public static SqlGeography Point(double latitude, double longitude, int srid)
@@ -34,40 +22,14 @@ namespace Microsoft.SqlServer.Types
 
         public static SqlGeography STGeomFromWKB(SqlBytes wkb, int srid)
         {
-            if (wkb == null || wkb.IsNull)
-                return Null;
-            Geometry read;
-            try
-            {
-                read = new WKBReader().Read(wkb.Value);
-            }
-            catch (ParseException ex)
-            {
-                throw new FormatException("The well-known binary (WKB) input is not valid.", ex);
-            }
-            read.SRID = srid;
-            return new SqlGeography(read, srid);
-        }
-
-        public SqlBytes STAsBinary()
-        {
-            if (IsNull)
-                return SqlBytes.Null;
-            return new SqlBytes(new WKBWriter(ByteOrder.LittleEndian, false, false).Write(shape));
+            Geometry read = ReadWkb(wkb, srid);
+            return read == null ? Null : new SqlGeography(read, srid);
         }
 
         public SqlGeography MakeValid()
         {
-            if (IsNull || shape.IsValid)
-                return this;
-            Geometry fixedShape = GeometryFixer.Fix(shape);
-            fixedShape.SRID = srid;
-            return new SqlGeography(fixedShape, srid);
-        }
-
-        public SqlBoolean STIsValid()
-        {
-            return IsNull ? SqlBoolean.Null : new SqlBoolean(shape.IsValid);
+            Geometry fixedShape = FixedShape();
+            return fixedShape == null ? this : new SqlGeography(fixedShape, srid);
         }
 
         // Reads a value in the binary form SQL Server stores and sends it in.
@@ -78,11 +40,6 @@ namespace Microsoft.SqlServer.Types
             int id;
             Geometry read = SqlNativeFormat.Read(bytes.Value, true, out id);
             return read == null ? Null : new SqlGeography(read, id);
-        }
-
-        public override string ToString()
-        {
-            return IsNull ? "Null" : new WKTWriter().Write(shape);
         }
     }
 }

@@ -3,31 +3,15 @@
 namespace GeocodeWorkflowWizardTests
 {
     using System.Collections.Generic;
-    using System.Windows.Browser;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard;
     using ESRI.ArcGIS.Mapping.SharePoint.Core;
+    using Tests;
     using Xunit;
     using JsonSerializer = ESRI.ArcGIS.Mapping.Core.JsonSerializer;
 
     public class StartupArgumentParserTests
     {
-        static Dictionary<string, string> hostPage(IDictionary<string, string> values)
-        {
-            // The page is one for the whole test run, so each call names its inputs apart.
-            string prefix = System.Guid.NewGuid().ToString("N") + "_";
-            var initParams = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, string> value in values)
-            {
-                HtmlElement input = HtmlPage.Document.CreateElement("input");
-                input.Id = prefix + value.Key;
-                input.SetAttribute("value", value.Value);
-                HtmlPage.Document.Body.AppendChild(input);
-                initParams[value.Key] = input.Id;
-            }
-            return initParams;
-        }
-
         static Dictionary<string, string> associationFormValues()
         {
             return new Dictionary<string, string>
@@ -53,7 +37,7 @@ namespace GeocodeWorkflowWizardTests
         public void ReadsTheValuesTheAssociationFormWrites()
         {
             var parser = new StartupArgumentParser();
-            parser.Parse(hostPage(associationFormValues()));
+            parser.Parse(HiddenFieldPage.Render(associationFormValues()));
 
             Assert.Equal("http://127.0.0.1/sites/geo", parser.SiteUrl);
             Assert.Equal("http://127.0.0.1", parser.RootSiteUrl);
@@ -77,7 +61,7 @@ namespace GeocodeWorkflowWizardTests
             foreach (string key in new[] { "Fields", "GeocodeWorkflowAssociationData", "LocationFieldConfiguration", "LoggedInUser", "IsSandbox" })
                 values[key] = "";
             var parser = new StartupArgumentParser();
-            parser.Parse(hostPage(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.Null(parser.Fields);
             Assert.Null(parser.GeocodeWorkflowAssociationData);
@@ -94,7 +78,7 @@ namespace GeocodeWorkflowWizardTests
             values["GeocodeWorkflowAssociationData"] = "[";
             values["IsSandbox"] = "True";
             var parser = new StartupArgumentParser();
-            parser.Parse(hostPage(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.NotNull(parser.LocationFieldConfiguration);
             Assert.Null(parser.LocationFieldConfiguration.LocatorInfo);

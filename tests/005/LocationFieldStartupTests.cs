@@ -4,29 +4,14 @@ namespace LocationFieldControlTests
 {
     using System;
     using System.Collections.Generic;
-    using System.Windows.Browser;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField;
     using ESRI.ArcGIS.Mapping.SharePoint.Core;
+    using Tests;
     using Xunit;
 
     public class LocationFieldStartupTests
     {
-        static Dictionary<string, string> Render(Dictionary<string, string> values)
-        {
-            string hostId = "ctl00_" + Guid.NewGuid().ToString("N");
-            var initParams = new Dictionary<string, string>();
-            foreach (var value in values)
-            {
-                HtmlElement input = HtmlPage.Document.CreateElement("input");
-                input.Id = hostId + "_" + value.Key;
-                input.SetAttribute("value", value.Value);
-                HtmlPage.Document.Body.AppendChild(input);
-                initParams.Add(value.Key, input.Id);
-            }
-            return initParams;
-        }
-
         [Fact]
         public void Parser_ReadsTheFieldControlsValues()
         {
@@ -51,7 +36,7 @@ namespace LocationFieldControlTests
             };
 
             var parser = new StartupArgumentParser();
-            parser.Parse(Render(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.Equal("http://sp.example.invalid/sites/maps", parser.SiteUrl);
             Assert.True(parser.IsEditMode);
@@ -77,7 +62,7 @@ namespace LocationFieldControlTests
             };
 
             var parser = new StartupArgumentParser();
-            parser.Parse(Render(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.Empty(parser.FormUIElements);
             Assert.Equal(Guid.Empty, parser.AssociatedTaskListId);

@@ -4,30 +4,14 @@ namespace LocationOnMapEditorTests
 {
     using System.Collections.Generic;
     using System.ComponentModel;
-    using System.Windows.Browser;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor;
     using ESRI.ArcGIS.Mapping.SharePoint.Core;
+    using Tests;
     using Xunit;
 
     public class LocationOnMapEditorTests
     {
-        static Dictionary<string, string> hostPage(IDictionary<string, string> values)
-        {
-            // The page is one for the whole test run, so each call names its inputs apart.
-            string prefix = System.Guid.NewGuid().ToString("N") + "_";
-            var initParams = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, string> value in values)
-            {
-                HtmlElement input = HtmlPage.Document.CreateElement("input");
-                input.Id = prefix + value.Key;
-                input.SetAttribute("value", value.Value);
-                HtmlPage.Document.Body.AppendChild(input);
-                initParams[value.Key] = input.Id;
-            }
-            return initParams;
-        }
-
         static Dictionary<string, string> editorValues()
         {
             var configuration = new LocationFieldConfiguration();
@@ -54,7 +38,7 @@ namespace LocationOnMapEditorTests
         public void ParserReadsTheEditorsValues()
         {
             var parser = new StartupArgumentParser();
-            parser.Parse(hostPage(editorValues()));
+            parser.Parse(HiddenFieldPage.Render(editorValues()));
 
             Assert.Equal("http://127.0.0.1/sites/geo", parser.SiteUrl);
             Assert.Equal("Lat", parser.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName);
@@ -77,7 +61,7 @@ namespace LocationOnMapEditorTests
             foreach (string key in new List<string>(values.Keys))
                 values[key] = "";
             var parser = new StartupArgumentParser();
-            parser.Parse(hostPage(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.Null(parser.LocationFieldConfiguration);
             Assert.Null(parser.Fields);

@@ -7,28 +7,12 @@ namespace MapWebPartAppTests
     using System.Windows.Browser;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart;
+    using Tests;
     using Xunit;
 
     public class MapWebPartStartupTests
     {
         const string ComponentId = "WebPartWPQ2";
-
-        // Renders the values as the web part's plug-in host does: each in a hidden input beside the plug-in, and the
-        // init parameters map each key to that input's id.
-        static Dictionary<string, string> Render(Dictionary<string, string> values)
-        {
-            string hostId = "ctl00_" + Guid.NewGuid().ToString("N");
-            var initParams = new Dictionary<string, string>();
-            foreach (var value in values)
-            {
-                HtmlElement input = HtmlPage.Document.CreateElement("input");
-                input.Id = hostId + "_" + value.Key;
-                input.SetAttribute("value", value.Value);
-                HtmlPage.Document.Body.AppendChild(input);
-                initParams.Add(value.Key, input.Id);
-            }
-            return initParams;
-        }
 
         // The values MapWebPart.initializeSilverlightComponent writes in view mode, serialized as it serializes them.
         static Dictionary<string, string> HostParameters()
@@ -84,7 +68,7 @@ namespace MapWebPartAppTests
         public void Parser_ReadsWhatTheMapWebPartWrites()
         {
             var parser = new StartupArgumentParser();
-            parser.Parse(Render(HostParameters()));
+            parser.Parse(HiddenFieldPage.Render(HostParameters()));
 
             Assert.Equal("http://sp.example.invalid/sites/maps", parser.SiteUrl);
             Assert.Equal("http://sp.example.invalid", parser.RootSiteUrl);
@@ -132,7 +116,7 @@ namespace MapWebPartAppTests
             values.Add("RibbonConfigurationHiddenFieldClientId", toolPane + "_RibbonConfiguration");
 
             var parser = new StartupArgumentParser();
-            parser.Parse(Render(values));
+            parser.Parse(HiddenFieldPage.Render(values));
 
             Assert.True(parser.IsEditMode);
             Assert.Equal(toolPane + "_MapConfiguration", parser.MapConfigurationHiddenFieldClientId);

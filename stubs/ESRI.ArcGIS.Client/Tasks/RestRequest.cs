@@ -1,4 +1,7 @@
-// Stand-in for the mapping client API: posts a form to a REST endpoint over HTTP and reads the JSON answer (used by the tasks).
+// Stand-in for the mapping client API: posts a form to a REST endpoint over HTTP and reads the JSON answer (used by the
+// tasks, and by the framework stand-in's portal publisher).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ESRI.ArcGIS.Mapping.Controls")]
+
 namespace ESRI.ArcGIS.Client.Tasks
 {
     using System;

@@ -5,20 +5,8 @@ namespace ESRI.ArcGIS.Mapping.Core
     using System.Runtime.Serialization;
 
     [DataContract]
-    public class RibbonGroup
+    public class RibbonGroup : RibbonItem
     {
-        [DataMember]
-        public string Id { get; set; }
-
-        [DataMember]
-        public string Command { get; set; }
-
-        [DataMember]
-        public string Title { get; set; }
-
-        [DataMember]
-        public string Description { get; set; }
-
         [DataMember]
         public string Template { get; set; }
 
@@ -27,9 +15,6 @@ namespace ESRI.ArcGIS.Mapping.Core
 
         [DataMember]
         public List<RibbonControl> Controls { get; set; }
-
-        [DataMember]
-        public bool? IsAllowed { get; set; }
 
         [DataMember]
         public bool IsCustomGroup { get; set; }

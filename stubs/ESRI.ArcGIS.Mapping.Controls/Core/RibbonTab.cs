@@ -5,25 +5,10 @@ namespace ESRI.ArcGIS.Mapping.Core
     using System.Runtime.Serialization;
 
     [DataContract]
-    public class RibbonTab
+    public class RibbonTab : RibbonItem
     {
         [DataMember]
-        public string Id { get; set; }
-
-        [DataMember]
-        public string Command { get; set; }
-
-        [DataMember]
-        public string Title { get; set; }
-
-        [DataMember]
-        public string Description { get; set; }
-
-        [DataMember]
         public List<RibbonGroup> Groups { get; set; }
-
-        [DataMember]
-        public bool? IsAllowed { get; set; }
 
         [DataMember]
         public bool IsCustomTab { get; set; }

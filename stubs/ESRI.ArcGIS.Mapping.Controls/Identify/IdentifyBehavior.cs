@@ -1,26 +1,13 @@
 // Stand-in for the mapping framework's identify behavior: on a map click it identifies the features under the
-// point (the pop-up is drawn by the renderer, not rebuilt). The stand-in keeps the map it is attached to.
+// point (the pop-up is drawn by the renderer, not rebuilt).
+// The stand-in keeps the map it is attached to (MapBehaviorBase).
 namespace ESRI.ArcGIS.Mapping.Identify
 {
-    using System.Windows.Interactivity;
-    using ESRI.ArcGIS.Client;
     using ESRI.ArcGIS.Client.Extensibility;
+    using ESRI.ArcGIS.Mapping.Controls;
 
     [DisplayName("Identify")]
-    public class IdentifyBehavior : Behavior<Map>
+    public class IdentifyBehavior : MapBehaviorBase
     {
-        public Map Map { get; private set; }
-
-        protected override void OnAttached()
-        {
-            base.OnAttached();
-            Map = AssociatedObject;
-        }
-
-        protected override void OnDetaching()
-        {
-            Map = null;
-            base.OnDetaching();
-        }
     }
 }

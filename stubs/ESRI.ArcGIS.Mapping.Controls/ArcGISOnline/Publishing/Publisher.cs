@@ -1,14 +1,12 @@
 // Stand-in for the mapping framework's publishing: posts a file's content to the portal's generate operation
-// (<sharingUrl>/content/features/generate) over HTTP and hands the feature collection that comes back to the callback.
+// (<sharingUrl>/content/features/generate) over HTTP (the client API's RestRequest) and hands the feature collection
+// that comes back to the callback.
 namespace ESRI.ArcGIS.Mapping.ArcGISOnline.Publishing
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
-    using System.Net;
-    using System.Text;
     using System.Threading;
-    using System.Web.Script.Serialization;
+    using ESRI.ArcGIS.Client.Tasks;
 
     public class Publisher
     {
@@ -39,7 +37,6 @@ namespace ESRI.ArcGIS.Mapping.ArcGISOnline.Publishing
                 url = "https:" + url.Substring(5);
             var form = new Dictionary<string, string>
             {
-                { "f", "json" },
                 { "filetype", fileType },
                 { isText ? "text" : "itemid", text },
                 { "publishParameters", publishParameters },
@@ -56,22 +53,8 @@ namespace ESRI.ArcGIS.Mapping.ArcGISOnline.Publishing
             var result = new GenerateFeaturesCompletedEventArgs { UserState = userState };
             try
             {
-                var body = new StringBuilder();
-                foreach (var pair in form)
-                    if (pair.Value != null)
-                        body.Append(body.Length == 0 ? "" : "&").Append(pair.Key).Append('=').Append(Uri.EscapeDataString(pair.Value));
-                var request = (HttpWebRequest)WebRequest.Create(url);
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                var bytes = Encoding.UTF8.GetBytes(body.ToString());
-                using (var stream = request.GetRequestStream())
-                    stream.Write(bytes, 0, bytes.Length);
-                string json;
-                using (var response = request.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    json = reader.ReadToEnd();
-                var root = new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.DeserializeObject(json) as IDictionary<string, object>;
-                if (root != null && root.TryGetValue("featureCollection", out var featureCollection) && !root.ContainsKey("error"))
+                var root = RestRequest.Post(url, form);
+                if (root.TryGetValue("featureCollection", out var featureCollection))
                     result.FeatureCollection = featureCollection;
                 else
                     result.ErrorOccured = true;

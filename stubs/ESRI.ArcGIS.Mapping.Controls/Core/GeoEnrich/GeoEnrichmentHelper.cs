@@ -1,17 +1,15 @@
 // Stand-in for the mapping framework's enrichment client: posts the study areas to <LocationServer.Url>/GeoEnrichment/Enrich
-// over HTTP. The returned attributes are written into the request's own features (and under each requested variable id
-// whose last part names a returned field), and also handed back in the result.
+// over HTTP (the client API's RestRequest). The returned attributes are written into the request's own features (and
+// under each requested variable id whose last part names a returned field), and also handed back in the result.
 namespace ESRI.ArcGIS.Mapping.Core.GeoEnrich
 {
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Text;
     using System.Web.Script.Serialization;
     using ESRI.ArcGIS.Client.Geometry;
+    using ESRI.ArcGIS.Client.Tasks;
 
     public static class GeoEnrichmentHelper
     {
@@ -27,7 +25,6 @@ namespace ESRI.ArcGIS.Mapping.Core.GeoEnrich
             }).ToArray();
             var form = new Dictionary<string, string>
             {
-                { "f", "json" },
                 { "studyAreas", serializer.Serialize(studyAreas) },
                 { "dataCollections", serializer.Serialize(parameters.EnrichmentPacks) },
                 { "analysisVariables", serializer.Serialize(parameters.EnrichmentAttributes.Select(a => a.Id).ToArray()) },
@@ -44,24 +41,15 @@ namespace ESRI.ArcGIS.Mapping.Core.GeoEnrich
                     { "bufferRadii", new[] { parameters.StudyAreaOptions.Radius } }
                 });
 
-            var body = string.Join("&", form.Where(p => p.Value != null).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
-            var request = WebRequest.Create(LocationServer.Url.TrimEnd('/') + "/GeoEnrichment/Enrich");
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            var bytes = Encoding.UTF8.GetBytes(body);
-            using (var stream = request.GetRequestStream())
-                stream.Write(bytes, 0, bytes.Length);
-            string json;
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                json = reader.ReadToEnd();
-
-            var root = serializer.DeserializeObject(json) as IDictionary<string, object>;
             var result = new GeoEnrichmentResult();
-            if (root == null || root.ContainsKey("error"))
+            IDictionary<string, object> root;
+            try
             {
-                var error = root != null ? root["error"] as IDictionary<string, object> : null;
-                result.Error = error != null && error.ContainsKey("message") ? Convert.ToString(error["message"]) : "The enrichment request failed.";
+                root = RestRequest.Post(LocationServer.Url.TrimEnd('/') + "/GeoEnrichment/Enrich", form);
+            }
+            catch (InvalidOperationException ex)
+            {
+                result.Error = ex.Message;
                 return result;
             }
 

@@ -16,11 +16,7 @@ namespace Microsoft.BusinessData.MetadataModel.Collections
 
         internal override IEnumerable<LobSystemInstance> RetrieveItems()
         {
-            foreach (ILobSystemInstance instance in ServerBridge.GetLobSystemInstances(lobSystem.ServerObject))
-            {
-                ILobSystemInstance server = instance;
-                yield return new LobSystemInstance(Context, () => server);
-            }
+            return FromServerItems(ServerBridge.GetLobSystemInstances(lobSystem.ServerObject), server => new LobSystemInstance(Context, server));
         }
     }
 }
