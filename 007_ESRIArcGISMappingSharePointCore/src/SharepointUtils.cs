@@ -57,18 +57,19 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         /// </summary>
         public static string GetArcGISConnectionString(SPSite site)
         {
-            SPWeb web = site.RootWeb;
-            if (web.ListExists(ListConstants.ConfigurationSettingList))
-            {
-                SPListItem item = web.Lists[ListConstants.ConfigurationSettingList].Items.Cast<SPListItem>()
-                    .FirstOrDefault(i => Equals(i[ListConstants.Title], "ArcGISConnection"));
-                string value = item != null ? item[ListConstants.ConfigurationSettingList_Value] as string : null;
-                if (!string.IsNullOrEmpty(value))
-                {
-                    return value;
-                }
-            }
-            return ListConstants.ArcGISConnection;
+            string value = GetConfigurationSetting(site.RootWeb, "ArcGISConnection");
+            return string.IsNullOrEmpty(value) ? ListConstants.ArcGISConnection : value;
+        }
+
+        /// <summary>
+        /// The Value of the web's settings list item with the given title (GeometryService,
+        /// BingKey, ArcGISProxy, ArcGISConnection, ...), or null when the list or the item is missing.
+        /// </summary>
+        public static string GetConfigurationSetting(SPWeb web, string title)
+        {
+            SPList settings = web.Lists.TryGetList(ListConstants.ConfigurationSettingList);
+            SPListItem item = settings == null ? null : settings.Items.Cast<SPListItem>().FirstOrDefault(i => Equals(i[ListConstants.Title], title));
+            return item == null ? null : item[ListConstants.ConfigurationSettingList_Value] as string;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
                 ? new LocationFieldConfiguration()
                 : JsonSerializer.Deserialize<LocationFieldConfiguration>(locationFieldConfiguration);
 
-            IEntity entity = getEntity(web.Site, data, geometryPattern, configuration.GeometryServiceUrl ?? getGeometryServiceUrl(web.Site.RootWeb));
+            IEntity entity = getEntity(web.Site, data, geometryPattern, configuration.GeometryServiceUrl ?? SharepointUtils.GetConfigurationSetting(web.Site.RootWeb, "GeometryService") ?? string.Empty);
 
             SPList list;
             try
@@ -150,16 +150,6 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             {
                 throw new SPException(string.Format("{0} {1}", Resources.Strings._BCS_CreateECTFailMessage, ex.Message), ex);
             }
-        }
-
-        /// <summary>
-        /// The site's geometry service (its configuration settings), which the table's model passes to the connector.
-        /// </summary>
-        private static string getGeometryServiceUrl(SPWeb rootWeb)
-        {
-            SPList settings = rootWeb.Lists.TryGetList(ListConstants.ConfigurationSettingList);
-            SPListItem item = settings == null ? null : settings.Items.Cast<SPListItem>().FirstOrDefault(i => object.Equals(i[ListConstants.Title], "GeometryService"));
-            return item == null ? string.Empty : (item[ListConstants.ConfigurationSettingList_Value] as string ?? string.Empty);
         }
 
         /// <summary>

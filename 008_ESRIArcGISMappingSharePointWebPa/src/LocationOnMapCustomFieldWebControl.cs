@@ -190,26 +190,15 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
 
         private static ConfigurationStore getConfigurationStore(SPWeb rootWeb)
         {
-            var store = new ConfigurationStore
+            return new ConfigurationStore
             {
                 BaseMaps = BaseMapsConfigListHelper.GetBaseMaps(rootWeb),
-                Locators = LocatorsConfigListHelper.GetAvailableLocators(rootWeb)
+                Locators = LocatorsConfigListHelper.GetAvailableLocators(rootWeb),
+                GeometryService = SharepointUtils.GetConfigurationSetting(rootWeb, "GeometryService"),
+                BingMapsAppId = SharepointUtils.GetConfigurationSetting(rootWeb, "BingKey"),
+                ArcGISProxy = SharepointUtils.GetConfigurationSetting(rootWeb, "ArcGISProxy"),
+                ArcGISConnection = SharepointUtils.GetConfigurationSetting(rootWeb, "ArcGISConnection")
             };
-            SPList settings = rootWeb.Lists.TryGetList(ListConstants.ConfigurationSettingList);
-            if (settings != null)
-            {
-                store.GeometryService = getSetting(settings, "GeometryService");
-                store.BingMapsAppId = getSetting(settings, "BingKey");
-                store.ArcGISProxy = getSetting(settings, "ArcGISProxy");
-                store.ArcGISConnection = getSetting(settings, "ArcGISConnection");
-            }
-            return store;
-        }
-
-        private static string getSetting(SPList settings, string title)
-        {
-            SPListItem item = settings.Items.Cast<SPListItem>().FirstOrDefault(i => object.Equals(i[ListConstants.Title], title));
-            return item == null ? null : item[ListConstants.ConfigurationSettingList_Value] as string;
         }
 
         /// <summary>

@@ -523,7 +523,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
                 {
                     if (rootNames == null || !rootNames.Contains(ribbon.ActiveTabId))
                     {
-                        if (rootNames != null && rootNames.Count > 0)
+                        if (rootNames.Count > 0)
                         {
                             ribbon.MakeTabAvailable(rootNames[0]);
                             ribbon.SetInitialTabId(rootNames[0], string.Empty);

@@ -240,7 +240,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                 {
                     DisplayName = view.Title,
                     ResourceType = ResourceType.SharePointView,
-                    Url = view.DefaultView ? listResource.Url : listResource.Url.Replace("AllItems.aspx", string.Concat(SharepointUtils.HandleQueryParam(view.Title), ".aspx")),
+                    Url = view.DefaultView ? listResource.Url : listResource.Url.Replace("AllItems.aspx", string.Concat(handleQueryParam(view.Title), ".aspx")),
                     Tag = new object[] { siteUrl, vals[1], vals[2], view.Id, listTitle, view.Title, vals[4], view.ViewFields, vals[5], view.ViewQuery }
                 }).ToList();
                 OnGetCatalogCompleted(new GetCatalogCompletedEventArgs

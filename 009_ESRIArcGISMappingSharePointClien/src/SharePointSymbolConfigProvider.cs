@@ -21,17 +21,13 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
     public class SharePointSymbolConfigProvider : SymbolConfigProvider
     {
         private readonly string rootSiteUrl;
-        private readonly string siteUrl;
         private readonly string webApplicationUrl;
-        private readonly string sharePointServerVersion;
         private readonly Dispatcher dispatcher;
 
         public SharePointSymbolConfigProvider(string rootSiteUrl, string siteUrl, string webApplicationUrl, string sharePointServerVersion, Dispatcher dispatcher)
         {
             this.rootSiteUrl = rootSiteUrl;
-            this.siteUrl = siteUrl;
             this.webApplicationUrl = webApplicationUrl;
-            this.sharePointServerVersion = sharePointServerVersion;
             this.dispatcher = dispatcher;
         }
 

@@ -1,4 +1,4 @@
-// The online portal the client apps work with: its sharing URLs, the signed-in user and the portal
+// The online portal the client apps work with: its secure sharing URL, the signed-in user and the portal
 // information (helper services) read at start-up.
 using System;
 
@@ -17,12 +17,8 @@ namespace Miroren
         public event EventHandler Initialized;
 
         /// <summary>
-        /// The sharing REST root of the portal, e.g. http://www.arcgis.com/sharing/rest/.
-        /// </summary>
-        public string Url { get; private set; }
-
-        /// <summary>
-        /// The sharing REST root over https, for requests that carry credentials or a token.
+        /// The sharing REST root of the portal over https (e.g. https://www.arcgis.com/sharing/rest/), for
+        /// requests that carry credentials or a token.
         /// </summary>
         public string UrlSecure { get; private set; }
 
@@ -32,9 +28,9 @@ namespace Miroren
 
         internal void Initialize(string connection, Action onLoaded)
         {
-            Url = connection.TrimEnd('/') + "/sharing/rest/";
-            UrlSecure = Url.StartsWith("http:", StringComparison.OrdinalIgnoreCase) ? "https:" + Url.Substring(5) : Url;
-            var url = Url + "portals/self?f=json";
+            var sharingUrl = connection.TrimEnd('/') + "/sharing/rest/";
+            UrlSecure = sharingUrl.StartsWith("http:", StringComparison.OrdinalIgnoreCase) ? "https:" + sharingUrl.Substring(5) : sharingUrl;
+            var url = sharingUrl + "portals/self?f=json";
             if (User.IsSignedIn)
                 url += "&token=" + Uri.EscapeDataString(User.Token);
             WebUtil.OpenReadAsync(new Uri(Five20Environment.GetRequestUrl(url)), null, (s, e) =>

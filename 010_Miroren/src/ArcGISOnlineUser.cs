@@ -22,11 +22,12 @@ namespace Miroren
         /// </summary>
         public event EventHandler SignedInOut;
 
-        public bool IsSignedIn { get; private set; }
+        public bool IsSignedIn
+        {
+            get { return Token != null; }
+        }
 
         public string Token { get; private set; }
-
-        public string Username { get; private set; }
 
         /// <summary>
         /// Posts the user name and password to the portal's generateToken over the secure URL (through the
@@ -54,8 +55,6 @@ namespace Miroren
                         else
                         {
                             Token = response.Token;
-                            Username = username;
-                            IsSignedIn = true;
                         }
                     }
                     catch (SerializationException ex)

@@ -12,7 +12,6 @@ namespace ESRI.ArcGIS.Client
         public bool Selected { get; set; }
 
         private object mapTip;
-        private object mouseLeftButtonUp;
 
         public ESRI.ArcGIS.Client.Symbols.Symbol Symbol { get; set; }
 
@@ -37,19 +36,13 @@ namespace ESRI.ArcGIS.Client
         }
 
         /// <summary>
-        /// Raised by the map when the left mouse button is released over the graphic.
+        /// Raised by the map (the renderer, not rebuilt) when the left mouse button is released over the graphic; the
+        /// stand-in keeps no handlers (no field of a WPF type, so that the type loads where WPF does not run).
         /// </summary>
         public event System.Windows.Input.MouseButtonEventHandler MouseLeftButtonUp
         {
-            add { mouseLeftButtonUp = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp + value; }
-            remove { mouseLeftButtonUp = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp - value; }
-        }
-
-        public void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
-        {
-            var handler = (System.Windows.Input.MouseButtonEventHandler)mouseLeftButtonUp;
-            if (handler != null)
-                handler(this, e);
+            add { }
+            remove { }
         }
 }
 }

@@ -53,13 +53,6 @@ namespace ESRI.ArcGIS.Client
         /// </summary>
         public event MouseButtonEventHandler MouseLeftButtonDown;
 
-        public void OnMouseLeftButtonDown(GraphicMouseButtonEventArgs e)
-        {
-            var handler = MouseLeftButtonDown;
-            if (handler != null)
-                handler(this, e);
-        }
-
         /// <summary>
         /// The element shown when the mouse rests on a graphic (kept in an untyped field, so that the type loads where
         /// WPF does not run).

@@ -27,13 +27,6 @@ namespace ESRI.ArcGIS.Client
 
         public event System.EventHandler<MouseEventArgs> MouseClick;
 
-        public void OnMouseClick(MouseEventArgs e)
-        {
-            var handler = MouseClick;
-            if (handler != null)
-                handler(this, e);
-        }
-
         /// <summary>
         /// Shows the extent of the geometry (a point is shown at the centre of the current extent's size).
         /// </summary>
@@ -49,7 +42,7 @@ namespace ESRI.ArcGIS.Client
                 Extent = new Envelope(point.X - halfWidth, point.Y - halfHeight, point.X + halfWidth, point.Y + halfHeight) { SpatialReference = point.SpatialReference };
                 return;
             }
-            Extent = Envelope.Around(geometry);
+            Extent = geometry.Extent;
         }
 
         /// <summary>

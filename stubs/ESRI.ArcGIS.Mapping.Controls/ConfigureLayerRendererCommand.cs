@@ -1,5 +1,5 @@
 // Stand-in for the mapping framework's "colour scheme options" command: opens the renderer options of the selected
-// layer (a dialog drawn by the renderer, not rebuilt). It reports renderer changes made there through its events;
+// layer (a dialog drawn by the renderer, not rebuilt), which reports renderer changes made there through the events;
 // NotifyOfRendererModified tells the open dialog that the renderer was changed elsewhere.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
@@ -14,10 +14,6 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
         public event EventHandler<LayerRendererChangedEventArgs> LayerRendererAttributeChanged;
 
-        public bool IsOpen { get; private set; }
-
-        public int RendererModifiedCount { get; private set; }
-
         public bool CanExecute(object parameter)
         {
             return View.Instance != null && View.Instance.SelectedLayer is ESRI.ArcGIS.Client.GraphicsLayer;
@@ -25,26 +21,10 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
         public void Execute(object parameter)
         {
-            IsOpen = true;
         }
 
         public void NotifyOfRendererModified()
         {
-            RendererModifiedCount++;
-        }
-
-        protected void OnLayerRendererChanged(LayerRendererChangedEventArgs e)
-        {
-            EventHandler<LayerRendererChangedEventArgs> handler = LayerRendererChanged;
-            if (handler != null)
-                handler(this, e);
-        }
-
-        protected void OnLayerRendererAttributeChanged(LayerRendererChangedEventArgs e)
-        {
-            EventHandler<LayerRendererChangedEventArgs> handler = LayerRendererAttributeChanged;
-            if (handler != null)
-                handler(this, e);
         }
     }
 }

@@ -1,23 +1,7 @@
-// Stand-in for the mapping framework's "export selection" command (saves the selected features as a file). The action runs in the view (a renderer, not rebuilt): the stand-in counts how often it ran.
+// Stand-in for the mapping framework's "export selection" command (saves the selected features as a file). The action runs in the view (a renderer, not rebuilt; SelectedLayerCommand).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
-    using System;
-    using System.Windows.Input;
-
-    public class ExportSelectionCommand : ICommand
+    public class ExportSelectionCommand : SelectedLayerCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return View.Instance != null && View.Instance.SelectedLayer != null;
-        }
-
-        public void Execute(object parameter)
-        {
-            ExecutedCount++;
-        }
-
-        public int ExecutedCount { get; private set; }
     }
 }

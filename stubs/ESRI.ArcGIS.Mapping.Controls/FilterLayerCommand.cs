@@ -1,23 +1,7 @@
-// Stand-in for the mapping framework's "filter layer" command (asks for a query that limits the features of the selected feature layer). The action runs in the view (a renderer, not rebuilt): the stand-in counts how often it ran.
+// Stand-in for the mapping framework's "filter layer" command (asks for a query that limits the features of the selected feature layer). The action runs in the view (a renderer, not rebuilt; SelectedLayerCommand).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
-    using System;
-    using System.Windows.Input;
-
-    public class FilterLayerCommand : ICommand
+    public class FilterLayerCommand : SelectedLayerCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return View.Instance != null && View.Instance.SelectedLayer != null;
-        }
-
-        public void Execute(object parameter)
-        {
-            ExecutedCount++;
-        }
-
-        public int ExecutedCount { get; private set; }
     }
 }

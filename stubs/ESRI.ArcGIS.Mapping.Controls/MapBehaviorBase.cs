@@ -1,5 +1,5 @@
 // Stand-in for the mapping framework: what its map behaviors share (what they draw is the renderer's, not rebuilt): the
-// behavior keeps the map it is attached to.
+// behavior keeps the map it is attached to (Behavior<Map>.AssociatedObject).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System.Windows.Interactivity;
@@ -7,18 +7,5 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
     public abstract class MapBehaviorBase : Behavior<Map>
     {
-        public Map Map { get; private set; }
-
-        protected override void OnAttached()
-        {
-            base.OnAttached();
-            Map = AssociatedObject;
-        }
-
-        protected override void OnDetaching()
-        {
-            Map = null;
-            base.OnDetaching();
-        }
     }
 }

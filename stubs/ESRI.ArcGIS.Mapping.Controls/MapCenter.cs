@@ -1,5 +1,5 @@
 // Stand-in for the mapping framework's map center (the backstage where maps are browsed and opened). A renderer:
-// it keeps the loading indicator and raises MapSelectedForOpening; OpenMap records the map it was asked to open.
+// it keeps the loading indicator; browsing raises MapSelectedForOpening and OpenMap opens the map in the view.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
@@ -15,20 +15,10 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
         public FrameworkElement LoadingMapIndicator { get; set; }
 
-        public string OpenedMapId { get; private set; }
-
         public event EventHandler<MapEventArgs> MapSelectedForOpening;
 
         public void OpenMap(MapEventArgs e)
         {
-            OpenedMapId = e == null ? null : e.Id;
-        }
-
-        public void SelectMapForOpening(string id)
-        {
-            EventHandler<MapEventArgs> handler = MapSelectedForOpening;
-            if (handler != null)
-                handler(this, new MapEventArgs { Id = id });
         }
 
         public class MapEventArgs : EventArgs

@@ -1,5 +1,5 @@
-// Stand-in for the mapping framework's pop-up configuration control: it shows a layer's pop-up settings (drawing them is
-// the framework's part, not rebuilt) and reports a changed setting by name, and a changed display field.
+// Stand-in for the mapping framework's pop-up configuration control: it shows a layer's pop-up settings (drawing them and
+// reporting a changed display field is the framework's part, not rebuilt) and reports a changed setting by name.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
@@ -30,13 +30,6 @@ namespace ESRI.ArcGIS.Mapping.Controls
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
                 handler(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        protected void OnDisplayFieldChanged()
-        {
-            EventHandler handler = DisplayFieldChanged;
-            if (handler != null)
-                handler(this, EventArgs.Empty);
         }
     }
 }

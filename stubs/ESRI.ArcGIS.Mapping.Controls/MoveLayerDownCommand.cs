@@ -1,19 +1,9 @@
 // Stand-in for the mapping framework's "move layer down" command. Moves the selected layer one place down in the view's map (drawn below the previous layer).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
-    using System;
-    using System.Windows.Input;
-
-    public class MoveLayerDownCommand : ICommand
+    public class MoveLayerDownCommand : SelectedLayerCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return View.Instance != null && View.Instance.SelectedLayer != null;
-        }
-
-        public void Execute(object parameter)
+        public override void Execute(object parameter)
         {
             if (!CanExecute(parameter))
                 return;

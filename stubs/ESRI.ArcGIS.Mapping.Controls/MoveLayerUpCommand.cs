@@ -1,19 +1,9 @@
 // Stand-in for the mapping framework's "move layer up" command. Moves the selected layer one place up in the view's map (drawn above the next layer).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
-    using System;
-    using System.Windows.Input;
-
-    public class MoveLayerUpCommand : ICommand
+    public class MoveLayerUpCommand : SelectedLayerCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return View.Instance != null && View.Instance.SelectedLayer != null;
-        }
-
-        public void Execute(object parameter)
+        public override void Execute(object parameter)
         {
             if (!CanExecute(parameter))
                 return;

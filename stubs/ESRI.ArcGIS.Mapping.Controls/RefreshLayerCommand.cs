@@ -2,18 +2,10 @@
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
-    using System.Windows.Input;
 
-    public class RefreshLayerCommand : ICommand
+    public class RefreshLayerCommand : SelectedLayerCommand
     {
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return View.Instance != null && View.Instance.SelectedLayer != null;
-        }
-
-        public void Execute(object parameter)
+        public override void Execute(object parameter)
         {
             EventHandler handler = Completed;
             if (handler != null)

@@ -1,4 +1,4 @@
-// Stand-in for the mapping framework's command that shows or hides the add-content panel. The action runs in the view (a renderer, not rebuilt): the stand-in counts how often it ran (ViewActionCommand).
+// Stand-in for the mapping framework's command that shows or hides the add-content panel. The action runs in the view (a renderer, not rebuilt; ViewActionCommand).
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     public class ToggleAddContentCommand : ViewActionCommand

@@ -108,13 +108,11 @@ namespace ESRI.ArcGIS.Mapping.Controls
         public event EventHandler LayerSelected;
 
         /// <summary>
-        /// Keeps the tool panel configuration (XML) the app loaded.
+        /// Loads the application's tool panels from the tool panel configuration (XML).
         /// </summary>
-        public string ToolPanelsConfiguration { get; private set; }
-
         public void loadToolPanels(string toolPanelsXml)
         {
-            ToolPanelsConfiguration = toolPanelsXml;
+            ESRI.ArcGIS.Client.Application.ToolPanels.Current.LoadToolPanelsXml(toolPanelsXml);
         }
 
         /// <summary>

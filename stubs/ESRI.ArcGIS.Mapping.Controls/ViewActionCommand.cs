@@ -1,5 +1,5 @@
 // Stand-in for the mapping framework: what its tool commands share whose action runs in the view (a renderer, not
-// rebuilt): the command can always run, and the stand-in counts how often it ran.
+// rebuilt): the command can run unless a derived command says otherwise, and its action does nothing here.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
@@ -9,16 +9,13 @@ namespace ESRI.ArcGIS.Mapping.Controls
     {
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute(object parameter)
+        public virtual bool CanExecute(object parameter)
         {
             return true;
         }
 
-        public void Execute(object parameter)
+        public virtual void Execute(object parameter)
         {
-            ExecutedCount++;
         }
-
-        public int ExecutedCount { get; private set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the fields of a list in the client object model.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -15,7 +16,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<Field> RetrieveItems()
         {
-            return FromServerItems(ServerBridge.GetFields(list.ServerObject), server => new Field(Context, server));
+            return FromServerItems(list.ServerObject.Fields.Cast<SPField>(), server => new Field(Context, server));
         }
     }
 }

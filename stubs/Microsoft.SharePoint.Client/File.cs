@@ -21,7 +21,7 @@ namespace Microsoft.SharePoint.Client
         {
             SPFile file = resolve();
             Name = file.Name;
-            ServerRelativeUrl = ServerBridge.GetServerRelativeUrl(file);
+            ServerRelativeUrl = file.ServerRelativeUrl;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the files of a folder in the client object model.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -15,7 +16,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<File> RetrieveItems()
         {
-            return FromServerItems(ServerBridge.GetFiles(folder.ServerObject), server => new File(Context, server));
+            return FromServerItems(folder.ServerObject.Files.Cast<SPFile>(), server => new File(Context, server));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Microsoft.SharePoint.Client
 
         internal override void Retrieve()
         {
-            ServerRelativeUrl = ServerBridge.GetServerRelativeUrl(ServerObject);
+            ServerRelativeUrl = ServerObject.ServerRelativeUrl;
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Microsoft.SharePoint.Client
             get
             {
                 if (rootFolder == null)
-                    rootFolder = new Folder(Context, () => ServerBridge.GetRootFolder(ServerObject));
+                    rootFolder = new Folder(Context, () => ServerObject.RootFolder);
                 return rootFolder;
             }
         }
@@ -66,7 +66,7 @@ namespace Microsoft.SharePoint.Client
 
         public View GetView(Guid viewGuid)
         {
-            return new View(Context, () => ServerBridge.GetView(ServerObject, viewGuid));
+            return new View(Context, () => ServerObject.Views[viewGuid]);
         }
 
         public ListItemCollection GetItems(CamlQuery query)
@@ -80,7 +80,7 @@ namespace Microsoft.SharePoint.Client
             Id = list.ID;
             Title = list.Title;
             BaseType = (BaseType)(int)list.BaseType;
-            DefaultViewUrl = ServerBridge.GetDefaultViewUrl(list);
+            DefaultViewUrl = list.DefaultViewUrl;
             DefaultDisplayFormUrl = ServerBridge.GetDefaultDisplayFormUrl(list);
             Fields.Retrieve();
         }

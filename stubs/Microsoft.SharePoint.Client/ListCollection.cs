@@ -1,6 +1,7 @@
 // Stand-in for the lists of a web in the client object model.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -16,17 +17,17 @@ namespace Microsoft.SharePoint.Client
 
         public List GetById(Guid id)
         {
-            return new List(Context, () => ServerBridge.GetList(web.ServerObject, id));
+            return new List(Context, () => web.ServerObject.Lists[id]);
         }
 
         public List GetByTitle(string title)
         {
-            return new List(Context, () => ServerBridge.GetList(web.ServerObject, title));
+            return new List(Context, () => web.ServerObject.Lists[title]);
         }
 
         internal override IEnumerable<List> RetrieveItems()
         {
-            return FromServerItems(ServerBridge.GetLists(web.ServerObject), server => new List(Context, server));
+            return FromServerItems(web.ServerObject.Lists.Cast<SPList>(), server => new List(Context, server));
         }
     }
 }

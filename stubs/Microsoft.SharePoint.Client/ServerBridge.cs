@@ -1,6 +1,7 @@
 // Stand-in helper: how the client object model stand-in answers its queries from the in-memory SharePoint stand-in
-// (the server object model): the web at a URL, lists by id or title, fields, views, CAML item queries, folders and
-// files, and item values as the client sees them (URL fields as FieldUrlValue, FileRef server-relative).
+// (the server object model) where the client sees more than a server member: the web at a URL, a list's display
+// form, CAML item queries, folders by URL, and item values as the client sees them (URL fields as FieldUrlValue,
+// FileRef server-relative). The client types read the other values straight from their server objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,51 +34,6 @@ namespace Microsoft.SharePoint.Client
                     found = web;
             }
             return found;
-        }
-
-        internal static IEnumerable<SPList> GetLists(SPWeb web)
-        {
-            return web.Lists.Cast<SPList>().ToList();
-        }
-
-        internal static SPList GetList(SPWeb web, Guid id)
-        {
-            return web.Lists[id];
-        }
-
-        internal static SPList GetList(SPWeb web, string title)
-        {
-            return web.Lists[title];
-        }
-
-        internal static IEnumerable<SPField> GetFields(SPList list)
-        {
-            return list.Fields.Cast<SPField>().ToList();
-        }
-
-        internal static SPView GetView(SPList list, Guid id)
-        {
-            return list.Views[id];
-        }
-
-        internal static SPView GetView(SPList list, string title)
-        {
-            return list.Views[title];
-        }
-
-        internal static IEnumerable<SPView> GetViews(SPList list)
-        {
-            return list.Views.Cast<SPView>().ToList();
-        }
-
-        internal static IEnumerable<string> GetViewFields(SPView view)
-        {
-            return view.ViewFields.Cast<string>().ToList();
-        }
-
-        internal static string GetDefaultViewUrl(SPList list)
-        {
-            return list.DefaultViewUrl;
         }
 
         /// <summary>
@@ -140,26 +96,6 @@ namespace Microsoft.SharePoint.Client
             if (!folder.Exists)
                 throw new FileNotFoundException("File Not Found: " + serverRelativeUrl);
             return folder;
-        }
-
-        internal static SPFolder GetRootFolder(SPList list)
-        {
-            return list.RootFolder;
-        }
-
-        internal static IEnumerable<SPFile> GetFiles(SPFolder folder)
-        {
-            return folder.Files.Cast<SPFile>().ToList();
-        }
-
-        internal static string GetServerRelativeUrl(SPFolder folder)
-        {
-            return folder.ServerRelativeUrl;
-        }
-
-        internal static string GetServerRelativeUrl(SPFile file)
-        {
-            return file.ServerRelativeUrl;
         }
     }
 }

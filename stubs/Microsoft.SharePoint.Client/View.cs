@@ -1,5 +1,6 @@
 // Stand-in for a list view in the client object model: its title, query, fields and whether it is the default view.
 using System;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -31,7 +32,7 @@ namespace Microsoft.SharePoint.Client
             Title = view.Title;
             ViewQuery = view.Query;
             DefaultView = view.DefaultView;
-            ViewFields.Set(ServerBridge.GetViewFields(view));
+            ViewFields.Set(view.ViewFields.Cast<string>());
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the views of a list in the client object model.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -15,12 +16,12 @@ namespace Microsoft.SharePoint.Client
 
         public View GetByTitle(string title)
         {
-            return new View(Context, () => ServerBridge.GetView(list.ServerObject, title));
+            return new View(Context, () => list.ServerObject.Views[title]);
         }
 
         internal override IEnumerable<View> RetrieveItems()
         {
-            return FromServerItems(ServerBridge.GetViews(list.ServerObject), server => new View(Context, server));
+            return FromServerItems(list.ServerObject.Views.Cast<SPView>(), server => new View(Context, server));
         }
     }
 }

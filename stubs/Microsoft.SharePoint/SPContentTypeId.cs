@@ -14,11 +14,6 @@ namespace Microsoft.SharePoint
             this.id = id;
         }
 
-        public bool IsChildOf(SPContentTypeId id)
-        {
-            return this.id != null && id.id != null && this.id.StartsWith(id.id, StringComparison.OrdinalIgnoreCase);
-        }
-
         public override string ToString()
         {
             return id;

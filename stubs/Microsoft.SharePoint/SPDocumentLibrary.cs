@@ -7,7 +7,5 @@ namespace Microsoft.SharePoint
             : base(web, title, description, template, rootFolder)
         {
         }
-
-        public string DocumentTemplateUrl { get; set; }
     }
 }

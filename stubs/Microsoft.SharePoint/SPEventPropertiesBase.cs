@@ -25,7 +25,5 @@ namespace Microsoft.SharePoint
             get { return status != SPEventReceiverStatus.Continue; }
             set { status = value ? SPEventReceiverStatus.CancelWithError : SPEventReceiverStatus.Continue; }
         }
-
-        public string RedirectUrl { get; set; }
     }
 }

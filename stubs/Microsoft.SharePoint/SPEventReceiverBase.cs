@@ -15,15 +15,5 @@ namespace Microsoft.SharePoint
             get { return !firingDisabled; }
             set { firingDisabled = !value; }
         }
-
-        protected void DisableEventFiring()
-        {
-            firingDisabled = true;
-        }
-
-        protected void EnableEventFiring()
-        {
-            firingDisabled = false;
-        }
     }
 }

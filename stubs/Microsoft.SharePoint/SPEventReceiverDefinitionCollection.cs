@@ -55,10 +55,5 @@ namespace Microsoft.SharePoint
             }
             return def;
         }
-
-        public bool EventReceiverDefinitionExist(Guid eventReceiverId)
-        {
-            return items.Any(d => d.Id == eventReceiverId);
-        }
     }
 }

@@ -14,7 +14,7 @@ namespace Microsoft.SharePoint
         public SPField(SPFieldCollection fields, string fieldName)
         {
             ParentFields = fields;
-            Schema = new XElement("Field", new XAttribute("ID", "{" + Guid.NewGuid() + "}"), new XAttribute("Type", DefaultTypeName),
+            Schema = new XElement("Field", new XAttribute("ID", "{" + Guid.NewGuid() + "}"), new XAttribute("Type", "Text"),
                 new XAttribute("Name", fieldName), new XAttribute("DisplayName", fieldName));
         }
 
@@ -29,8 +29,6 @@ namespace Microsoft.SharePoint
 
         // The built-in type a subclass stands for, used when the type name is a custom one.
         internal virtual SPFieldType BaseType { get { return SPFieldType.Invalid; } }
-
-        internal virtual string DefaultTypeName { get { return "Text"; } }
 
         internal string Attr(string name)
         {
@@ -94,8 +92,6 @@ namespace Microsoft.SharePoint
         public bool Hidden { get { return BoolAttr("Hidden"); } set { SetBoolAttr("Hidden", value); } }
 
         public bool ReadOnlyField { get { return BoolAttr("ReadOnly"); } set { SetBoolAttr("ReadOnly", value); } }
-
-        public bool Sealed { get { return BoolAttr("Sealed"); } set { SetBoolAttr("Sealed", value); } }
 
         public string Description { get { return Attr("Description"); } set { SetAttr("Description", value); } }
 
@@ -203,11 +199,6 @@ namespace Microsoft.SharePoint
             if (value is double)
                 return ((double)value).ToString(CultureInfo.CurrentCulture);
             return value.ToString();
-        }
-
-        public virtual string GetValidatedString(object value)
-        {
-            return value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         // How a value set on an item is kept, the way SharePoint reads it back from its store.

@@ -82,11 +82,6 @@ namespace Microsoft.SharePoint
             return f;
         }
 
-        public SPField TryGetFieldByStaticName(string staticName)
-        {
-            return Store.FirstOrDefault(x => string.Equals(x.StaticName, staticName, StringComparison.Ordinal));
-        }
-
         public bool ContainsField(string fieldName)
         {
             return Find(fieldName) != null;
@@ -95,11 +90,6 @@ namespace Microsoft.SharePoint
         public bool Contains(Guid id)
         {
             return Store.Any(x => x.Id == id);
-        }
-
-        public bool ContainsFieldWithStaticName(string staticName)
-        {
-            return TryGetFieldByStaticName(staticName) != null;
         }
 
         public string Add(string strDisplayName, SPFieldType type, bool bRequired)

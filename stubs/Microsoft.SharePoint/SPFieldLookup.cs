@@ -11,10 +11,6 @@ namespace Microsoft.SharePoint
 
         internal override SPFieldType BaseType { get { return SPFieldType.Lookup; } }
 
-        public string LookupList { get { return Attr("List"); } set { SetAttr("List", value); } }
-
-        public string LookupField { get { return Attr("ShowField"); } set { SetAttr("ShowField", value); } }
-
         internal override object ToStored(object value)
         {
             return value == null ? null : value.ToString();

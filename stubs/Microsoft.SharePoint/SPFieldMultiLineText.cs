@@ -11,12 +11,6 @@ namespace Microsoft.SharePoint
 
         public bool RichText { get { return BoolAttr("RichText"); } set { SetBoolAttr("RichText", value); } }
 
-        public int NumberOfLines
-        {
-            get { int v; return int.TryParse(Attr("NumLines"), out v) ? v : 6; }
-            set { SetAttr("NumLines", value.ToString()); }
-        }
-
         internal override object ToStored(object value)
         {
             return value == null ? null : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);

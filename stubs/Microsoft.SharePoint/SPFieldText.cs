@@ -9,12 +9,6 @@ namespace Microsoft.SharePoint
 
         internal override SPFieldType BaseType { get { return SPFieldType.Text; } }
 
-        public int MaxLength
-        {
-            get { int v; return int.TryParse(Attr("MaxLength"), out v) ? v : 255; }
-            set { SetAttr("MaxLength", value.ToString()); }
-        }
-
         internal override object ToStored(object value)
         {
             return value == null ? null : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);

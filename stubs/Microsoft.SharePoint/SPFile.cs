@@ -18,8 +18,7 @@ namespace Microsoft.SharePoint
             ParentFolder = folder;
             Name = name;
             UniqueId = Guid.NewGuid();
-            TimeCreated = DateTime.UtcNow;
-            TimeLastModified = TimeCreated;
+            TimeLastModified = DateTime.UtcNow;
         }
 
         internal SPItemRow Row { get; set; }
@@ -48,8 +47,6 @@ namespace Microsoft.SharePoint
 
         public long Length { get { return Content.LongLength; } }
 
-        public DateTime TimeCreated { get; internal set; }
-
         public DateTime TimeLastModified { get; internal set; }
 
         public SPUser Author { get; internal set; }
@@ -77,22 +74,6 @@ namespace Microsoft.SharePoint
         public Stream OpenBinaryStream()
         {
             return new MemoryStream(OpenBinary(), false);
-        }
-
-        public void SaveBinary(byte[] file)
-        {
-            EnsureExists();
-            Content = (byte[])file.Clone();
-            TimeLastModified = DateTime.UtcNow;
-        }
-
-        public void SaveBinary(Stream file)
-        {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                file.CopyTo(ms);
-                SaveBinary(ms.ToArray());
-            }
         }
 
         public void Update()

@@ -35,8 +35,6 @@ namespace Microsoft.SharePoint
 
         public SPFolder ParentFolder { get; private set; }
 
-        public Guid ParentListId { get { return List == null ? Guid.Empty : List.ID; } }
-
         public bool Exists
         {
             get

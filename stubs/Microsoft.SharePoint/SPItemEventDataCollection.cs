@@ -21,9 +21,5 @@ namespace Microsoft.SharePoint
         {
             return new Hashtable(values).GetEnumerator();
         }
-
-        public void ChangedProperties()
-        {
-        }
     }
 }

@@ -89,10 +89,6 @@ namespace Microsoft.SharePoint
 
         public bool Hidden { get; set; }
 
-        public bool OnQuickLaunch { get; set; }
-
-        public bool EnableVersioning { get; set; }
-
         public bool EnableMinorVersions { get; set; }
 
         public bool EnableModeration { get; set; }
@@ -100,8 +96,6 @@ namespace Microsoft.SharePoint
         public DraftVisibilityType DraftVersionVisibility { get; set; }
 
         public Guid DefaultContentApprovalWorkflowId { get; set; }
-
-        public bool EnableAttachments { get; set; }
 
         public bool ContentTypesEnabled { get; set; }
 
@@ -112,8 +106,6 @@ namespace Microsoft.SharePoint
         public SPBaseType BaseType { get { return IsLibrary(BaseTemplate) ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; } }
 
         public SPWeb ParentWeb { get; }
-
-        public string ParentWebUrl { get { return ParentWeb.ServerRelativeUrl; } }
 
         public SPFolder RootFolder { get; }
 
@@ -161,19 +153,6 @@ namespace Microsoft.SharePoint
             if (row == null)
                 throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
             return new SPListItem(this, row);
-        }
-
-        public SPListItem GetItemByUniqueId(Guid uniqueId)
-        {
-            SPItemRow row = RowStore.FirstOrDefault(r => r.UniqueId == uniqueId);
-            if (row == null)
-                throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
-            return new SPListItem(this, row);
-        }
-
-        public SPListItem AddItem()
-        {
-            return new SPListItem(this, RootFolder);
         }
 
         public void Update()
@@ -252,11 +231,6 @@ namespace Microsoft.SharePoint
                 after[kv.Key] = kv.Value;
 
             SPItemEventProperties ing = new SPItemEventProperties(this, adding ? null : item, adding ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating);
-            if (!adding)
-            {
-                foreach (KeyValuePair<string, object> kv in item.Row.Values)
-                    ing.BeforeProperties[kv.Key] = AsEventString(kv.Value);
-            }
             Dictionary<string, string> offered = after.ToDictionary(kv => kv.Key, kv => AsEventString(kv.Value), StringComparer.OrdinalIgnoreCase);
             foreach (KeyValuePair<string, string> kv in offered)
                 ing.AfterProperties[kv.Key] = kv.Value;
@@ -299,8 +273,6 @@ namespace Microsoft.SharePoint
             item.LoadedVersion = row.Version;
 
             SPItemEventProperties ed = new SPItemEventProperties(this, new SPListItem(this, row), adding ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated);
-            foreach (DictionaryEntry entry in ing.BeforeProperties)
-                ed.BeforeProperties[(string)entry.Key] = entry.Value;
             foreach (KeyValuePair<string, object> kv in row.Values)
                 ed.AfterProperties[kv.Key] = AsEventString(kv.Value);
             SPEventReceiverDefinition.Raise(ReceiverStore, ed.EventType, ed);
@@ -311,8 +283,6 @@ namespace Microsoft.SharePoint
             if (item.Row == null || !RowStore.Contains(item.Row))
                 throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
             SPItemEventProperties ing = new SPItemEventProperties(this, item, SPEventReceiverType.ItemDeleting);
-            foreach (KeyValuePair<string, object> kv in item.Row.Values)
-                ing.BeforeProperties[kv.Key] = AsEventString(kv.Value);
             SPEventReceiverDefinition.Raise(ReceiverStore, ing.EventType, ing);
             SPItemRow row = item.Row;
             if (row.Folder != null)
@@ -320,9 +290,7 @@ namespace Microsoft.SharePoint
             if (row.File != null && row.ParentFolder != null)
                 row.ParentFolder.FileStore.Remove(row.File);
             RowStore.Remove(row);
-            SPItemEventProperties ed = new SPItemEventProperties(this, null, SPEventReceiverType.ItemDeleted) { ListItemId = row.Id };
-            foreach (DictionaryEntry entry in ing.BeforeProperties)
-                ed.BeforeProperties[(string)entry.Key] = entry.Value;
+            SPItemEventProperties ed = new SPItemEventProperties(this, null, SPEventReceiverType.ItemDeleted);
             SPEventReceiverDefinition.Raise(ReceiverStore, ed.EventType, ed);
         }
     }

@@ -3,8 +3,6 @@ namespace Microsoft.SharePoint
 {
     public class SPListEventReceiver : SPEventReceiverBase
     {
-        public virtual void ListAdding(SPListEventProperties properties) { }
-        public virtual void ListAdded(SPListEventProperties properties) { }
         public virtual void ListDeleting(SPListEventProperties properties) { }
         public virtual void ListDeleted(SPListEventProperties properties) { }
     }

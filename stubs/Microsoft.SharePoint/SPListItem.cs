@@ -76,16 +76,6 @@ namespace Microsoft.SharePoint
 
         public SPFolder Folder { get { return Row == null ? null : Row.Folder; } }
 
-        public SPFileSystemObjectType FileSystemObjectType
-        {
-            get
-            {
-                if (Folder != null)
-                    return SPFileSystemObjectType.Folder;
-                return File != null ? SPFileSystemObjectType.File : SPFileSystemObjectType.Invalid;
-            }
-        }
-
         public Hashtable Properties { get { return File != null ? File.Properties : properties; } }
 
         private SPField FieldOf(string fieldName)
@@ -155,20 +145,9 @@ namespace Microsoft.SharePoint
             ParentList.SaveItem(this, true);
         }
 
-        public void UpdateOverwriteVersion()
-        {
-            ParentList.SaveItem(this, false);
-        }
-
         public override void Delete()
         {
             ParentList.DeleteItem(this);
-        }
-
-        public Guid Recycle()
-        {
-            ParentList.DeleteItem(this);
-            return Guid.NewGuid();
         }
     }
 }

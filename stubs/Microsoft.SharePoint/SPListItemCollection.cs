@@ -65,13 +65,6 @@ namespace Microsoft.SharePoint
             items.RemoveAt(index);
         }
 
-        public void DeleteItemById(int id)
-        {
-            SPListItem item = GetItemById(id);
-            item.Delete();
-            items.Remove(item);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return items.ToList().GetEnumerator();

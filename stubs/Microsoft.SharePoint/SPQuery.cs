@@ -20,14 +20,8 @@ namespace Microsoft.SharePoint
 
         public string ViewFields { get; set; }
 
-        public string ViewAttributes { get; set; }
-
         public uint RowLimit { get; set; }
 
         public SPFolder Folder { get; set; }
-
-        public bool ViewFieldsOnly { get; set; }
-
-        public bool IncludeMandatoryColumns { get; set; }
     }
 }

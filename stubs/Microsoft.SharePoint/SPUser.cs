@@ -13,8 +13,6 @@ namespace Microsoft.SharePoint
 
         public string Email { get; set; }
 
-        public bool IsSiteAdmin { get; set; }
-
         public SPUserToken UserToken { get { return new SPUserToken(LoginName); } }
 
         public override string ToString()

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 
 namespace Microsoft.SharePoint
@@ -59,18 +58,6 @@ namespace Microsoft.SharePoint
         {
             SPField f = view.ParentList.Fields.Find(strField);
             Names.Remove(f == null ? strField : f.InternalName);
-        }
-
-        public void DeleteAll()
-        {
-            Names.Clear();
-        }
-
-        public StringCollection ToStringCollection()
-        {
-            StringCollection c = new StringCollection();
-            c.AddRange(Names.ToArray());
-            return c;
         }
 
         public IEnumerator GetEnumerator()

@@ -56,8 +56,6 @@ namespace Microsoft.SharePoint
 
         public bool Exists { get { return SiteData.Webs.Contains(this); } }
 
-        public bool IsRootWeb { get { return ParentWeb == null; } }
-
         public SPWeb ParentWeb { get; }
 
         public SPSite Site { get { return new SPSite(SiteData); } }
@@ -110,8 +108,6 @@ namespace Microsoft.SharePoint
         public SPUser CurrentUser { get { return SiteData.EnsureUser(SPFarm.Local.CurrentUserLogin); } }
 
         public SPUserCollection SiteUsers { get { return new SPUserCollection(SiteData.Users); } }
-
-        public SPUserCollection AllUsers { get { return new SPUserCollection(SiteData.Users); } }
 
         // The hidden list that holds one item per user of the site collection.
         public SPList SiteUserInfoList

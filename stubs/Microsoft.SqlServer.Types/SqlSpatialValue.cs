@@ -1,5 +1,5 @@
 // Stand-in helper for the SQL Server spatial types: what SqlGeography and SqlGeometry share, a NetTopologySuite shape
-// with its SRID (none is a Null value), written as WKB or WKT and checked for validity; WKB is read and shapes are
+// with its SRID (none is a Null value), written as WKB or WKT; WKB is read and shapes are
 // made valid (GeometryFixer) here for both.
 using System;
 using System.Data.SqlTypes;
@@ -29,11 +29,6 @@ namespace Microsoft.SqlServer.Types
             if (IsNull)
                 return SqlBytes.Null;
             return new SqlBytes(new WKBWriter(ByteOrder.LittleEndian, false, false).Write(shape));
-        }
-
-        public SqlBoolean STIsValid()
-        {
-            return IsNull ? SqlBoolean.Null : new SqlBoolean(shape.IsValid);
         }
 
         public override string ToString()

@@ -18,9 +18,13 @@ namespace Tests.ClientCore
         private static List<Connection> getConnections(SharePointConnectionsProvider provider)
         {
             List<Connection> connections = null;
-            provider.GetConnectionsCompleted += (s, e) => connections = e.Connections.ToList();
-            provider.GetConnectionsFailed += (s, e) => { throw e.Exception; };
+            Exception failure = null;
+            var done = new ManualResetEvent(false);
+            provider.GetConnectionsCompleted += (s, e) => { connections = e.Connections.ToList(); done.Set(); };
+            provider.GetConnectionsFailed += (s, e) => { failure = e.Exception; done.Set(); };
             provider.GetConnectionsAsync(null);
+            Assert.True(done.WaitOne(20000));
+            Assert.Null(failure);
             return connections;
         }
 
@@ -39,15 +43,8 @@ namespace Tests.ClientCore
             item.Update();
 
             var provider = new SharePointConnectionsProvider("http://connections.test", "http://connections.test/sites/maps");
-            List<Connection> connections = null;
-            Exception failure = null;
-            var done = new ManualResetEvent(false);
-            provider.GetConnectionsCompleted += (s, e) => { connections = e.Connections.ToList(); done.Set(); };
-            provider.GetConnectionsFailed += (s, e) => { failure = e.Exception; done.Set(); };
-            provider.GetConnectionsAsync(null);
-            Assert.True(done.WaitOne(20000));
+            List<Connection> connections = getConnections(provider);
 
-            Assert.Null(failure);
             Assert.Equal(2, connections.Count);
             Assert.Equal(ConnectionType.SharePoint, connections[0].ConnectionType);
             Assert.Equal("http://connections.test/sites/maps", connections[0].Url);

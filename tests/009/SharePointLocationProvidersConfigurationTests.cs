@@ -1,12 +1,11 @@
 // Tests of the SharePoint location-providers configuration: the site's global providers plus the custom ones stored here.
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using ESRI.ArcGIS.Mapping.PlaceNameLookup;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
+using PlaceNameLookupTests;
 using Xunit;
 
 namespace Tests.ClientCore
@@ -20,28 +19,7 @@ namespace Tests.ClientCore
         [Fact]
         public void StoredCustomProvidersComeBackAfterTheSitesProviders()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var http = new HttpListener();
-            http.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            http.Start();
-            var server = new Thread(() =>
-            {
-                while (http.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = http.GetContext(); } catch { return; }
-                    bool found = context.Request.Url.AbsolutePath == "/config/LocationProviders.xml";
-                    context.Response.StatusCode = found ? 200 : 404;
-                    byte[] body = Encoding.UTF8.GetBytes(found ? GlobalConfig : "");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true };
-            server.Start();
-            try
+            using (var server = new LocalHttpServer(r => r.Path == "/config/LocationProviders.xml" ? Tuple.Create(200, GlobalConfig) : Tuple.Create(404, "")))
             {
                 var configuration = SharePointLocationProvidersConfiguration.Instance;
                 configuration.StoreCustomLocationProviderInfos(new LocationProviderInfo[]
@@ -53,7 +31,7 @@ namespace Tests.ClientCore
 
                 IList<LocationProviderInfo> result = null;
                 var done = new ManualResetEvent(false);
-                configuration.GetLocationProviderInfos(string.Format("http://127.0.0.1:{0}/config", port), providers => { result = providers; done.Set(); });
+                configuration.GetLocationProviderInfos(server.BaseUrl + "/config", providers => { result = providers; done.Set(); });
                 Assert.True(done.WaitOne(20000));
 
                 Assert.Equal(new[] { "xy", "parcels" }, result.Select(p => p.Id).ToArray());
@@ -63,10 +41,6 @@ namespace Tests.ClientCore
                 Assert.Equal("5000", custom.MinScale);
                 Assert.Equal("APN", custom.Fields.Single().Name);
                 Assert.False(result[0].IsCustom);
-            }
-            finally
-            {
-                http.Stop();
             }
         }
     }

@@ -1,6 +1,5 @@
 // Tests of the startup parser base: the values every client app reads from the hidden fields the host names.
 using System.Collections.Generic;
-using System.Windows.Browser;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
 using Xunit;
 
@@ -8,27 +7,17 @@ namespace Tests.ClientCore
 {
     public class StartupArgumentParserBaseTests
     {
-        private static string addHiddenField(string value)
-        {
-            HtmlElement input = HtmlPage.Document.CreateElement("input");
-            input.Id = "hdn" + System.Guid.NewGuid().ToString("N");
-            input.SetAttribute("type", "hidden");
-            input.SetAttribute("value", value);
-            HtmlPage.Document.Body.AppendChild(input);
-            return input.Id;
-        }
-
         [Fact]
         public void Parse_ReadsSiteValuesAndCultureFromTheNamedHiddenFields()
         {
-            var initParams = new Dictionary<string, string>
+            var initParams = HiddenFieldPage.Render(new Dictionary<string, string>
             {
-                { "SiteUrl", addHiddenField("http://portal.test/sites/maps") },
-                { "RootSiteUrl", addHiddenField("http://portal.test") },
-                { "WebApplicationUrl", addHiddenField("http://portal.test") },
-                { "SharePointServerVersion", addHiddenField("2013") },
-                { "Culture", addHiddenField("fr-FR") },
-            };
+                { "SiteUrl", "http://portal.test/sites/maps" },
+                { "RootSiteUrl", "http://portal.test" },
+                { "WebApplicationUrl", "http://portal.test" },
+                { "SharePointServerVersion", "2013" },
+                { "Culture", "fr-FR" },
+            });
 
             var parser = new StartupArgumentParserBase();
             parser.Parse(initParams);

@@ -1,4 +1,5 @@
-// Stand-in for the mapping client API's application extensibility: the layer name kept as an attached property on a layer.
+// Stand-in for the mapping client API's application extensibility: the running application, which shows and hides
+// windows, and the layer name kept as an attached property on a layer.
 namespace ESRI.ArcGIS.Client.Extensibility
 {
     using System.Windows;

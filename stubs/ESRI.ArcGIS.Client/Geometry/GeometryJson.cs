@@ -3,7 +3,6 @@ namespace ESRI.ArcGIS.Client.Geometry
 {
     using System.Collections.Generic;
     using System.Linq;
-    using ESRI.ArcGIS.Client.Tasks;
 
     internal static class GeometryJson
     {
@@ -11,14 +10,46 @@ namespace ESRI.ArcGIS.Client.Geometry
         {
             if (json == null)
                 return null;
+            Geometry geometry = null;
             if (json.ContainsKey("xmin"))
+                geometry = new Envelope(ToDouble(json["xmin"]), ToDouble(json["ymin"]), ToDouble(json["xmax"]), ToDouble(json["ymax"]));
+            else if (json.ContainsKey("x") && json.ContainsKey("y"))
             {
-                return new Envelope(ToDouble(json["xmin"]), ToDouble(json["ymin"]), ToDouble(json["xmax"]), ToDouble(json["ymax"]))
-                {
-                    SpatialReference = ReadSpatialReference(json.TryGetValue("spatialReference", out var sr) ? sr as IDictionary<string, object> : null)
-                };
+                if (json["x"] == null || json["y"] == null)
+                    return null;
+                geometry = new MapPoint(ToDouble(json["x"]), ToDouble(json["y"]));
             }
-            return FeatureSet.ReadGeometry(json);
+            else if (json.ContainsKey("paths"))
+            {
+                var polyline = new Polyline();
+                foreach (var path in ReadPaths(json["paths"]))
+                    polyline.Paths.Add(path);
+                geometry = polyline;
+            }
+            else if (json.ContainsKey("rings"))
+            {
+                var polygon = new Polygon();
+                foreach (var ring in ReadPaths(json["rings"]))
+                    polygon.Rings.Add(ring);
+                geometry = polygon;
+            }
+            if (geometry != null)
+                geometry.SpatialReference = ReadSpatialReference(json.TryGetValue("spatialReference", out var sr) ? sr as IDictionary<string, object> : null);
+            return geometry;
+        }
+
+        static IEnumerable<PointCollection> ReadPaths(object paths)
+        {
+            if (paths is System.Collections.IEnumerable list)
+                foreach (var path in list)
+                {
+                    var points = new PointCollection();
+                    if (path is System.Collections.IEnumerable coordinates)
+                        foreach (var coordinate in coordinates)
+                            if (coordinate is object[] xy && xy.Length >= 2)
+                                points.Add(new MapPoint(ToDouble(xy[0]), ToDouble(xy[1])));
+                    yield return points;
+                }
         }
 
         public static SpatialReference ReadSpatialReference(IDictionary<string, object> json)

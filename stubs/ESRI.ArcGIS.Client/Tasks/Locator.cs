@@ -43,9 +43,7 @@ namespace ESRI.ArcGIS.Client.Tasks
                     if (location != null && location.SpatialReference == null)
                         location.SpatialReference = spatialReference;
                     var attributes = new Dictionary<string, object>();
-                    if (candidate.TryGetValue("attributes", out var a) && a is IDictionary<string, object> values)
-                        foreach (var pair in values)
-                            attributes[pair.Key] = pair.Value is decimal d ? (object)(double)d : pair.Value;
+                    RestRequest.CopyAttributes(candidate.TryGetValue("attributes", out var a) ? a : null, attributes);
                     result.Add(new AddressCandidate(
                         candidate.TryGetValue("address", out var address) ? address as string : null,
                         location,
@@ -92,9 +90,7 @@ namespace ESRI.ArcGIS.Client.Tasks
                 form["location"] = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(GeometryJson.Write(location));
             var root = RestRequest.Post(Url.TrimEnd('/') + "/reverseGeocode", form);
             var attributes = new Dictionary<string, object>();
-            if (root.TryGetValue("address", out var a) && a is IDictionary<string, object> values)
-                foreach (var pair in values)
-                    attributes[pair.Key] = pair.Value is decimal d ? (object)(double)d : pair.Value;
+            RestRequest.CopyAttributes(root.TryGetValue("address", out var a) ? a : null, attributes);
             var point = root.TryGetValue("location", out var l) ? GeometryJson.Read(l as IDictionary<string, object>) as MapPoint : null;
             if (point != null && point.SpatialReference == null)
                 point.SpatialReference = location.SpatialReference;

@@ -44,6 +44,14 @@ namespace ESRI.ArcGIS.Client.Tasks
             return root;
         }
 
+        /// <summary>Copies a JSON attributes object into the dictionary given, numbers the serializer read as decimal as double.</summary>
+        public static void CopyAttributes(object json, IDictionary<string, object> attributes)
+        {
+            if (json is IDictionary<string, object> values)
+                foreach (var pair in values)
+                    attributes[pair.Key] = pair.Value is decimal d ? (object)(double)d : pair.Value;
+        }
+
         public static string SpatialReferenceText(ESRI.ArcGIS.Client.Geometry.SpatialReference spatialReference)
         {
             if (spatialReference == null)

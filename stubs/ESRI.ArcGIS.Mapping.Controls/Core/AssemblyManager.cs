@@ -11,11 +11,6 @@ namespace ESRI.ArcGIS.Mapping.Core
     {
         private static readonly List<Assembly> assemblies = new List<Assembly>();
 
-        public static IEnumerable<Assembly> Assemblies
-        {
-            get { return assemblies; }
-        }
-
         public static void AddAssembly(Assembly assembly)
         {
             if (assembly != null && !assemblies.Contains(assembly))

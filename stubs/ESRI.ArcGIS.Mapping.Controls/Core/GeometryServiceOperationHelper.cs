@@ -21,12 +21,7 @@ namespace ESRI.ArcGIS.Mapping.Core
         public event System.EventHandler<ProjectPointsCompletedEventArgs> ProjectPointsCompleted;
 
         /// <summary>
-        /// Raised instead of a completion when the geometry service request fails.
-        /// </summary>
-        public event System.EventHandler<ExceptionEventArgs> ProjectFailed;
-
-        /// <summary>
-        /// Raised, like ProjectFailed, when a geometry service operation fails.
+        /// Raised instead of a completion when a geometry service operation fails.
         /// </summary>
         public event System.EventHandler<ExceptionEventArgs> GeometryServiceOperationFailed;
 
@@ -43,7 +38,7 @@ namespace ESRI.ArcGIS.Mapping.Core
         {
             var input = graphics.ToList();
             RunAsync(userState, () => new GeometryService(GeometryServiceUrl).Project(input, outSpatialReference, null, false),
-                result => ProjectGraphicsCompleted, result => new ProjectGraphicsCompletedEventArgs { Graphics = result, UserState = userState });
+                () => ProjectGraphicsCompleted, result => new ProjectGraphicsCompletedEventArgs { Graphics = result, UserState = userState });
         }
 
         /// <summary>
@@ -54,12 +49,12 @@ namespace ESRI.ArcGIS.Mapping.Core
         {
             var input = points.Select(p => new Graphic { Geometry = p }).ToList();
             RunAsync(userState, () => new GeometryService(GeometryServiceUrl).Project(input, outSpatialReference, null, false),
-                result => ProjectPointsCompleted,
+                () => ProjectPointsCompleted,
                 result => new ProjectPointsCompletedEventArgs { Points = new PointCollection(result.Select(g => g.Geometry).OfType<MapPoint>()), UserState = userState });
         }
 
         private void RunAsync<TArgs>(object userState, System.Func<IList<Graphic>> project,
-            System.Func<IList<Graphic>, System.EventHandler<TArgs>> handler, System.Func<IList<Graphic>, TArgs> args) where TArgs : System.EventArgs
+            System.Func<System.EventHandler<TArgs>> handler, System.Func<IList<Graphic>, TArgs> args) where TArgs : System.EventArgs
         {
             var operation = System.ComponentModel.AsyncOperationManager.CreateOperation(userState);
             System.Threading.ThreadPool.QueueUserWorkItem(state =>
@@ -73,9 +68,6 @@ namespace ESRI.ArcGIS.Mapping.Core
                 {
                     operation.PostOperationCompleted(o =>
                     {
-                        var failed = ProjectFailed;
-                        if (failed != null)
-                            failed(this, new ExceptionEventArgs(ex, userState));
                         var operationFailed = GeometryServiceOperationFailed;
                         if (operationFailed != null)
                             operationFailed(this, new ExceptionEventArgs(ex, userState));
@@ -84,7 +76,7 @@ namespace ESRI.ArcGIS.Mapping.Core
                 }
                 operation.PostOperationCompleted(o =>
                 {
-                    var completed = handler(result);
+                    var completed = handler();
                     if (completed != null)
                         completed(this, args(result));
                 }, null);

@@ -193,11 +193,6 @@ namespace ESRI.ArcGIS.Mapping.Core
             layer.SetValue(IsMapTipDirtyProperty, value);
         }
 
-        public static bool GetIsMapTipDirty(this GraphicsLayer layer)
-        {
-            return (bool)layer.GetValue(IsMapTipDirtyProperty);
-        }
-
         /// <summary>
         /// The display name of the attribute the layer's renderer classifies by, when it was set.
         /// </summary>

@@ -4,7 +4,5 @@ namespace ESRI.ArcGIS.Mapping.Core
     public static class WKIDs
     {
         public const int Geographic = 4326;
-
-        public const int WebMercator = 102100;
     }
 }

@@ -71,10 +71,5 @@ namespace Microsoft.SharePoint.Administration
             }
             System.Diagnostics.Trace.WriteLine(line);
         }
-
-        public void WriteEvent(ushort id, SPDiagnosticsCategory category, EventSeverity severity, string output, params object[] data)
-        {
-            WriteTrace(id, category, severity <= EventSeverity.Error ? TraceSeverity.Unexpected : TraceSeverity.Medium, output, data);
-        }
     }
 }

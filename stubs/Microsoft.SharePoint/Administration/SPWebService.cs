@@ -11,8 +11,6 @@ namespace Microsoft.SharePoint.Administration
         {
         }
 
-        public static SPWebService ContentService { get { return SPFarm.Local.WebService; } }
-
         public SPWebApplicationCollection WebApplications { get { return new SPWebApplicationCollection(WebApplicationStore); } }
     }
 }

@@ -6,8 +6,6 @@ namespace Microsoft.SharePoint.WebPartPages
 
     public class SPRowToParametersTransformer : WebPartTransformer
     {
-        public string[] ProviderFieldNames { get; set; }
-
         public string[] ConsumerFieldNames { get; set; }
 
         public override object Transform(object providerData)

@@ -21,7 +21,6 @@ namespace Microsoft.SharePoint.Workflow
             association.TaskListTitle = taskList == null ? null : taskList.Title;
             association.HistoryListTitle = historyList == null ? null : historyList.Title;
             association.TaskListId = taskList == null ? Guid.Empty : taskList.ID;
-            association.HistoryListId = historyList == null ? Guid.Empty : historyList.ID;
             return association;
         }
 
@@ -52,7 +51,6 @@ namespace Microsoft.SharePoint.Workflow
 
         public void SetHistoryList(SPList list)
         {
-            HistoryListId = list.ID;
             HistoryListTitle = list.Title;
         }
 
@@ -85,8 +83,6 @@ namespace Microsoft.SharePoint.Workflow
         public string HistoryListTitle { get; set; }
 
         public Guid TaskListId { get; private set; }
-
-        public Guid HistoryListId { get; private set; }
 
         public SPList ParentList { get; internal set; }
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Microsoft.SharePoint.Workflow
@@ -51,16 +50,6 @@ namespace Microsoft.SharePoint.Workflow
         public void Remove(Guid associationId)
         {
             store.RemoveAll(a => a.Id == associationId);
-        }
-
-        public SPWorkflowAssociation GetAssociationByName(string associationName, CultureInfo fallbackCulture)
-        {
-            return store.FirstOrDefault(a => a.Name == associationName);
-        }
-
-        public SPWorkflowAssociation GetAssociationByBaseID(Guid baseId)
-        {
-            return store.FirstOrDefault(a => a.BaseId == baseId);
         }
 
         public IEnumerator GetEnumerator()

@@ -23,8 +23,6 @@ namespace Microsoft.SharePoint.Workflow
 
         public string AssociationUrl { get; set; }
 
-        public string InstantiationUrl { get; set; }
-
         public string AssociationData { get; set; }
     }
 }

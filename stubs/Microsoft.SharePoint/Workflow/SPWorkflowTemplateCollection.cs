@@ -25,11 +25,6 @@ namespace Microsoft.SharePoint.Workflow
             return store.FirstOrDefault(t => t.BaseId == baseId);
         }
 
-        public SPWorkflowTemplate GetTemplateByName(string templateName, System.Globalization.CultureInfo fallbackCulture)
-        {
-            return store.FirstOrDefault(t => t.Name == templateName);
-        }
-
         // For the host: installs a template, as a feature's workflow element does.
         public void Add(SPWorkflowTemplate template)
         {

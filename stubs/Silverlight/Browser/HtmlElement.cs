@@ -20,11 +20,6 @@ namespace System.Windows.Browser
 
         internal HtmlElement Parent { get; private set; }
 
-        internal IEnumerable<HtmlElement> Children
-        {
-            get { return children; }
-        }
-
         public void AppendChild(HtmlElement element)
         {
             if (element.Parent != null)

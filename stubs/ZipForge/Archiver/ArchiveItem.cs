@@ -10,9 +10,5 @@ namespace ComponentAce.Compression.Archiver
         public string StoredPath { get; set; }
 
         public string FullName { get; set; }
-
-        public long UncompressedSize { get; set; }
-
-        public long CompressedSize { get; set; }
     }
 }

@@ -12,7 +12,7 @@ using ComponentAce.Compression.Archiver;
 
 namespace ComponentAce.Compression.ZipForge
 {
-    public class ZipForge : IDisposable
+    public class ZipForge
     {
         private ZipArchive archive;
         private List<ZipArchiveEntry> found;
@@ -24,8 +24,6 @@ namespace ComponentAce.Compression.ZipForge
         }
 
         public ArchiverOptions Options { get; }
-
-        public bool Active { get { return archive != null; } }
 
         // Opens the archive on the stream for reading; creating a new archive is not part of this stand-in.
         public void OpenArchive(Stream stream, bool create)
@@ -49,11 +47,6 @@ namespace ComponentAce.Compression.ZipForge
                 archive.Dispose();
             archive = null;
             found = null;
-        }
-
-        public void Dispose()
-        {
-            CloseArchive();
         }
 
         private ZipArchive Archive
@@ -142,8 +135,6 @@ namespace ComponentAce.Compression.ZipForge
             archiveItem.StoredPath = folder ? path.TrimEnd('/') : FolderOf(path);
             archiveItem.FileName = folder ? string.Empty : entry.Name;
             archiveItem.FullName = folder ? path.TrimEnd('/') : path;
-            archiveItem.UncompressedSize = entry.Length;
-            archiveItem.CompressedSize = entry.CompressedLength;
             return true;
         }
     }

@@ -88,7 +88,11 @@ namespace ESRI.ArcGIS.Mapping.Core.GeoEnrich
             if (features != null)
                 foreach (var f in features)
                     if (f is IDictionary<string, object> feature && feature.ContainsKey("attributes") && feature["attributes"] is IDictionary<string, object> a)
-                        list.Add(a.ToDictionary(p => p.Key, p => p.Value is decimal d ? (object)(double)d : p.Value));
+                    {
+                        var attributes = new Dictionary<string, object>();
+                        RestRequest.CopyAttributes(a, attributes);
+                        list.Add(attributes);
+                    }
             return list;
         }
 

@@ -75,11 +75,6 @@ namespace Microsoft.SharePoint.BusinessData.MetadataModel
             return new BdcView(methodInstanceName, Instance(methodInstanceName, MethodInstanceType.Finder).ReturnFields());
         }
 
-        public IView GetSpecificFinderView(string methodInstanceName)
-        {
-            return new BdcView(methodInstanceName, Instance(methodInstanceName, MethodInstanceType.SpecificFinder).ReturnFields());
-        }
-
         // The name of the first identifier field the specific finder (or finder) returns.
         internal string IdentifierFieldName()
         {

@@ -20,8 +20,6 @@ namespace Microsoft.BusinessData.MetadataModel
 
         IView GetFinderView(string methodInstanceName);
 
-        IView GetSpecificFinderView(string methodInstanceName);
-
         IEntityInstanceEnumerator FindFiltered(IFilterCollection filters, ILobSystemInstance lobSystemInstance);
 
         IEntityInstanceEnumerator FindFiltered(IFilterCollection filters, string finderMethodInstanceName, ILobSystemInstance lobSystemInstance);

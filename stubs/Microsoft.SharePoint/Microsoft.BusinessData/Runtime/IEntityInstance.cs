@@ -5,8 +5,6 @@ namespace Microsoft.BusinessData.Runtime
     {
         object this[string fieldName] { get; set; }
 
-        Identity GetIdentity();
-
         void Update();
 
         void Delete();
