@@ -1,10 +1,16 @@
 // The Location field's control on list item forms: hosts the location-on-map Silverlight application with the
 // item, the field's configuration, the form's input elements and the settings it reads, keeps the column value
 // the application writes into a hidden input, and closes the item's review task when the application asks to.
+// On the New and Edit forms it puts the Location contextual group on the form's ribbon and writes the page
+// component script that hands the group's commands to the application.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.UI;
 using System.Web.UI.WebControls;
+using System.Xml;
 using ESRI.ArcGIS.Mapping.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.Core;
 using ESRI.ArcGIS.Mapping.SharePoint.ServerControls;
@@ -22,6 +28,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
         private HiddenField hdnColumnValue;
         private HiddenField hdnCloseAssociatedTask;
         private SilverlightControlHost silverlightControlHost;
+        private string pageComponentScript;
 
         public string TypeName { get; set; }
 
@@ -115,6 +122,64 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             }
 
             addExternalDataInitializationData(data, item);
+
+            if (ControlMode != SPControlMode.Display)
+            {
+                registerRibbon();
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (pageComponentScript != null)
+            {
+                writer.Write("<script type=\"text/javascript\">//<![CDATA[\n{0}\n//]]></script>", pageComponentScript);
+            }
+        }
+
+        /// <summary>
+        /// Registers the Location contextual group (with the map web part ribbon's group template) on the form's
+        /// ribbon, and builds the script that loads the page component and creates it for this control's plug-in.
+        /// A page without a ribbon gets neither.
+        /// </summary>
+        private void registerRibbon()
+        {
+            SPRibbon ribbon = SPRibbon.GetCurrent(Page);
+            if (ribbon == null)
+            {
+                return;
+            }
+            ScriptLink.RegisterScriptAfterUI(Page, "CUI.js", false, true);
+            ScriptLink.RegisterScriptAfterUI(Page, "SP.Ribbon.js", false, true);
+            var group = new XmlDocument();
+            using (Stream stream = typeof(LocationOnMapCustomFieldWebControl).Assembly.GetManifestResourceStream("ESRI.ArcGIS.Mapping.SharePoint.WebParts.Ribbon.LocationFieldRibbonConfiguration.xml"))
+            {
+                group.Load(stream);
+            }
+            foreach (XmlAttribute attribute in group.SelectNodes("//@*[starts-with(., '$Resources:')]"))
+            {
+                attribute.Value = Resources.Strings.ResourceManager.GetString(attribute.Value.Substring(11), Resources.Strings.Culture) ?? string.Empty;
+            }
+            ribbon.RegisterDataExtension(group.DocumentElement, "Ribbon.ContextualTabs._children");
+            var templates = new XmlDocument();
+            templates.LoadXml(RibbonBuilder.GetRibbonTemplateXml());
+            foreach (XmlElement template in templates.DocumentElement.ChildNodes.OfType<XmlElement>())
+            {
+                ribbon.RegisterDataExtension(template, "Ribbon.Templates._children");
+            }
+            ribbon.MakeTabAvailable(((XmlElement)group.DocumentElement.SelectSingleNode("Tab")).GetAttribute("Id"));
+            ribbon.MakeContextualGroupInitiallyVisible(group.DocumentElement.GetAttribute("Id"), string.Empty);
+            const string scriptName = "ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField.js";
+            string scriptUrl = Page.ClientScript.GetWebResourceUrl(typeof(LocationOnMapCustomFieldWebControl), "ESRI.ArcGIS.Mapping.SharePoint.WebParts.Javascript." + scriptName);
+            pageComponentScript = string.Format(
+                "SP.SOD.registerSod(\"{0}\", \"{1}\");\n" +
+                "SP.SOD.executeOrDelayUntilScriptLoaded(function(){{\n" +
+                "    SP.SOD.executeFunc(\"{0}\", \"ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField\", function(){{\n" +
+                "        ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField.create(\"{2}\");\n" +
+                "    }});\n" +
+                "}}, \"sp.ribbon.js\");",
+                scriptName, HttpUtility.JavaScriptStringEncode(scriptUrl), HttpUtility.JavaScriptStringEncode(silverlightControlHost.ClientID));
         }
 
         /// <summary>

@@ -17,10 +17,12 @@ namespace Tests.WebParts
 {
     public class LocationOnMapCustomFieldWebControlTests
     {
-        [Fact]
-        public void EditForm_HostsTheLocationAppWithTheItemTheFieldAndTheColumnValue()
+        /// <summary>
+        /// Renders the Location field's control, as the list form creates it, for an item of a new list.
+        /// </summary>
+        private static XElement renderField(SPControlMode mode, SPRibbon ribbon, out SPWeb web)
         {
-            SPWeb web = SPFarm.Local.CreateSite("http://localhost/sites/field" + Guid.NewGuid().ToString("N")).RootWeb;
+            web = SPFarm.Local.CreateSite("http://localhost/sites/field" + Guid.NewGuid().ToString("N")).RootWeb;
             SPFarm.Local.RegisterFieldType(SPConstants.LocationOnMapCustomFieldTypeName, typeof(LocationOnMapCustomField));
             SPList list = web.Lists[web.Lists.Add("Stores", "", SPListTemplateType.GenericList)];
             var newField = (LocationOnMapCustomField)list.Fields.CreateNewField(SPConstants.LocationOnMapCustomFieldTypeName, ListConstants.LocationOnMapDisplayName);
@@ -33,12 +35,23 @@ namespace Tests.WebParts
             item.Update();
             SPContext.Current = new SPContext(web) { List = list, ListItem = item };
 
+            // The form page, whose master page holds the ribbon (rendered here outside its render phase, which event validation checks).
+            var page = new Page { EnableEventValidation = false };
+            page.Items[typeof(SPRibbon)] = ribbon;
             BaseFieldControl control = field.FieldRenderingControl;
-            control.ControlMode = SPControlMode.Edit;
+            control.ControlMode = mode;
+            page.Controls.Add(control);
             typeof(Control).GetMethod("OnPreRender", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
             var writer = new StringWriter();
             control.RenderControl(new HtmlTextWriter(writer));
-            XElement rendered = XElement.Parse("<form>" + writer + "</form>");
+            return XElement.Parse("<form>" + writer + "</form>");
+        }
+
+        [Fact]
+        public void EditForm_HostsTheLocationAppWithTheItemTheFieldAndTheColumnValue()
+        {
+            SPWeb web;
+            XElement rendered = renderField(SPControlMode.Edit, new SPRibbon(), out web);
 
             var inputs = rendered.Descendants("input").ToDictionary(i => (string)i.Attribute("id"), i => (string)i.Attribute("value"));
             XElement plugin = rendered.Descendants("object").Single();
@@ -54,6 +67,42 @@ namespace Tests.WebParts
             Assert.True(inputs.ContainsKey(values["HiddenFieldClientId"]));
             Assert.True(inputs.ContainsKey(values["CloseAssociatedTaskHiddenFieldClientId"]));
             Assert.NotNull(JsonSerializer.Deserialize<ConfigurationStore>(values["ConfigurationStore"]));
+        }
+
+        [Fact]
+        public void EditForm_PutsTheLocationGroupOnTheRibbonAndWritesItsPageComponentForThePlugin()
+        {
+            var ribbon = new SPRibbon();
+            SPWeb web;
+            XElement rendered = renderField(SPControlMode.Edit, ribbon, out web);
+
+            XElement group = XElement.Parse(ribbon.DataExtensions.Single(e => e.Key == "Ribbon.ContextualTabs._children").Value.OuterXml);
+            const string prefix = "ESRI.ArcGIS.Mapping.SharePoint.LocationField.";
+            var controls = group.Descendants("Controls").Elements().ToDictionary(c => (string)c.Attribute("Id"), c => c);
+            Assert.Equal(new[] { "ToggleFullScreen", "SelectLocation", "FixLocation", "UpdateLocation" }.Select(c => prefix + "Commands." + c).OrderBy(c => c),
+                controls.Values.Select(c => (string)c.Attribute("Command")).OrderBy(c => c));
+            Assert.Equal("ToggleButton", controls[prefix + "Controls.FixLocation"].Name.LocalName);
+            Assert.All(group.DescendantsAndSelf().Attributes(), a => Assert.DoesNotContain("$Resources:", a.Value));
+            string template = (string)group.Descendants("Group").Single().Attribute("Template");
+            Assert.Contains(ribbon.DataExtensions, e => e.Key == "Ribbon.Templates._children" && e.Value.Attributes["Id"].Value == template);
+            Assert.Contains((string)group.Element("Tab").Attribute("Id"), ribbon.AvailableTabs);
+            Assert.Contains((string)group.Attribute("Id"), ribbon.VisibleContextualGroups);
+
+            string plugin = (string)rendered.Descendants("object").Single().Attribute("id");
+            string script = rendered.Elements("script").Single().Value;
+            Assert.Contains("SP.SOD.registerSod(\"ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField.js\", \"WebResource.axd?d=", script);
+            Assert.Contains("ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField.create(\"" + plugin + "\")", script);
+        }
+
+        [Fact]
+        public void DisplayForm_PutsNoGroupOnTheRibbonAndWritesNoPageComponent()
+        {
+            var ribbon = new SPRibbon();
+            SPWeb web;
+            XElement rendered = renderField(SPControlMode.Display, ribbon, out web);
+
+            Assert.Empty(ribbon.DataExtensions);
+            Assert.Empty(rendered.Elements("script"));
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for SharePoint's page ribbon: the master page places one; web parts find it for their page, make
-// their tabs available and register their ribbon XML, which it keeps.
+// Stand-in for SharePoint's page ribbon: the master page places one; web parts and field controls find it for
+// their page, make their tabs and contextual groups available and register their ribbon XML, which it keeps.
 namespace Microsoft.SharePoint.WebControls
 {
     using System;
@@ -11,6 +11,7 @@ namespace Microsoft.SharePoint.WebControls
     public class SPRibbon : Ribbon
     {
         private readonly List<string> availableTabs = new List<string>();
+        private readonly List<string> visibleContextualGroups = new List<string>();
         private readonly List<KeyValuePair<string, XmlNode>> dataExtensions = new List<KeyValuePair<string, XmlNode>>();
 
         public string ActiveTabId { get; set; }
@@ -20,6 +21,11 @@ namespace Microsoft.SharePoint.WebControls
         public IList<string> AvailableTabs
         {
             get { return availableTabs; }
+        }
+
+        public IList<string> VisibleContextualGroups
+        {
+            get { return visibleContextualGroups; }
         }
 
         /// <summary>
@@ -45,6 +51,14 @@ namespace Microsoft.SharePoint.WebControls
             if (!availableTabs.Contains(tabId))
             {
                 availableTabs.Add(tabId);
+            }
+        }
+
+        public void MakeContextualGroupInitiallyVisible(string contextualGroupId, string validationContext)
+        {
+            if (!visibleContextualGroups.Contains(contextualGroupId))
+            {
+                visibleContextualGroups.Add(contextualGroupId);
             }
         }
 
