@@ -482,6 +482,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             try
             {
                 xmlDoc.LoadXml(ribbonConfig);
+                RibbonBuilder.BuildBaseMapsGallery(xmlDoc);
                 RibbonBuilder.ProcessRibbonXmlForSiteRelativeUrls(xmlDoc, SPContext.Current.Web.ServerRelativeUrl);
             }
             catch

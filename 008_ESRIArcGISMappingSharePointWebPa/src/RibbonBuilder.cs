@@ -1,6 +1,7 @@
 // Builds the map web part's ribbon: reads the embedded ribbon definition with every system command (labels
 // taken from the web parts' Strings), turns ribbon XML into the RibbonConfiguration the map application edits
-// and back, keeps only the allowed controls, and in edit mode gives configurable controls a Configure entry.
+// and back, fills the base map gallery from the Base Maps list, keeps only the allowed controls, and in edit
+// mode gives configurable controls a Configure entry.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using ESRI.ArcGIS.Mapping.Core;
+using ESRI.ArcGIS.Mapping.SharePoint.Core;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
 {
@@ -16,6 +18,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
     {
         private const string ResourcePrefix = "ESRI.ArcGIS.Mapping.SharePoint.WebParts.Ribbon.";
         private const string ConfigurationSuffix = "SupportsConfiguration=true";
+        private const string CommandPrefix = "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart";
 
         /// <summary>
         /// The ribbon with all system commands, ids without a component id.
@@ -138,6 +141,22 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
         }
 
         /// <summary>
+        /// Fills each base map gallery of the ribbon (a Gallery with the BaseMapGallery command) with one button per
+        /// base map of the current web's Base Maps list; a button sends ChangeBaseMap with the base map's index.
+        /// </summary>
+        public static void BuildBaseMapsGallery(XmlDocument ribbonXml)
+        {
+            string galleryCommand = CommandPrefix + ".Commands.BaseMapGallery";
+            foreach (XmlElement gallery in ribbonXml.SelectNodes("//Gallery[@Command='" + galleryCommand + "']").Cast<XmlElement>().ToList())
+            {
+                string id = gallery.GetAttribute("Id");
+                Utils.BuildBaseMapsGalleryDropDown(ribbonXml, gallery, CommandPrefix);
+                gallery.SetAttribute("Id", id);
+                gallery.SetAttribute("Command", galleryCommand);
+            }
+        }
+
+        /// <summary>
         /// Removes every control that is not an allowed candidate, then the groups and tabs left empty, and
         /// returns the ids of the tabs that remain.
         /// </summary>
@@ -245,9 +264,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             }
         }
 
+        // The tabs, groups and controls a user adds keep their GUID ids: the map application registers
+        // "{guid}.Command" for them and tells them from the system ones by those ids.
         private static string prefixed(string id, string componentId)
         {
-            if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(componentId) || id.StartsWith(componentId + "_", StringComparison.Ordinal))
+            if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(componentId) || id.StartsWith(componentId + "_", StringComparison.Ordinal) || SharepointUtils.isGUID(id))
             {
                 return id;
             }

@@ -1,7 +1,10 @@
 // Page component of the Silverlight map web part: joins the SharePoint ribbon to the map application
 // (011). The ribbon asks it which commands it handles and hands them on to the application's scriptable
 // object; the application reports its executable commands, focus, selected layer and sign-in state back
-// through the underscore members. The web part's start-up script creates it and its ScriptControl.
+// through the underscore members. The web part's start-up script creates it and its ScriptControl. The page
+// component itself answers the contextual group's command, fills the drop-downs whose items depend on the
+// selected layer, shows the flyout pages (003) and turns the ribbon's colour, spinner and gallery values into
+// the arguments the application reads.
 Type.registerNamespace('ESRI.ArcGIS.Mapping.SharePoint.WebParts');
 
 ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart = function (componentId, silverlightControlId, isEditMode, rootSiteUrl, siteUrl, webApplicationUrl, dynamicContentLoaderUrl, culture, sharePointServerVersion) {
@@ -18,7 +21,29 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart = function (componentId, silv
     this._commands = [];
     this._layer = null;
     this._autoUpdateType = null;
+    this._contextualGroupCommand = componentId + '_ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.EnableContextualGroup';
 };
+
+// The flyout pages (003), by the query command of the gallery button that shows them: the page, the command its
+// changes are sent with, and its size.
+ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._flyoutPages = {
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.LayerTransparency': { page: 'Slider.xaml', callback: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeLayerTransparency', width: 190, height: 60 },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.ConfigurePopUpFields': { page: 'PopupFieldsConfig.xaml', width: 400, height: 300 },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.Symbol': { page: 'SymbolSelector.xaml', width: 320, height: 320 }
+};
+
+// The drop-downs filled when they open: the command their items send and, for fixed lists, the items
+// ([CommandValueId, label]); the attribute drop-down lists the selected layer's fields.
+ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._dropDowns = {
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.PopulateQueryCommands.Renderer': { command: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeRenderer', items: [['SimpleRenderer', 'Simple'], ['ClassBreaksRenderer', 'Class Breaks'], ['UniqueValueRenderer', 'Unique Value']] },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.PopulateQueryCommands.PollForUpdatesType': { command: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangePollForUpdateType', items: [['Seconds', 'Seconds'], ['Minutes', 'Minutes']] },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.PopulateQueryCommands.Attribute': { command: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeAttribute', items: null }
+};
+
+// Commands whose value the application reads as the first argument: a colour (hex) or a spinner's value.
+ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._valueCommands = ['SymbolBorderColor', 'SymbolFillColor', 'ClusterFillColor', 'ClusterForeColor',
+    'ThemeBackgroundStartGradientColor', 'ThemeBackgroundEndGradientColor', 'ThemeBackgroundTextColor', 'ThemeAccentColor', 'ThemeAccentTextColor',
+    'ThemeSelectionColor', 'ThemeSelectionOutlineColor', 'ChangeHeatMapIntensity'];
 
 // The component whose map last had the focus; the flyout pages (003) ask for it by this window function.
 window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = null;
@@ -42,12 +67,37 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
     init: function () { },
     getId: function () { return this._componentId; },
     getFocusedCommands: function () { return this._commands; },
-    getGlobalCommands: function () { return []; },
+    getGlobalCommands: function () { return [this._contextualGroupCommand]; },
     isFocusable: function () { return true; },
-    canHandleCommand: function (commandId) { return Array.contains(this._commands, commandId); },
+    // The base map gallery's buttons send ChangeBaseMap, which the application answers though it does not list it.
+    canHandleCommand: function (commandId) {
+        return commandId === this._contextualGroupCommand || commandId === 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeBaseMap' || Array.contains(this._commands, commandId);
+    },
     handleCommand: function (commandId, properties, sequenceNumber) {
+        var type = ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart;
+        if (commandId === this._contextualGroupCommand) return true;
+        var page = type._flyoutPages[commandId];
+        if (page) {
+            if (properties) properties.InnerHTML = this._dropDownMenuSilverlightControl(page);
+            return properties ? properties.InnerHTML : null;
+        }
+        var dropDown = type._dropDowns[commandId];
+        if (dropDown) {
+            if (properties) properties.PopulationXML = this._menuXml(commandId, dropDown.command, dropDown.items || this._fieldItems());
+            return true;
+        }
         var application = this._application();
-        return application ? application.handleCommand(commandId, properties, sequenceNumber || 0) : false;
+        if (!application) return false;
+        var name = commandId.substring(commandId.lastIndexOf('.') + 1);
+        if (properties && Array.contains(type._valueCommands, name) && commandId.indexOf('.Commands.') > -1) {
+            properties = [properties.Color !== undefined ? properties.Color : properties.Value];
+        }
+        else if (properties && name === 'ChangeBaseMap') {
+            var baseMap = this._baseMaps()[parseInt(properties.CommandValueId, 10)];
+            if (!baseMap) return false;
+            properties = [baseMap.Name, baseMap.Url];
+        }
+        return application.handleCommand(commandId, properties, sequenceNumber || 0);
     },
     receiveFocus: function () {
         window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = this._componentId;
@@ -96,7 +146,7 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
     },
     // Shows Sign Out on the ribbon's sign-in button while signed in, else Sign In.
     _updateRibbonSignInButton_JS: function (unused, isSignedIn, signInText, signOutText) {
-        var button = document.getElementById('ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Ribbon.MapCenterTab.LoginGroup.SignIn-Large');
+        var button = document.getElementById(this._componentId + '_ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Ribbon.MapCenterTab.LoginGroup.SignIn-Large');
         var labels = button ? button.getElementsByTagName('span') : [];
         for (var i = 0; i < labels.length; i++) {
             if (Sys.UI.DomElement.containsCssClass(labels[i], 'ms-cui-ctl-largelabel')) {
@@ -104,6 +154,44 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
                 labels[i].appendChild(document.createTextNode(isSignedIn ? signOutText : signInText));
             }
         }
+    },
+
+    // The Silverlight object showing a flyout page (003), the one object of that id that the application refreshes
+    // when the selected layer changes. Its init parameters are plain values, as 003's App and pages read them.
+    _dropDownMenuSilverlightControl: function (page) {
+        var initParams = 'PageUrl=' + page.page + ',Culture=' + this._culture + ',PageWidth=' + page.width + ',PageHeight=' + page.height;
+        if (page.callback) initParams += ',CallbackCommandId=' + page.callback;
+        return '<object id="ESRI.ArcGIS.Mapping.SharePoint.DropDownMenuSiverlightControl" data="data:application/x-silverlight-2," type="application/x-silverlight-2"' +
+            ' width="' + page.width + '" height="' + page.height + '">' +
+            '<param name="source" value="' + this._escape(this._dynamicContentLoaderUrl) + '"/>' +
+            '<param name="initParams" value="' + this._escape(initParams) + '"/>' +
+            '<param name="windowless" value="true"/><param name="background" value="transparent"/></object>';
+    },
+    _menuXml: function (id, command, items) {
+        var xml = '<Menu Id="' + id + '.Menu"><MenuSection Id="' + id + '.Menu.MenuSection"><Controls Id="' + id + '.Menu.MenuSection.Controls">';
+        for (var i = 0; i < items.length; i++) {
+            xml += '<Button Id="' + id + '.Menu.' + i + '" Sequence="' + (i + 1) * 10 + '" LabelText="' + this._escape(items[i][1]) +
+                '" Command="' + command + '" CommandValueId="' + this._escape(items[i][0]) + '" />';
+        }
+        return xml + '</Controls></MenuSection></Menu>';
+    },
+    _fieldItems: function () {
+        var fields = this._layer && this._layer.fields ? Sys.Serialization.JavaScriptSerializer.deserialize(this._layer.fields) || [] : [];
+        var items = [];
+        for (var i = 0; i < fields.length; i++) items.push([fields[i].Name, fields[i].DisplayName || fields[i].Name]);
+        return items;
+    },
+    // The base maps in the order of the Base Maps list, as the gallery's buttons number them.
+    _baseMaps: function () {
+        var application = this._application();
+        var store = application ? application._getConfigurationStore() : null;
+        var baseMaps = store ? Sys.Serialization.JavaScriptSerializer.deserialize(store).BaseMaps || [] : [];
+        var result = [];
+        for (var i = 0; i < baseMaps.length; i++) if (baseMaps[i]) result.push(baseMaps[i]);
+        return result;
+    },
+    _escape: function (value) {
+        return String(value).replace(/&/g, '&amp;').replace(/"/g, '&quot;').replace(/</g, '&lt;').replace(/>/g, '&gt;');
     },
 
     // Called by the flyout pages (003).
