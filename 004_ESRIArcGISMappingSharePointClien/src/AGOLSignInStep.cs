@@ -13,6 +13,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard {
 
         public AGOLSignInStep() {
             this.InitializeComponent();
+            // The message and user name boxes are bound to the view model's SignInError and UserName.
+            this.DataContext = WizardApplication.Instance.ViewModel;
             // The handler is attached before LoadConfig runs below, so it is in place when
             // initialization raises the event; it takes the first geocode helper service of the
             // portal as the world geocoder.
