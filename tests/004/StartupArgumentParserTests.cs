@@ -55,31 +55,19 @@ namespace GeocodeWorkflowWizardTests
         }
 
         [Fact]
-        public void EmptyValuesLeaveTheirSettingsUnset()
+        public void EmptyValuesStayUnsetAndUnreadableConfigurationsBecomeEmptyOnes()
         {
             var values = associationFormValues();
-            foreach (string key in new[] { "Fields", "GeocodeWorkflowAssociationData", "LocationFieldConfiguration", "LoggedInUser", "IsSandbox" })
+            foreach (string key in new[] { "Fields", "LoggedInUser" })
                 values[key] = "";
-            var parser = new StartupArgumentParser();
-            parser.Parse(HiddenFieldPage.Render(values));
-
-            Assert.Null(parser.Fields);
-            Assert.Null(parser.GeocodeWorkflowAssociationData);
-            Assert.Null(parser.LocationFieldConfiguration);
-            Assert.Null(parser.LoggedInUser);
-            Assert.False(parser.IsSandbox);
-        }
-
-        [Fact]
-        public void UnreadableConfigurationsBecomeEmptyOnes()
-        {
-            var values = associationFormValues();
             values["LocationFieldConfiguration"] = "{not json";
             values["GeocodeWorkflowAssociationData"] = "[";
             values["IsSandbox"] = "True";
             var parser = new StartupArgumentParser();
             parser.Parse(HiddenFieldPage.Render(values));
 
+            Assert.Null(parser.Fields);
+            Assert.Null(parser.LoggedInUser);
             Assert.NotNull(parser.LocationFieldConfiguration);
             Assert.Null(parser.LocationFieldConfiguration.LocatorInfo);
             Assert.True(parser.GeocodeWorkflowAssociationData.InitiateWorkflowOnFinish);

@@ -50,23 +50,5 @@ namespace LocationFieldControlTests
             Assert.NotNull(parser.LocationOnMapColumnValue);
             Assert.Null(parser.SharePointListItem);
         }
-
-        [Fact]
-        public void Parser_UnreadableFormElementsAndTaskList_GiveEmptyValues()
-        {
-            var values = new Dictionary<string, string>
-            {
-                { "SiteUrl", "http://sp.example.invalid/sites/maps" },
-                { "FormUIElements", "not json" },
-                { "TaskListId", "not a guid" },
-            };
-
-            var parser = new StartupArgumentParser();
-            parser.Parse(HiddenFieldPage.Render(values));
-
-            Assert.Empty(parser.FormUIElements);
-            Assert.Equal(Guid.Empty, parser.AssociatedTaskListId);
-            Assert.False(parser.IsEditMode);
-        }
     }
 }

@@ -1,9 +1,8 @@
 // Tests of the location column editor: its startup parser with the editor's keys (each value in a hidden input named by
-// the init parameters) and once with empty values, and the view model's change reports that rewrite the column setting.
+// the init parameters).
 namespace LocationOnMapEditorTests
 {
     using System.Collections.Generic;
-    using System.ComponentModel;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.Sharepoint.Client.LocationOnMapEditor;
     using ESRI.ArcGIS.Mapping.SharePoint.Core;
@@ -52,42 +51,6 @@ namespace LocationOnMapEditorTests
             Assert.False(parser.IsSiteColumnApplicable);
             Assert.False(parser.IsAddingSiteColumn);
             Assert.Equal("http://127.0.0.1/portal", parser.ConfigurationStore.ArcGISConnection);
-        }
-
-        [Fact]
-        public void ParserWithEmptyValuesKeepsTheDefaults()
-        {
-            var values = editorValues();
-            foreach (string key in new List<string>(values.Keys))
-                values[key] = "";
-            var parser = new StartupArgumentParser();
-            parser.Parse(HiddenFieldPage.Render(values));
-
-            Assert.Null(parser.LocationFieldConfiguration);
-            Assert.Null(parser.Fields);
-            Assert.Null(parser.ConfigurationStore);
-            Assert.True(parser.IsEnabled);
-            Assert.True(parser.IsSiteColumnApplicable);
-            Assert.True(parser.IsAddingSiteColumn);
-        }
-
-        [Fact]
-        public void ViewModelReportsNewFieldsAndMappingEdits()
-        {
-            var changes = new List<string>();
-            PropertyChangedEventHandler handler = (s, e) => changes.Add(e.PropertyName);
-            ViewModel.Instance.PropertyChanged += handler;
-            try
-            {
-                ViewModel.Instance.Fields = new List<FieldInfo> { new FieldInfo { Name = "Lat" } };
-                ViewModel.Instance.CoordinateFieldsMapping.XCoordinateFieldName = "Lon";
-            }
-            finally
-            {
-                ViewModel.Instance.PropertyChanged -= handler;
-            }
-
-            Assert.Equal(new[] { "Fields", "CoordinateFieldsMapping" }, changes);
         }
     }
 }

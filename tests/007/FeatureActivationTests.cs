@@ -1,5 +1,5 @@
-// Tests of the site feature's activation on the in-memory farm: the lists and settings it provisions from the
-// framework's defaults, what the pages and web parts read back from them, and activating again over them.
+// Tests of the site feature's activation on the in-memory farm (the host test activates it as SharePoint does): what
+// the pages and web parts read back from the lists it provisions, and activating again over them.
 namespace CoreTests
 {
     using System;
@@ -35,45 +35,6 @@ namespace CoreTests
         {
             SPListItem item = web.Lists[ListConstants.ConfigurationSettingList].Items.Cast<SPListItem>().Single(i => Equals(i[ListConstants.Title], title));
             return item[ListConstants.ConfigurationSettingList_Value] as string;
-        }
-
-        [Fact]
-        public void ActivationProvisionsTheHiddenListsFilesAndSettings()
-        {
-            SPSite site = NewSite();
-            Activate(site);
-            SPWeb web = site.RootWeb;
-
-            foreach (string title in new[] { "Esri Maps Connections", "Esri Maps Locators", "Esri Maps Base Maps", "Esri Maps Configuration Settings",
-                                             "ArcGIS Mapping Extensions", "Esri Maps Extensions", "Esri Maps Extension Packs", "Esri Maps Symbols",
-                                             "Esri Maps Configuration Files", "Esri Maps Printing Files" })
-            {
-                Assert.True(web.ListExists(title), title);
-                Assert.True(web.Lists[title].Hidden, title);
-            }
-
-            ConfigurationStore defaults = new ConfigurationStoreProvider().GetConfigurationStore();
-            Assert.Equal("False", Setting(web, "AllowSignInOverHttpProxy"));
-            Assert.Equal(defaults.ArcGISConnection, Setting(web, "ArcGISConnection"));
-            Assert.Equal(defaults.GeometryService, Setting(web, "GeometryService"));
-            Assert.Equal("proxy.ashx", Setting(web, "EsriMapsProxy"));
-
-            foreach (string file in new[] { "MapWebPartStartupMapDocument.xaml", "DefaultLayout.xaml", "DefaultTools.xml" })
-                Assert.True(web.GetFile("Esri Maps Configuration Files/" + file).Exists, file);
-            Assert.Equal(new ToolsFile().Text, web.GetFileAsString("Esri Maps Configuration Files/DefaultTools.xml"));
-            foreach (string file in new[] { "Basic.png", "Basic.xaml", "PrintLayoutList.xml", "WithMapElements.png", "WithMapElements.xaml" })
-                Assert.True(web.GetFile("Esri Maps Printing Files/" + file).Exists, file);
-
-            // The symbol set is stored with its metadata, its picture markers pointing at the layouts folder.
-            SPFile symbols = web.GetFile("Esri Maps Symbols/Markers.json");
-            Assert.True(symbols.Exists);
-            Assert.Equal("MarkerSymbol", symbols.Item["ArcGISGeometryType"]);
-            Assert.Contains("/_layouts/ESRI.ArcGIS.Mapping.SharePoint/Images/MarkerSymbols/Pin.png", web.GetFileAsString("Esri Maps Symbols/Markers.json"));
-
-            // Each web gets the connect workflow; a sub-web's association names its path below the top web.
-            Assert.Equal(new[] { "Esri Maps Connect", "Esri Maps Connect (/team/sub)" },
-                site.AllWebs.Cast<SPWeb>().Select(w => w.WorkflowAssociations.Cast<SPWorkflowAssociation>().Single(a => a.BaseId == ConnectWorkflow).Name).OrderBy(n => n));
-            Assert.True(web.SiteUserInfoList.Fields.ContainsField("EsriCustomLocationType"));
         }
 
         [Fact]

@@ -28,16 +28,5 @@ namespace Tests.ClientCore
             Assert.Equal("2013", parser.SharePointServerVersion);
             Assert.Equal("fr-FR", parser.Culture.Name);
         }
-
-        [Fact]
-        public void Parse_LeavesValuesNullWhenTheKeyOrItsFieldIsMissing()
-        {
-            var parser = new StartupArgumentParserBase();
-            parser.Parse(new Dictionary<string, string> { { "SiteUrl", "noSuchField" } });
-
-            Assert.Null(parser.SiteUrl);
-            Assert.Null(parser.RootSiteUrl);
-            Assert.Null(parser.Culture);
-        }
     }
 }

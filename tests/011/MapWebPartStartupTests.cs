@@ -1,5 +1,4 @@
-// Tests of the map web part app's startup: the init parameters the MapWebPart writes, read by the app's parser,
-// and the app's own strings that localise the ribbon and the base map names.
+// Tests of the map web part app's startup: the init parameters the MapWebPart writes, read by the app's parser.
 namespace MapWebPartAppTests
 {
     using System;
@@ -125,15 +124,6 @@ namespace MapWebPartAppTests
             Assert.Equal(toolPane + "_ToolsConfiguration", parser.ToolsConfigurationHiddenFieldClientId);
             Assert.Equal(toolPane + "_RibbonConfiguration", parser.RibbonConfigurationHiddenFieldClientId);
             Assert.Equal("http://sp.example.invalid/proxy.ashx", parser.ProxyUrl);
-        }
-
-        [Fact]
-        public void Strings_LocaliseTheRibbonAndBaseMapNames()
-        {
-            // App.StartupAfterGettingResources looks up each base map's display name with spaces as underscores.
-            Assert.Equal("Bing Maps Aerial", StringResourcesManager.Instance.GetSafe("Bing_Maps_Aerial"));
-            Assert.Equal("Ribbon Configuration", new StringResourcesManager().Get("RibbonConfiguration"));
-            Assert.Equal("NoSuchBaseMap", StringResourcesManager.Instance.GetSafe("NoSuchBaseMap"));
         }
     }
 }

@@ -42,10 +42,19 @@ namespace HostTests
         [Fact]
         public void ActivationProvisionsTheListsAndSettings()
         {
-            string output = Host("activate");
-            Assert.Contains("Esri Maps Configuration Settings", output);
-            Assert.Contains("Esri Maps Extensions", output);
+            string output = Host("activate", "items", "Esri Maps Configuration Files", "items", "Esri Maps Printing Files", "items", "Esri Maps Symbols",
+                                 "fields", "User Information List");
+            foreach (string list in new[] { "Esri Maps Connections", "Esri Maps Locators", "Esri Maps Base Maps", "Esri Maps Configuration Settings",
+                                            "ArcGIS Mapping Extensions", "Esri Maps Extensions", "Esri Maps Extension Packs", "Esri Maps Symbols" })
+                Assert.Contains(list + " (", output);
+            Assert.Contains("AllowSignInOverHttpProxy = False", output);
+            Assert.Contains("EsriMapsProxy = proxy.ashx", output);
             Assert.Matches("GeometryService = http", output);
+            foreach (string file in new[] { "MapWebPartStartupMapDocument.xaml", "DefaultLayout.xaml", "DefaultTools.xml", "Basic.png", "Basic.xaml",
+                                            "PrintLayoutList.xml", "WithMapElements.png", "WithMapElements.xaml", "Markers.json" })
+                Assert.Contains("FileLeafRef = " + file, output);
+            Assert.Contains("ArcGISGeometryType = MarkerSymbol", output);
+            Assert.Contains("EsriCustomLocationType (Note)", output);
             Assert.Contains("site workflow Esri Maps Connect (d4d8368e-a14c-4fd5-9161-b050effb6abe)", output);
             Assert.DoesNotContain("!!", output);
         }
