@@ -39,8 +39,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
         }
 
         /// <summary>
-        /// A layer moves up (drawn above the next layer) or down (below the previous one) within the
-        /// map's layers; base map layers stay where they are and nothing moves beneath them.
+        /// A layer moves up (drawn above the next layer: Bring Forward, which runs the framework's
+        /// MoveLayerDownCommand, down its collection-ordered layer list) or down (below the previous
+        /// one: Send Backward, MoveLayerUpCommand); base map layers stay where they are and nothing
+        /// moves beneath them.
         /// </summary>
         internal static void LayerMoveUpDownEnabled(Layer layer, LayerCollection layers, out bool canMoveUp, out bool canMoveDown)
         {

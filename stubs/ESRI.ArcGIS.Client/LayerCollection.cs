@@ -1,4 +1,5 @@
-// Stand-in for the mapping client API: the layers of a map, in drawing order.
+// Stand-in for the mapping client API: the layers of a map, in drawing order. A layer added is initialized (loads its
+// data) unless it already is.
 namespace ESRI.ArcGIS.Client
 {
     using System.Collections.ObjectModel;
@@ -33,7 +34,10 @@ namespace ESRI.ArcGIS.Client
         {
             base.InsertItem(index, item);
             if (item != null && !item.IsInitialized)
+            {
                 item.Initialized += (o, e) => checkInitialized();
+                item.Initialize();
+            }
         }
 
         private void checkInitialized()

@@ -1,13 +1,20 @@
 // Stand-in for the mapping framework's application view: the control that hosts the map, the side panels and the
 // extensions. A view is a renderer and is not rebuilt: this one keeps what the hosting app hands it (providers,
-// settings, extensions), holds the map, the selected layer and the loaded configuration, and raises its events
-// when told to.
+// settings, extensions) and holds the map and the selected layer. Once loaded (the hosting app has set its providers
+// by then) it reads the configuration store, the site theme's colours, the map (its layers move into the view's map)
+// and the connections, then raises ConfigurationLoaded. It writes the map, or the selected layer, back as XAML.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Globalization;
+    using System.IO;
+    using System.IO.Compression;
     using System.Linq;
+    using System.Text;
+    using System.Xml;
+    using System.Xml.Linq;
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Interactivity;
@@ -17,8 +24,9 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
     public class View : Control
     {
+        private const string ClientNamespace = "http://schemas.esri.com/arcgis/client/2009";
         private Layer selectedLayer;
-        private string mapConfiguration;
+        private bool loadStarted;
 
         public View()
         {
@@ -28,6 +36,7 @@ namespace ESRI.ArcGIS.Mapping.Controls
             ExtensionMapBehaviors = new ObservableCollection<Behavior<Map>>();
             MapContents = new MapContents();
             AttributeDisplay = new AttributeDisplay();
+            Loaded += (o, e) => loadConfiguration();
         }
 
         public static View Instance { get; private set; }
@@ -116,35 +125,240 @@ namespace ESRI.ArcGIS.Mapping.Controls
         }
 
         /// <summary>
-        /// Keeps the map configuration (map document XAML) the view shows and raises ConfigurationLoaded.
+        /// Loads, once, in turn: the configuration store (its geometry service projects the layers that follow), the
+        /// theme colours, the map and the connections; a step that fails is logged and the next one runs.
         /// </summary>
-        public void LoadMapConfiguration(string configuration)
+        private void loadConfiguration()
         {
-            mapConfiguration = configuration;
+            if (loadStarted)
+                return;
+            loadStarted = true;
+            if (ConfigurationStoreProvider == null)
+            {
+                loadTheme();
+                return;
+            }
+            bool storeRead = false;
+            ConfigurationStoreProvider.GetConfigurationStoreCompleted += (o, e) =>
+            {
+                // A provider may report again once it has read newer settings: the store is then replaced.
+                ConfigurationStore = e.ConfigurationStore;
+                GeometryServiceUrl = e.ConfigurationStore == null ? null : e.ConfigurationStore.GeometryService;
+                if (!storeRead)
+                {
+                    storeRead = true;
+                    loadTheme();
+                }
+            };
+            ConfigurationStoreProvider.GetConfigurationStoreFailed += (o, e) =>
+            {
+                Logger.Instance.LogError(e.Exception);
+                if (!storeRead)
+                {
+                    storeRead = true;
+                    loadTheme();
+                }
+            };
+            ConfigurationStoreProvider.GetConfigurationStoreAsync(null);
+        }
+
+        private void loadTheme()
+        {
+            if (ThemeProvider == null)
+            {
+                loadMap();
+                return;
+            }
+            ThemeProvider.GetApplicationTheme(null,
+                (o, e) =>
+                {
+                    ThemeColorSet = ThemeProvider.ThemeFile == null ? new ThemeColorSet() : readThemeColors(ThemeProvider.ThemeFile);
+                    loadMap();
+                },
+                (o, e) =>
+                {
+                    Logger.Instance.LogError(e.Exception);
+                    ThemeColorSet = new ThemeColorSet();
+                    loadMap();
+                });
+        }
+
+        private void loadMap()
+        {
+            if (ConfigurationProvider == null)
+            {
+                loadConnections();
+                return;
+            }
+            ConfigurationProvider.GetConfigurationAsync(null,
+                (o, e) =>
+                {
+                    showMap(e.Map);
+                    loadConnections();
+                },
+                (o, e) =>
+                {
+                    Logger.Instance.LogError(e.Exception);
+                    loadConnections();
+                });
+        }
+
+        /// <summary>
+        /// Takes the spatial reference, extent and layers of the map a map document describes into the view's map.
+        /// </summary>
+        private void showMap(Map map)
+        {
+            Map.SpatialReference = map.SpatialReference;
+            Map.Extent = map.Extent;
+            List<Layer> layers = map.Layers.ToList();
+            map.Layers.Clear();
+            Map.Layers.Clear();
+            foreach (Layer layer in layers)
+                Map.Layers.Add(layer);
+        }
+
+        private void loadConnections()
+        {
+            if (ConnectionsProvider == null)
+            {
+                onConfigurationLoaded();
+                return;
+            }
+            ConnectionsProvider.GetConnectionsCompleted += (o, e) => onConfigurationLoaded();
+            ConnectionsProvider.GetConnectionsFailed += (o, e) =>
+            {
+                Logger.Instance.LogError(e.Exception);
+                onConfigurationLoaded();
+            };
+            ConnectionsProvider.GetConnectionsAsync(null);
+        }
+
+        private void onConfigurationLoaded()
+        {
             EventHandler handler = ConfigurationLoaded;
             if (handler != null)
                 handler(this, EventArgs.Empty);
         }
 
-        public string GetMapConfiguration(bool includeExtensions)
+        /// <summary>
+        /// The twelve colours of a site theme file (an Office theme package: the colour scheme of theme/theme/theme1.xml).
+        /// </summary>
+        private static ThemeColorSet readThemeColors(byte[] themeFile)
         {
-            return mapConfiguration;
+            XNamespace a = "http://schemas.openxmlformats.org/drawingml/2006/main";
+            XElement scheme;
+            using (var archive = new ZipArchive(new MemoryStream(themeFile), ZipArchiveMode.Read))
+            {
+                ZipArchiveEntry entry = archive.Entries.First(en => en.FullName.StartsWith("theme/theme/", StringComparison.OrdinalIgnoreCase) && en.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase));
+                using (Stream stream = entry.Open())
+                    scheme = XDocument.Load(stream).Descendants(a + "clrScheme").First();
+            }
+            Func<string, System.Windows.Media.Color> color = name =>
+            {
+                XElement value = scheme.Element(a + name).Elements().First();
+                string hex = (string)value.Attribute("lastClr") ?? (string)value.Attribute("val");
+                return System.Windows.Media.Color.FromRgb(Convert.ToByte(hex.Substring(0, 2), 16), Convert.ToByte(hex.Substring(2, 2), 16), Convert.ToByte(hex.Substring(4, 2), 16));
+            };
+            return new ThemeColorSet
+            {
+                TextBackgroundDark1 = color("dk1"),
+                TextBackgroundLight1 = color("lt1"),
+                TextBackgroundDark2 = color("dk2"),
+                TextBackgroundLight2 = color("lt2"),
+                Accent1 = color("accent1"),
+                Accent2 = color("accent2"),
+                Accent3 = color("accent3"),
+                Accent4 = color("accent4"),
+                Accent5 = color("accent5"),
+                Accent6 = color("accent6"),
+                Hyperlink = color("hlink"),
+                FollowedHyperlink = color("folHlink"),
+            };
         }
 
         /// <summary>
-        /// The selected layer as a layer element of a map document, with the extra xml namespaces given (prefix, namespace).
+        /// The map as a map document (XAML): its spatial reference, extent and layers. Layers of the app's own types that
+        /// cannot write themselves (ICustomLayer), such as connected layers, are left out; extensions are kept by the
+        /// hosting app apart from the document.
+        /// </summary>
+        public string GetMapConfiguration(bool includeExtensions)
+        {
+            return writeXaml("esri", "Map", ClientNamespace, null, (writer, namespaces) =>
+            {
+                if (Map.SpatialReference != null)
+                {
+                    writer.WriteStartElement("esri", "Map.SpatialReference", ClientNamespace);
+                    writer.WriteStartElement("esri", "SpatialReference", ClientNamespace);
+                    if (!string.IsNullOrEmpty(Map.SpatialReference.WKT))
+                        writer.WriteAttributeString("WKT", Map.SpatialReference.WKT);
+                    else
+                        writer.WriteAttributeString("WKID", Map.SpatialReference.WKID.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                if (Map.Extent != null)
+                {
+                    writer.WriteStartElement("esri", "Map.Extent", ClientNamespace);
+                    writer.WriteStartElement("esri", "Envelope", ClientNamespace);
+                    writer.WriteAttributeString("XMin", Map.Extent.XMin.ToString("R", CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("YMin", Map.Extent.YMin.ToString("R", CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("XMax", Map.Extent.XMax.ToString("R", CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("YMax", Map.Extent.YMax.ToString("R", CultureInfo.InvariantCulture));
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                foreach (Layer layer in Map.Layers)
+                    writeLayer(writer, namespaces, layer, false);
+            });
+        }
+
+        /// <summary>
+        /// The selected layer, written as in a map document (with its fields, renderer and pop-up settings), as the
+        /// content of a ContentControl; extraNamespaces gives prefixes for the xml namespaces of the app's layer types.
         /// </summary>
         public string GetSelectedLayerConfiguration(Dictionary<string, string> extraNamespaces)
         {
             if (SelectedLayer == null)
                 return null;
-            Type type = SelectedLayer.GetType();
-            string prefix = extraNamespaces == null ? null
-                : extraNamespaces.Where(n => n.Value.StartsWith("clr-namespace:" + type.Namespace + ";", StringComparison.Ordinal)).Select(n => n.Key).FirstOrDefault();
-            string name = prefix == null ? type.Name : prefix + ":" + type.Name;
-            string namespaces = extraNamespaces == null ? string.Empty
-                : string.Concat(extraNamespaces.Select(n => string.Format(" xmlns:{0}=\"{1}\"", n.Key, n.Value)));
-            return string.Format("<{0} ID=\"{1}\"{2} />", name, SelectedLayer.ID, namespaces);
+            return writeXaml(null, "ContentControl", "http://schemas.microsoft.com/winfx/2006/xaml/presentation", extraNamespaces,
+                (writer, namespaces) => writeLayer(writer, namespaces, SelectedLayer, true));
+        }
+
+        private static string writeXaml(string prefix, string rootName, string rootNamespace, Dictionary<string, string> extraNamespaces, Action<XmlWriter, Dictionary<string, string>> writeContent)
+        {
+            var namespaces = new Dictionary<string, string> { { "esri", ClientNamespace } };
+            if (extraNamespaces != null)
+            {
+                foreach (KeyValuePair<string, string> pair in extraNamespaces)
+                    namespaces[pair.Key] = pair.Value;
+            }
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement(prefix, rootName, rootNamespace);
+                foreach (KeyValuePair<string, string> pair in namespaces.Where(n => n.Key != prefix))
+                    writer.WriteAttributeString("xmlns", pair.Key, null, pair.Value);
+                writeContent(writer, namespaces);
+                writer.WriteEndElement();
+            }
+            return text.ToString();
+        }
+
+        private static void writeLayer(XmlWriter writer, Dictionary<string, string> namespaces, Layer layer, bool anyType)
+        {
+            ICustomLayer customLayer = layer as ICustomLayer;
+            if (customLayer != null)
+            {
+                customLayer.Serialize(writer, namespaces);
+                return;
+            }
+            Type type = layer.GetType();
+            bool clientLayer = type.Assembly == typeof(Map).Assembly;
+            if (!clientLayer && !anyType)
+                return;
+            string xmlNamespace = clientLayer ? ClientNamespace : string.Format("clr-namespace:{0};assembly={1}", type.Namespace, type.Assembly.GetName().Name);
+            LayerXamlWriter layerWriter = layer is GraphicsLayer ? new GraphicsLayerXamlWriter(writer, namespaces) : new LayerXamlWriter(writer, namespaces);
+            layerWriter.WriteLayer(layer, type.Name, xmlNamespace);
         }
 
         public void SaveExtensionsConfigData()

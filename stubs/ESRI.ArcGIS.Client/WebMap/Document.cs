@@ -1,4 +1,5 @@
-// Stand-in for the mapping client API: the web map document, here only its attached IsBaseMap flag on layers.
+// Stand-in for the mapping client API: the web map document, here only its attached IsBaseMap flag on layers (set
+// from a map document).
 namespace ESRI.ArcGIS.Client.WebMap
 {
     using System.Windows;
@@ -7,5 +8,10 @@ namespace ESRI.ArcGIS.Client.WebMap
     {
         public static readonly DependencyProperty IsBaseMapProperty =
             DependencyProperty.RegisterAttached("IsBaseMap", typeof(bool), typeof(Document), new PropertyMetadata(false));
+
+        public static void SetIsBaseMap(Layer layer, bool value)
+        {
+            layer.SetValue(IsBaseMapProperty, value);
+        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the mapping framework: a graphics layer whose graphics come from a data source of its own. Created
 // graphics in another spatial reference than the map's are projected by the geometry service of the current
-// configuration store before they are added.
+// configuration store before they are added. Its spatial references are read from a map document's attributes.
 namespace ESRI.ArcGIS.Mapping.Core
 {
     using System;
@@ -18,11 +18,13 @@ namespace ESRI.ArcGIS.Mapping.Core
         /// <summary>
         /// The spatial reference of the layer's data.
         /// </summary>
+        [System.ComponentModel.TypeConverter(typeof(ESRI.ArcGIS.Mapping.Controls.Design.SpatialReferenceTypeConverter))]
         public SpatialReference LayerSpatialReference { get; set; }
 
         /// <summary>
         /// The spatial reference of the map the layer is shown in.
         /// </summary>
+        [System.ComponentModel.TypeConverter(typeof(ESRI.ArcGIS.Mapping.Controls.Design.SpatialReferenceTypeConverter))]
         public SpatialReference MapSpatialReference { get; set; }
 
         /// <summary>

@@ -69,8 +69,7 @@ namespace ESRI.ArcGIS.Mapping.Core
         public static readonly DependencyProperty UsesProxyProperty =
             DependencyProperty.RegisterAttached("UsesProxy", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty IsBaseMapLayerProperty =
-            DependencyProperty.RegisterAttached("IsBaseMapLayer", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsBaseMapLayerProperty = ESRI.ArcGIS.Client.WebMap.Document.IsBaseMapProperty;
 
         public static readonly DependencyProperty LayerInfosProperty =
             DependencyProperty.RegisterAttached("LayerInfos", typeof(System.Collections.ObjectModel.Collection<LayerInformation>), typeof(LayerExtensions), new PropertyMetadata(null));
@@ -120,11 +119,10 @@ namespace ESRI.ArcGIS.Mapping.Core
         public static readonly DependencyProperty AutoUpdateOnExtentChangedProperty =
             DependencyProperty.RegisterAttached("AutoUpdateOnExtentChanged", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty IsEditableProperty =
-            DependencyProperty.RegisterAttached("IsEditable", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
+        // The client API's own layer settings: the ribbon sets them here and the flyout pages read them there.
+        public static readonly DependencyProperty IsEditableProperty = ESRI.ArcGIS.Client.Extensibility.LayerProperties.IsEditableProperty;
 
-        public static readonly DependencyProperty IsPopupEnabledProperty =
-            DependencyProperty.RegisterAttached("IsPopupEnabled", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsPopupEnabledProperty = ESRI.ArcGIS.Client.Extensibility.LayerProperties.IsPopupEnabledProperty;
 
         public static readonly DependencyProperty IsMapTipDirtyProperty =
             DependencyProperty.RegisterAttached("IsMapTipDirty", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));
