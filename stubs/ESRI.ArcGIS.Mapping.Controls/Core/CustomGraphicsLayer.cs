@@ -11,9 +11,13 @@ namespace ESRI.ArcGIS.Mapping.Core
     public class CustomGraphicsLayer : GraphicsLayer, ICustomGraphicsLayer
     {
         /// <summary>
-        /// The fields of the layer's data, as shown to the user.
+        /// The fields of the layer's data, as shown to the user (the layer's LayerExtensions.Fields).
         /// </summary>
-        public Collection<FieldInfo> Fields { get; set; }
+        public Collection<FieldInfo> Fields
+        {
+            get { return this.GetFields(); }
+            set { this.SetFields(value); }
+        }
 
         /// <summary>
         /// The spatial reference of the layer's data.

@@ -63,15 +63,11 @@ namespace ESRI.ArcGIS.Mapping.Core
         }
 
         /// <summary>
-        /// Writes the layer's property elements: the fields shown for it (those set on the layer, else a custom
-        /// graphics layer's own).
+        /// Writes the layer's property elements: the fields shown for it.
         /// </summary>
         protected virtual void WriteElements(Layer layer)
         {
             Collection<FieldInfo> fields = layer.GetFields();
-            CustomGraphicsLayer customLayer = layer as CustomGraphicsLayer;
-            if (fields == null && customLayer != null)
-                fields = customLayer.Fields;
             if (fields == null)
                 return;
             string corePrefix = GetPrefix(CoreNamespace);
