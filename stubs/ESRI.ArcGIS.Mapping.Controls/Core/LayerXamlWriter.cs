@@ -18,8 +18,8 @@ namespace ESRI.ArcGIS.Mapping.Core
     {
         internal const string ExtensibilityNamespace = "clr-namespace:ESRI.ArcGIS.Client.Extensibility;assembly=ESRI.ArcGIS.Client";
         internal const string CoreNamespace = "clr-namespace:ESRI.ArcGIS.Mapping.Core;assembly=ESRI.ArcGIS.Mapping.Controls";
-        internal const string WebMapNamespace = "clr-namespace:ESRI.ArcGIS.Client.WebMap;assembly=ESRI.ArcGIS.Client";
-        internal const string Xaml2009Namespace = "http://schemas.microsoft.com/winfx/2009/xaml";
+        private const string WebMapNamespace = "clr-namespace:ESRI.ArcGIS.Client.WebMap;assembly=ESRI.ArcGIS.Client";
+        private const string Xaml2009Namespace = "http://schemas.microsoft.com/winfx/2009/xaml";
         private const string ObjectModelNamespace = "clr-namespace:System.Collections.ObjectModel;assembly=mscorlib";
 
         protected XmlWriter writer;
@@ -73,8 +73,6 @@ namespace ESRI.ArcGIS.Mapping.Core
             string corePrefix = GetPrefix(CoreNamespace);
             writer.WriteStartElement(corePrefix, "LayerExtensions.Fields", CoreNamespace);
             writer.WriteStartElement(GetPrefix(ObjectModelNamespace), "Collection", ObjectModelNamespace);
-            if (writer.LookupPrefix(CoreNamespace) != corePrefix)
-                writer.WriteAttributeString("xmlns", corePrefix, null, CoreNamespace);
             writer.WriteAttributeString(GetPrefix(Xaml2009Namespace), "TypeArguments", Xaml2009Namespace, corePrefix + ":FieldInfo");
             foreach (FieldInfo field in fields)
             {
