@@ -13,11 +13,11 @@ namespace ESRI.ArcGIS.Mapping.Controls
     using System.IO.Compression;
     using System.Linq;
     using System.Text;
-    using System.Xml;
-    using System.Xml.Linq;
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Interactivity;
+    using System.Xml;
+    using System.Xml.Linq;
     using ESRI.ArcGIS.Client;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.DataSources;
