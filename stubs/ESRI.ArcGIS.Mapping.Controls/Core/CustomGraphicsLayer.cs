@@ -1,6 +1,6 @@
 // Stand-in for the mapping framework: a graphics layer whose graphics come from a data source of its own. Created
 // graphics in another spatial reference than the map's are projected by the geometry service of the current
-// configuration store before they are added.
+// configuration store before they are added. Its spatial references are read from a map document's attributes.
 namespace ESRI.ArcGIS.Mapping.Core
 {
     using System;
@@ -11,18 +11,24 @@ namespace ESRI.ArcGIS.Mapping.Core
     public class CustomGraphicsLayer : GraphicsLayer, ICustomGraphicsLayer
     {
         /// <summary>
-        /// The fields of the layer's data, as shown to the user.
+        /// The fields of the layer's data, as shown to the user (the layer's LayerExtensions.Fields).
         /// </summary>
-        public Collection<FieldInfo> Fields { get; set; }
+        public Collection<FieldInfo> Fields
+        {
+            get { return this.GetFields(); }
+            set { this.SetFields(value); }
+        }
 
         /// <summary>
         /// The spatial reference of the layer's data.
         /// </summary>
+        [System.ComponentModel.TypeConverter(typeof(ESRI.ArcGIS.Mapping.Controls.Design.SpatialReferenceTypeConverter))]
         public SpatialReference LayerSpatialReference { get; set; }
 
         /// <summary>
         /// The spatial reference of the map the layer is shown in.
         /// </summary>
+        [System.ComponentModel.TypeConverter(typeof(ESRI.ArcGIS.Mapping.Controls.Design.SpatialReferenceTypeConverter))]
         public SpatialReference MapSpatialReference { get; set; }
 
         /// <summary>
