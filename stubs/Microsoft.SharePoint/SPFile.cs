@@ -1,4 +1,4 @@
-// Stand-in for a SharePoint file (in-memory farm): keeps its bytes and property bag; a file in a library has an item,
+// Stand-in for a SharePoint file (in-memory farm): keeps its bytes and property bag; a file in a library has one item,
 // and deleting the file deletes the item through the list (raising its item events).
 using System;
 using System.Collections;
@@ -11,6 +11,7 @@ namespace Microsoft.SharePoint
         internal bool Missing;
         internal byte[] Content = new byte[0];
         private readonly Hashtable properties = new Hashtable();
+        private SPListItem item;
 
         internal SPFile(SPWeb web, SPFolder folder, string name)
         {
@@ -61,7 +62,9 @@ namespace Microsoft.SharePoint
             {
                 if (Row == null)
                     throw new SPException("The file " + Url + " is not in a list.");
-                return new SPListItem(ParentFolder.List, Row);
+                if (item == null || item.Row != Row)
+                    item = new SPListItem(ParentFolder.List, Row);
+                return item;
             }
         }
 

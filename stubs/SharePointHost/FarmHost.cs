@@ -1,7 +1,7 @@
 // Stand-in host: runs inside the ASP.NET application domain. It builds the in-memory farm (a site collection on
 // http://localhost), installs the field types and activates the features found in the package folder (elements
 // first, then the feature's own receiver), and then runs the command line's steps in order: requests for pages,
-// web part pages and list item changes, printing what each returns.
+// page methods and web part pages, list item changes and the features' deactivation, printing what each returns.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +23,8 @@ namespace SharePointHost
         internal static readonly Dictionary<string, string> FieldEditors = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         private SPSite site;
+        // The activated features with their receivers, in order of activation.
+        private readonly List<KeyValuePair<SPFeatureReceiver, SPFeature>> features = new List<KeyValuePair<SPFeatureReceiver, SPFeature>>();
         private TextWriter output;
 
         public override object InitializeLifetimeService() { return null; }
@@ -62,7 +64,7 @@ namespace SharePointHost
 
         private static bool IsCommand(string arg)
         {
-            return new[] { "activate", "get", "post", "webpart", "list", "additem", "setitem", "items", "fields" }.Contains(arg.ToLowerInvariant());
+            return new[] { "activate", "deactivate", "get", "post", "webpart", "list", "additem", "setitem", "items", "fields" }.Contains(arg.ToLowerInvariant());
         }
 
         private void RunStep(string command, List<string> rest)
@@ -83,6 +85,16 @@ namespace SharePointHost
                     }
                     foreach (SPWorkflowTemplate template in web.WorkflowTemplates)
                         output.WriteLine("workflow template {0} ({1}) {2}", template.Name, template.BaseId, template.AssociationUrl);
+                    foreach (SPWorkflowAssociation association in web.WorkflowAssociations)
+                        output.WriteLine("site workflow {0} ({1})", association.Name, association.BaseId);
+                    break;
+                case "deactivate":
+                    // As SharePoint deactivates a feature: its receiver's FeatureDeactivating, last activated first.
+                    foreach (var feature in Enumerable.Reverse(features))
+                        feature.Key.FeatureDeactivating(new SPFeatureReceiverProperties(feature.Value));
+                    output.WriteLine("== web part gallery");
+                    foreach (SPListItem item in web.GetCatalog(SPListTemplateType.WebPartCatalog).Items)
+                        output.WriteLine("{0} (Group {1})", item.Name, item["Group"]);
                     foreach (SPWorkflowAssociation association in web.WorkflowAssociations)
                         output.WriteLine("site workflow {0} ({1})", association.Name, association.BaseId);
                     break;
@@ -226,7 +238,9 @@ namespace SharePointHost
             {
                 Type receiverType = Type.GetType(receiverClass + ", " + (string)feature.Attribute("ReceiverAssembly"), true);
                 SPFeatureReceiver receiver = (SPFeatureReceiver)Activator.CreateInstance(receiverType);
-                receiver.FeatureActivated(new SPFeatureReceiverProperties(new SPFeature(site, new Guid((string)feature.Attribute("Id")))));
+                SPFeature activated = new SPFeature(site, new Guid((string)feature.Attribute("Id")));
+                receiver.FeatureActivated(new SPFeatureReceiverProperties(activated));
+                features.Add(new KeyValuePair<SPFeatureReceiver, SPFeature>(receiver, activated));
             }
         }
 
@@ -264,7 +278,8 @@ namespace SharePointHost
 
         // One request through ASP.NET. A POST first gets the page, as a browser shows it, and posts its form back
         // with the given fields: name=value sets a field (by name or by element id), name=@path attaches a file,
-        // and a lone name clicks that button.
+        // and a lone name clicks that button. A POST of one JSON value goes as it is to a page method (Page.aspx/Method),
+        // as the page's script proxy sends it.
         private void Request(string method, string url, List<string> fields)
         {
             string path = url;
@@ -281,7 +296,12 @@ namespace SharePointHost
 
             byte[] body = null;
             string contentType = null;
-            if (method == "POST")
+            if (method == "POST" && fields.Count == 1 && fields[0].TrimStart().StartsWith("{"))
+            {
+                body = Encoding.UTF8.GetBytes(fields[0]);
+                contentType = "application/json; charset=utf-8";
+            }
+            else if (method == "POST")
             {
                 string page = Send("GET", path, query, null, null, false);
                 body = FormBody(page, fields, out contentType);

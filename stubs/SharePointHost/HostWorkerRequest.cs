@@ -1,4 +1,4 @@
-// Stand-in host: one request handed to ASP.NET in-process, carrying the method, the form body and its headers,
+// Stand-in host: one request handed to ASP.NET in-process, carrying the method, the path info, the body and its headers,
 // and keeping the status and headers of the response; Done is set when ASP.NET has finished the request.
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,7 @@ namespace SharePointHost
         private readonly byte[] body;
         private readonly string contentType;
         private readonly string path;
+        private readonly string pathInfo = string.Empty;
 
         public HostWorkerRequest(string page, string query, string method, byte[] body, string contentType, TextWriter output)
             : base(page, query, output)
@@ -23,6 +24,16 @@ namespace SharePointHost
             this.body = body ?? new byte[0];
             this.contentType = contentType;
             path = "/" + page;
+            // A page method's URL (Page.aspx/Method) names the page's file, and after it the path info.
+            for (int slash = path.IndexOf('/', 1); slash > 0; slash = path.IndexOf('/', slash + 1))
+            {
+                if (File.Exists(Translate(path.Substring(0, slash))))
+                {
+                    pathInfo = path.Substring(slash);
+                    path = path.Substring(0, slash);
+                    break;
+                }
+            }
         }
 
         public int Status { get; private set; } = 200;
@@ -35,14 +46,16 @@ namespace SharePointHost
 
         public override string GetServerName() { return "localhost"; }
 
-        // The whole path names the file (a folder such as ESRI.ArcGIS.Mapping.SharePoint is no file with path info).
-        public override string GetUriPath() { return path; }
+        // The file is found on disk (a folder such as ESRI.ArcGIS.Mapping.SharePoint is no file with path info).
+        public override string GetUriPath() { return path + pathInfo; }
 
         public override string GetFilePath() { return path; }
 
-        public override string GetPathInfo() { return string.Empty; }
+        public override string GetPathInfo() { return pathInfo; }
 
-        public override string GetFilePathTranslated() { return HttpRuntime.AppDomainAppPath + path.Substring(1).Replace('/', System.IO.Path.DirectorySeparatorChar); }
+        public override string GetFilePathTranslated() { return Translate(path); }
+
+        private static string Translate(string virtualPath) { return HttpRuntime.AppDomainAppPath + virtualPath.Substring(1).Replace('/', System.IO.Path.DirectorySeparatorChar); }
 
         public override string GetKnownRequestHeader(int index)
         {

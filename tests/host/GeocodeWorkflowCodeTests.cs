@@ -49,7 +49,7 @@ namespace HostTests
 
                 Assert.Equal(1, candidates);
                 Assert.Equal("380 New York St", address);
-                Assert.Contains("Address=380 New York St", Uri.UnescapeDataString(locator.Requests[0].Body));
+                Assert.Contains("Address=380 New York St", Uri.UnescapeDataString(locator.Requests[0].Query));
                 Assert.Equal(-117.195, value.SelectedCandidate.Location.X, 3);
                 Assert.Equal(-117.195, Convert.ToDouble(item["ShapeX"]), 3);
                 Assert.Contains("380 New York St, Redlands", (string)item[field.Id]);

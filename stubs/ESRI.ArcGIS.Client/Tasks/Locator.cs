@@ -1,10 +1,12 @@
-// Stand-in for the mapping client API: the geocoding task; AddressToLocations asks <url>/findAddressCandidates over HTTP.
+// Stand-in for the mapping client API: the geocoding task; AddressToLocations asks <url>/findAddressCandidates over HTTP,
+// with its parameters in the query string (where a request creator registered for the URL finds them).
 namespace ESRI.ArcGIS.Client.Tasks
 {
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Linq;
     using ESRI.ArcGIS.Client.Geometry;
 
     public class Locator
@@ -29,7 +31,8 @@ namespace ESRI.ArcGIS.Client.Tasks
             form["outFields"] = "*";
             form["outSR"] = RestRequest.SpatialReferenceText(parameters.OutSpatialReference);
             form["token"] = Token;
-            var root = RestRequest.Post(Url.TrimEnd('/') + "/findAddressCandidates", form);
+            var query = string.Join("&", form.Where(p => p.Value != null).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
+            var root = RestRequest.Post(Url.TrimEnd('/') + "/findAddressCandidates?" + query, new Dictionary<string, string>());
 
             var spatialReference = GeometryJson.ReadSpatialReference(root.TryGetValue("spatialReference", out var sr) ? sr as IDictionary<string, object> : null);
             var result = new List<AddressCandidate>();

@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's SPUtility (in-memory farm): Redirect builds the target (a _layouts page of the current
-// web when asked, the request's Source parameter when UseSource and one is given) and redirects the response
-// without ending it.
+// web when asked, the request's Source parameter when UseSource and one is given), checks the target's address when
+// asked, adds the query and redirects the response without ending it; TransferToErrorPage ends the request with the
+// message as the error page.
 using System;
 using System.Web;
 
@@ -38,22 +39,28 @@ namespace Microsoft.SharePoint.Utilities
                 string web = SPContext.Current == null || SPContext.Current.Web == null ? string.Empty : SPContext.Current.Web.ServerRelativeUrl.TrimEnd('/');
                 target = web + "/_layouts/" + target.TrimStart('/');
             }
-            if (!string.IsNullOrEmpty(queryString))
-                target += (target.Contains("?") ? "&" : "?") + queryString;
-            if ((flags & SPRedirectFlags.CheckUrl) != 0 && target.Contains("://") && !target.StartsWith("http://") && !target.StartsWith("https://"))
+            // The check is on the address: a query may carry URLs of its own.
+            string address = target.Split('?')[0];
+            if ((flags & SPRedirectFlags.CheckUrl) != 0 && address.Contains("://") && !address.StartsWith("http://") && !address.StartsWith("https://"))
                 return false;
-            context.Response.Redirect(target, false);
+            // Mono's Page.ClientQueryString keeps the leading '?'.
+            if (!string.IsNullOrEmpty(queryString) && queryString.TrimStart('?').Length > 0)
+                target += (target.Contains("?") ? "&" : "?") + queryString.TrimStart('?');
+            // An absolute address: Mono's Redirect folds a relative one's '//', also in its query (ExtensionUrl=http://...).
+            context.Response.Redirect(new Uri(context.Request.Url, target).AbsoluteUri, false);
             return true;
         }
 
-        // Sends the browser to the error page with the message; here the message is written as the response.
+        // Sends the browser to the error page with the message and ends the request; here the message is the response.
         public static void TransferToErrorPage(string message)
         {
             HttpContext context = HttpContext.Current;
             if (context == null)
                 throw new SPException(message);
+            context.Response.Clear();
             context.Response.StatusCode = 500;
             context.Response.Write(HttpUtility.HtmlEncode(message));
+            context.Response.End();
         }
     }
 }
