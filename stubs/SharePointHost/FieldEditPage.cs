@@ -41,10 +41,8 @@ namespace SharePointHost
             SPList list = SPContext.Current.List;
             bool isNew = field == null;
             SPField target = field ?? list.Fields.CreateNewField(typeName, Request.QueryString["DisplayName"] ?? typeName);
+            // An editor that rejects the column sends the request to the error page, which ends it.
             fieldEditor.OnSaveChange(target, isNew);
-            // The editor sent the request to the error page: the column is not saved.
-            if (Response.StatusCode >= 400)
-                return;
             if (isNew)
                 list.Fields.Add(target);
             else

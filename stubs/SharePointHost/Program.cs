@@ -2,8 +2,10 @@
 // temporary site folder holding the built assemblies in bin/, and hands the command line to FarmHost there.
 //
 //   SharePointHost activate                                  lists the provisioned lists and settings
+//   SharePointHost deactivate                                runs the feature receivers' FeatureDeactivating, lists what is left
 //   SharePointHost get <url>                                 an application page, e.g. /_layouts/ESRI.ArcGIS.Mapping.SharePoint/pages/WorkflowSettings.aspx
 //   SharePointHost post <url> name=value name=@file button   gets the page and posts its form back with those fields
+//   SharePointHost post <page.aspx/Method> '{json}'          calls a page method with that JSON
 //   SharePointHost webpart <MapWebPart|EsriMapWebPart> [Property=value ...]   a page holding the web part (ASP.NET web
 //                                                            parts: not under Mono, whose System.Web has no WebPartManager)
 //   SharePointHost list <title> [name:FieldType ...]        a custom list (FieldType e.g. Text, Number, ESRI.ArcGIS.Mapping.SharePoint.Location)
