@@ -44,8 +44,9 @@ namespace Microsoft.SharePoint.Utilities
             if ((flags & SPRedirectFlags.CheckUrl) != 0 && address.Contains("://") && !address.StartsWith("http://") && !address.StartsWith("https://"))
                 return false;
             // Mono's Page.ClientQueryString keeps the leading '?'.
-            if (!string.IsNullOrEmpty(queryString) && queryString.TrimStart('?').Length > 0)
-                target += (target.Contains("?") ? "&" : "?") + queryString.TrimStart('?');
+            string query = (queryString ?? string.Empty).TrimStart('?');
+            if (query.Length > 0)
+                target += (target.Contains("?") ? "&" : "?") + query;
             // An absolute address: Mono's Redirect folds a relative one's '//', also in its query (ExtensionUrl=http://...).
             context.Response.Redirect(new Uri(context.Request.Url, target).AbsoluteUri, false);
             return true;
