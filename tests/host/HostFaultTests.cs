@@ -1,11 +1,9 @@
-// The server jobs that rest on the SharePoint stand-in's own rules, run through the project's code: the redirect after
-// an extension upload, the association form's error page, the feature's deactivation, the SharePoint version the
-// wizard is given, and the query string the geocoder's request creator extends.
+// The server jobs that rest on the SharePoint stand-in's own rules, run through the project's code: the association
+// form's error page, the feature's deactivation, the SharePoint version the wizard is given, and the query string the
+// geocoder's request creator extends.
 namespace HostTests
 {
     using System;
-    using System.IO;
-    using System.IO.Compression;
     using ESRI.ArcGIS.Mapping.SharePoint.Core;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
@@ -25,25 +23,6 @@ namespace HostTests
         static string Configuration(string addressField)
         {
             return "hdnLocationFieldConfiguration={\"AddressFieldsMapping\":{\"Address\":\"" + addressField + "\"},\"CoordinateFieldsMapping\":{\"XCoordinateFieldName\":\"ShapeX\",\"YCoordinateFieldName\":\"ShapeY\"}}";
-        }
-
-        [Fact]
-        public void AnUploadedExtensionRedirectsToItsView()
-        {
-            string package = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
-            using (ZipArchive zip = new ZipArchive(File.Create(package), ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("manifest.json.txt").Open()))
-                writer.Write("{\"name\":\"Heat Tools\"}");
-            try
-            {
-                string output = Host("post", Pages + "ManageExtensions.aspx", "fileUpload=@" + package, "fromAddress");
-                Assert.Contains("-> 302", output);
-                Assert.Contains("ViewExtension.aspx?ExtensionUrl=http://localhost/Esri%20Maps%20Extension%20Packs/Heat%20Tools&ExtensionName=Heat%20Tools", output);
-            }
-            finally
-            {
-                File.Delete(package);
-            }
         }
 
         [Fact]

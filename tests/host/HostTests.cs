@@ -87,6 +87,9 @@ namespace HostTests
                 string output = Host("post", Pages + "ManageExtensions.aspx", "fileUpload=@" + package, "fromAddress", "items", "Esri Maps Extensions");
                 Assert.Contains("Title = Heat Tools", output);
                 Assert.Contains("URL = http://localhost/Esri Maps Extension Packs/Heat Tools", output);
+                // The query of the view page carries an address: the redirect still goes there.
+                Assert.Contains("-> 302", output);
+                Assert.Contains("ViewExtension.aspx?ExtensionUrl=http://localhost/Esri%20Maps%20Extension%20Packs/Heat%20Tools&ExtensionName=Heat%20Tools", output);
             }
             finally
             {
