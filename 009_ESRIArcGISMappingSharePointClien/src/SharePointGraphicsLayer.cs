@@ -234,7 +234,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             ESRI.ArcGIS.Client.Geometry.SpatialReference spatialReference)
         {
             double temp;
-            double x = double.NaN;
+            double x = 0;
             object xVal;
             if (result.TryGetValue(xFieldName, out xVal) && xVal != null && double.TryParse(xVal.ToString(),
                                                                                             NumberStyles.Any,
@@ -243,11 +243,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             {
                 x = temp;
             }
-            if (double.IsNaN(x))
+            if (x == 0)
             {
                 return null;
             }
-            double y = double.NaN;
+            double y = 0;
             object yVal;
             if (result.TryGetValue(yFieldName, out yVal) && yVal != null && double.TryParse(yVal.ToString(),
                                                                                             NumberStyles.Any,
@@ -255,7 +255,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             {
                 y = temp;
             }
-            if (double.IsNaN(y))
+            if (y == 0)
             {
                 return null;
             }

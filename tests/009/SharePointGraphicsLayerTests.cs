@@ -19,20 +19,21 @@ namespace Tests.ClientCore
                 LayerSpatialReference = new SpatialReference(4326),
                 Data = new List<Dictionary<string, object>>
                 {
-                    new Dictionary<string, object> { { "Title", "Greenwich" }, { "ShapeX", "0" }, { "ShapeY", "51.48" } },
+                    new Dictionary<string, object> { { "Title", "Redlands" }, { "ShapeX", "-117.19" }, { "ShapeY", 34.05 } },
                     new Dictionary<string, object> { { "Title", "No location" }, { "ShapeX", "" }, { "ShapeY", "3" } },
+                    new Dictionary<string, object> { { "Title", "Greenwich" }, { "ShapeX", "0" }, { "ShapeY", "51.48" } },
                     new Dictionary<string, object> { { "Title", "Quito" }, { "ShapeX", -78.5 }, { "ShapeY", 0 } },
                 }
             };
 
             layer.Initialize();
 
-            Assert.Equal(new[] { "Greenwich", "Quito" }, layer.Graphics.Select(g => (string)g.Attributes["Title"]).ToArray());
-            var greenwich = (MapPoint)layer.Graphics[0].Geometry;
-            Assert.Equal(0, greenwich.X);
-            Assert.Equal(51.48, greenwich.Y);
-            Assert.Equal(4326, greenwich.SpatialReference.WKID);
-            Assert.Equal(0, ((MapPoint)layer.Graphics[1].Geometry).Y);
+            // An x or y of 0 counts as no location.
+            Assert.Equal(new[] { "Redlands" }, layer.Graphics.Select(g => (string)g.Attributes["Title"]).ToArray());
+            var point = (MapPoint)layer.Graphics[0].Geometry;
+            Assert.Equal(-117.19, point.X);
+            Assert.Equal(34.05, point.Y);
+            Assert.Equal(4326, point.SpatialReference.WKID);
         }
 
         [Fact]
