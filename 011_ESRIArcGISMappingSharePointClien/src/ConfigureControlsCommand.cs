@@ -1,12 +1,12 @@
 /*
  * Ribbon command of the "Configurable Controls" group: shows the Configure Controls window, which
- * lists the map view's commands that can be configured; choosing one configures it.
+ * lists the ribbon's commands that can be configured (those whose configuration is saved); choosing
+ * one configures it.
  */
 using System;
 using System.Linq;
 using System.Windows.Controls;
 using ESRI.ArcGIS.Client.Extensibility;
-using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart.Resources;
 
 namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
@@ -39,9 +39,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                     }
                 };
             }
-            if (View.Instance != null)
+            if (RibbonCommandHelper.Instance != null)
             {
-                configureControlsControl.ControlList.ItemsSource = View.Instance.ExtensionCommands.OfType<ISupportsConfiguration>()
+                configureControlsControl.ControlList.ItemsSource = RibbonCommandHelper.Instance.InitializedCommands
+                    .Where(c => !c.Key.EndsWith(RibbonCommandHelper.ConfigureCommandSuffix, StringComparison.Ordinal))
+                    .Select(c => c.Value).OfType<ISupportsConfiguration>()
                     .Select(c => new ListBoxItem { Content = c.GetType().Name, Tag = c }).ToList();
             }
             ESRI.ArcGIS.Client.Extensibility.MapApplication.Current.ShowWindow(Strings.ConfigureControls, configureControlsControl, false, null, null, ESRI.ArcGIS.Client.Extensibility.WindowType.Floating);

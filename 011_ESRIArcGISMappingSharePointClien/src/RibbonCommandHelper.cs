@@ -27,7 +27,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
     internal class RibbonCommandHelper
     {
         private const string QueryCommandSuffix = ".QueryCommand";
-        private const string ConfigureCommandSuffix = ".Configure.Command";
+        internal const string ConfigureCommandSuffix = ".Configure.Command";
         private const string ClassBreaksRendererType = "ClassBreaksRenderer";
         private const string UniqueValueRendererType = "UniqueValueRenderer";
         private const char STRING_SEPARATOR = ';';
@@ -1413,7 +1413,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             InitializedCommands.Add(restoreDefaultsCommandName, restoreDefaultsCommand);
 
             const string showThemesPreviewCommandName = "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ShowThemePreview";
-            ShowPreviewControlCommand showPreviewControlCommand = new ShowPreviewControlCommand();
+            ShowPreviewControlCommand showPreviewControlCommand = new ShowPreviewControlCommand(MapWebPartStartupOptions);
             ribbonCommands.Add(showThemesPreviewCommandName, showPreviewControlCommand);
             InitializedCommands.Add(showThemesPreviewCommandName, showPreviewControlCommand);
 

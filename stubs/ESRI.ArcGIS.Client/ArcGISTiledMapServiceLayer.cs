@@ -3,5 +3,9 @@ namespace ESRI.ArcGIS.Client
 {
     public class ArcGISTiledMapServiceLayer : Layer
     {
+        /// <summary>
+        /// The address of the map service.
+        /// </summary>
+        public string Url { get; set; }
     }
 }

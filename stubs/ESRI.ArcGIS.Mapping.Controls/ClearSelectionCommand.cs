@@ -1,5 +1,5 @@
 // Stand-in for the mapping framework's "clear selection" command: unselects the selected features of the selected
-// graphics layer; it can run while there are some.
+// graphics layer and tells the view the selection changed; it can run while there are some.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System.Linq;
@@ -16,8 +16,10 @@ namespace ESRI.ArcGIS.Mapping.Controls
         {
             if (!CanExecute(parameter))
                 return;
-            foreach (Graphic graphic in SelectedGraphicsLayer.SelectedGraphics.ToList())
+            var removed = SelectedGraphicsLayer.SelectedGraphics.ToList();
+            foreach (Graphic graphic in removed)
                 graphic.UnSelect();
+            OnSelectionChanged(removed, new Graphic[0]);
         }
     }
 }

@@ -1,6 +1,8 @@
-// Stand-in for the mapping framework's "select all" command: selects every feature of the selected graphics layer.
+// Stand-in for the mapping framework's "select all" command: selects every feature of the selected graphics layer and
+// tells the view the selection changed.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
+    using System.Linq;
     using ESRI.ArcGIS.Client;
 
     public class SelectAllCommand : SelectedLayerCommand
@@ -14,8 +16,10 @@ namespace ESRI.ArcGIS.Mapping.Controls
         {
             if (!CanExecute(parameter))
                 return;
-            foreach (Graphic graphic in SelectedGraphicsLayer.Graphics)
+            var added = SelectedGraphicsLayer.Graphics.Where(g => !g.Selected).ToList();
+            foreach (Graphic graphic in added)
                 graphic.Select();
+            OnSelectionChanged(new Graphic[0], added);
         }
     }
 }

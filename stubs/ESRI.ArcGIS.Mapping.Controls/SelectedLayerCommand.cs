@@ -1,9 +1,13 @@
 // Stand-in for the mapping framework: what its layer commands share: they run on the layer selected in the view, so
-// they can run only while one is selected (ViewActionCommand); the selected graphics layer and the extent of graphics.
+// they can run only while one is selected (ViewActionCommand); the selected graphics layer, the extent of graphics and
+// telling the view that the selection changed.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
+    using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
     using ESRI.ArcGIS.Client;
     using ESRI.ArcGIS.Client.Geometry;
 
@@ -20,6 +24,14 @@ namespace ESRI.ArcGIS.Mapping.Controls
         protected static GraphicsLayer SelectedGraphicsLayer
         {
             get { return View.Instance == null ? null : View.Instance.SelectedLayer as GraphicsLayer; }
+        }
+
+        /// <summary>
+        /// Raises the view's SelectionChanged for the graphics that left and joined the selection.
+        /// </summary>
+        protected static void OnSelectionChanged(IList removed, IList added)
+        {
+            View.Instance.OnSelectionChanged(new SelectionChangedEventArgs(Selector.SelectionChangedEvent, removed, added));
         }
 
         /// <summary>

@@ -1,8 +1,9 @@
 // Stand-in for the mapping framework's application view: the control that hosts the map, the side panels and the
 // extensions. A view is a renderer and is not rebuilt: this one keeps what the hosting app hands it (providers,
 // settings, extensions) and holds the map and the selected layer. Once loaded (the hosting app has set its providers
-// by then) it reads the configuration store, the site theme's colours, the map (its layers move into the view's map)
-// and the connections, then raises ConfigurationLoaded. It writes the map, or the selected layer, back as XAML.
+// by then) it reads the configuration store, the site theme's colours, the map (its layers move into the view's map),
+// the extensions (attaching the stored map behaviors) and the connections, then raises ConfigurationLoaded. It writes
+// the map, or the selected layer, back as XAML, and puts a chosen base map in place of the map's base map.
 namespace ESRI.ArcGIS.Mapping.Controls
 {
     using System;
@@ -19,6 +20,9 @@ namespace ESRI.ArcGIS.Mapping.Controls
     using System.Xml;
     using System.Xml.Linq;
     using ESRI.ArcGIS.Client;
+    using ESRI.ArcGIS.Client.Extensibility;
+    using ESRI.ArcGIS.Client.Toolkit.DataSources;
+    using ESRI.ArcGIS.Client.WebMap;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.DataSources;
 
@@ -194,12 +198,12 @@ namespace ESRI.ArcGIS.Mapping.Controls
                 (o, e) =>
                 {
                     showMap(e.Map);
-                    loadConnections();
+                    loadExtensions();
                 },
                 (o, e) =>
                 {
                     Logger.Instance.LogError(e.Exception);
-                    loadConnections();
+                    loadExtensions();
                 });
         }
 
@@ -215,6 +219,60 @@ namespace ESRI.ArcGIS.Mapping.Controls
             Map.Layers.Clear();
             foreach (Layer layer in layers)
                 Map.Layers.Add(layer);
+        }
+
+        /// <summary>
+        /// Loads the extension assemblies, then makes the map behavior each stored extension behavior names, gives it
+        /// its stored configuration and attaches it to the map when it is enabled.
+        /// </summary>
+        private void loadExtensions()
+        {
+            ExtensionsManager.LoadAllExtensions(ExtensionUrls, (o, e) => attachExtensionBehaviors(), (o, e) =>
+            {
+                Logger.Instance.LogError(e.Exception);
+                attachExtensionBehaviors();
+            });
+            loadConnections();
+        }
+
+        private void attachExtensionBehaviors()
+        {
+            if (ExtensionBehaviors == null)
+                return;
+            foreach (ExtensionBehavior extensionBehavior in ExtensionBehaviors)
+            {
+                Behavior<Map> behavior = createMapBehavior(extensionBehavior.CommandValueId);
+                if (behavior == null)
+                {
+                    Logger.Instance.LogError(new InvalidOperationException("No map behavior of type " + extensionBehavior.CommandValueId));
+                    continue;
+                }
+                ISupportsConfiguration configurable = behavior as ISupportsConfiguration;
+                if (configurable != null && ExtensionsDataManager != null)
+                    configurable.LoadConfiguration(ExtensionsDataManager.GetExtensionDataForExtension(extensionBehavior.Command));
+                extensionBehavior.MapBehavior = behavior;
+                if (extensionBehavior.IsEnabled)
+                    Interaction.GetBehaviors(Map).Add(behavior);
+                ExtensionMapBehaviors.Add(behavior);
+            }
+        }
+
+        /// <summary>
+        /// A new instance of the map behavior type that a CommandValueId names ("Type=...;Assembly=..."), from the loaded
+        /// assemblies; null when there is none.
+        /// </summary>
+        private static Behavior<Map> createMapBehavior(string commandValueId)
+        {
+            if (string.IsNullOrEmpty(commandValueId))
+                return null;
+            string[] parts = commandValueId.Split(';');
+            if (parts.Length < 2)
+                return null;
+            string typeName = parts[0].Replace("Type=", "");
+            string assemblyName = parts[1].Replace("Assembly=", "");
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.FullName == assemblyName)
+                .Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+            return type == null ? null : Activator.CreateInstance(type) as Behavior<Map>;
         }
 
         private void loadConnections()
@@ -357,16 +415,52 @@ namespace ESRI.ArcGIS.Mapping.Controls
             if (!clientLayer && !anyType)
                 return;
             string xmlNamespace = clientLayer ? ClientNamespace : string.Format("clr-namespace:{0};assembly={1}", type.Namespace, type.Assembly.GetName().Name);
-            LayerXamlWriter layerWriter = layer is GraphicsLayer ? new GraphicsLayerXamlWriter(writer, namespaces) : new LayerXamlWriter(writer, namespaces);
+            LayerXamlWriter layerWriter = layer is GraphicsLayer ? new GraphicsLayerXamlWriter(writer, namespaces)
+                : layer is HeatMapLayer ? new HeatMapLayerXamlWriter(writer, namespaces) : new LayerXamlWriter(writer, namespaces);
             layerWriter.WriteLayer(layer, type.Name, xmlNamespace);
         }
 
+        /// <summary>
+        /// Stores the configuration of the map behaviors that support configuration, under their extension behavior's command.
+        /// </summary>
         public void SaveExtensionsConfigData()
         {
+            if (ExtensionBehaviors == null || ExtensionsDataManager == null)
+                return;
+            foreach (ExtensionBehavior extensionBehavior in ExtensionBehaviors)
+            {
+                ISupportsConfiguration configurable = extensionBehavior.MapBehavior as ISupportsConfiguration;
+                if (configurable != null)
+                    ExtensionsDataManager.SetExtensionDataForExtension(extensionBehavior.Command, configurable.SaveConfiguration());
+            }
         }
 
+        /// <summary>
+        /// Puts a layer of the base map in place of the map's base map layers, then raises CustomBaseMapChanged.
+        /// </summary>
         public void ChangeBaseMap(BaseMapInfo baseMapInfo)
         {
+            Layer baseMap;
+            switch (baseMapInfo.BaseMapType)
+            {
+                case BaseMapType.BingMaps:
+                    baseMap = new ESRI.ArcGIS.Client.Bing.TileLayer { LayerStyle = baseMapInfo.Url, Token = ConfigurationStore == null ? null : ConfigurationStore.BingMapsAppId };
+                    break;
+                case BaseMapType.OpenStreetMap:
+                    baseMap = new OpenStreetMapLayer();
+                    break;
+                default:
+                    baseMap = new ArcGISTiledMapServiceLayer { Url = baseMapInfo.Url };
+                    break;
+            }
+            baseMap.ID = baseMapInfo.Name;
+            Document.SetIsBaseMap(baseMap, true);
+            MapApplication.SetLayerName(baseMap, baseMapInfo.DisplayName);
+            List<Layer> oldBaseMaps = Map.Layers.Where(l => (bool)l.GetValue(Document.IsBaseMapProperty)).ToList();
+            int index = oldBaseMaps.Count == 0 ? 0 : Map.Layers.IndexOf(oldBaseMaps[0]);
+            foreach (Layer layer in oldBaseMaps)
+                Map.Layers.Remove(layer);
+            Map.Layers.Insert(index, baseMap);
             EventHandler<BaseMapChangedEventArgs> handler = CustomBaseMapChanged;
             if (handler != null)
                 handler(this, new BaseMapChangedEventArgs { BaseMapInfo = baseMapInfo });
@@ -374,20 +468,13 @@ namespace ESRI.ArcGIS.Mapping.Controls
 
         /// <summary>
         /// The behavior an extension behavior stands for: the one already made for it, else a new instance of the type
-        /// its CommandValueId names ("Type=...;Assembly=...") among the loaded extension behaviors.
+        /// its CommandValueId names ("Type=...;Assembly=...").
         /// </summary>
         public Behavior<Map> getMapBehaviorForExtensionBehavior(ExtensionBehavior extensionBehavior)
         {
             if (extensionBehavior == null)
                 return null;
-            if (extensionBehavior.MapBehavior != null)
-                return extensionBehavior.MapBehavior;
-            if (string.IsNullOrEmpty(extensionBehavior.CommandValueId))
-                return null;
-            string[] parts = extensionBehavior.CommandValueId.Split(';');
-            string typeName = parts[0].Replace("Type=", "");
-            Behavior<Map> known = ExtensionMapBehaviors.FirstOrDefault(b => b != null && b.GetType().FullName == typeName);
-            return known == null ? null : Activator.CreateInstance(known.GetType()) as Behavior<Map>;
+            return extensionBehavior.MapBehavior ?? createMapBehavior(extensionBehavior.CommandValueId);
         }
 
         public void OnSelectionChanged(SelectionChangedEventArgs e)

@@ -1,7 +1,7 @@
 // Tests of the map web part's layers as the mapping framework stand-in joins them (its View and Map are WPF controls
 // and do not load under Mono): a connected layer initialised when the app adds it to, or puts it back in, the map's
 // layers; a SharePoint list layer written into the map document and the selected-layer XAML with its fields and
-// pop-up settings.
+// pop-up settings; a chosen base map written with its service's address.
 namespace MapWebPartAppTests
 {
     using System.Collections.Generic;
@@ -12,6 +12,7 @@ namespace MapWebPartAppTests
     using System.Xml.Linq;
     using ESRI.ArcGIS.Client;
     using ESRI.ArcGIS.Client.Geometry;
+    using ESRI.ArcGIS.Client.WebMap;
     using ESRI.ArcGIS.Mapping.Core;
     using ESRI.ArcGIS.Mapping.SharePoint.Client.Core;
     using Xunit;
@@ -87,6 +88,22 @@ namespace MapWebPartAppTests
             XElement field = collection.Elements(core + "FieldInfo").Single();
             Assert.Equal("Store & name", (string)field.Attribute("DisplayName"));
             Assert.Equal("True", (string)field.Attribute("VisibleOnMapTip"));
+        }
+
+        [Fact]
+        public void ChosenBaseMapIsWrittenWithItsServiceUrl()
+        {
+            // As View.GetMapConfiguration writes the layer that ChangeBaseMap puts in the map. (A heat map's writer names
+            // the WPF gradient type, so it is followed through the code, not run.)
+            var baseMap = new ArcGISTiledMapServiceLayer { ID = "Streets", Url = "http://127.0.0.1/arcgis/rest/services/Streets/MapServer" };
+            Document.SetIsBaseMap(baseMap, true);
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text))
+                new LayerXamlWriter(writer, null).WriteLayer(baseMap, "ArcGISTiledMapServiceLayer", "http://schemas.esri.com/arcgis/client/2009");
+
+            XElement element = XDocument.Parse(text.ToString()).Root;
+            Assert.Equal(baseMap.Url, (string)element.Attribute("Url"));
+            Assert.Equal("True", (string)element.Attribute(XNamespace.Get("clr-namespace:ESRI.ArcGIS.Client.WebMap;assembly=ESRI.ArcGIS.Client") + "Document.IsBaseMap"));
         }
     }
 }

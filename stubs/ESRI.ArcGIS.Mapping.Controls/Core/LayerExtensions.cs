@@ -1,8 +1,13 @@
 // Stand-in for the mapping framework: the layer properties it keeps as attached properties, read and set through extension methods.
+// A layer with an auto-update interval is reloaded on that interval while it is in the view's map.
 namespace ESRI.ArcGIS.Mapping.Core
 {
+    using System;
+    using System.Runtime.CompilerServices;
     using System.Windows;
+    using System.Windows.Threading;
     using ESRI.ArcGIS.Client;
+    using ESRI.ArcGIS.Mapping.Controls;
 
     public static class LayerExtensions
     {
@@ -114,7 +119,34 @@ namespace ESRI.ArcGIS.Mapping.Core
         }
     
         public static readonly DependencyProperty AutoUpdateIntervalProperty =
-            DependencyProperty.RegisterAttached("AutoUpdateInterval", typeof(double), typeof(LayerExtensions), new PropertyMetadata(0.0));
+            DependencyProperty.RegisterAttached("AutoUpdateInterval", typeof(double), typeof(LayerExtensions), new PropertyMetadata(0.0, onAutoUpdateIntervalChanged));
+
+        private static readonly ConditionalWeakTable<Layer, DispatcherTimer> autoUpdateTimers = new ConditionalWeakTable<Layer, DispatcherTimer>();
+
+        /// <summary>
+        /// Polls for updates: reloads the layer on its new interval (0: stops), until it is no longer in the view's map.
+        /// </summary>
+        private static void onAutoUpdateIntervalChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DispatcherTimer timer = autoUpdateTimers.GetValue((Layer)d, layer =>
+            {
+                var newTimer = new DispatcherTimer();
+                newTimer.Tick += (o, args) =>
+                {
+                    if (View.Instance == null || !View.Instance.Map.Layers.Contains(layer))
+                        newTimer.Stop();
+                    else
+                        RefreshLayerCommand.Reload(layer, null);
+                };
+                return newTimer;
+            });
+            timer.Stop();
+            double interval = (double)e.NewValue;
+            if (interval <= 0)
+                return;
+            timer.Interval = TimeSpan.FromMilliseconds(interval);
+            timer.Start();
+        }
 
         public static readonly DependencyProperty AutoUpdateOnExtentChangedProperty =
             DependencyProperty.RegisterAttached("AutoUpdateOnExtentChanged", typeof(bool), typeof(LayerExtensions), new PropertyMetadata(false));

@@ -1,8 +1,8 @@
 // Stand-in for the mapping framework: writes a layer as an element of a map document (XAML): its id, visibility,
-// opacity, layer name and the settings the framework keeps on it (pop-ups, base map, auto update), then its fields;
-// subclasses add their attributes. Namespaces maps the document's prefixes to XML namespaces; a namespace not in it yet
-// gets a new prefix, declared on the element. Collections are written as XAML 2009 generic objects (x:TypeArguments),
-// which loose XAML reads.
+// opacity, where a base map's tiles come from, layer name and the settings the framework keeps on it (pop-ups, base
+// map, auto update), then its fields; subclasses add their attributes. Namespaces maps the document's prefixes to XML
+// namespaces; a namespace not in it yet gets a new prefix, declared on the element. Collections are written as XAML
+// 2009 generic objects (x:TypeArguments), which loose XAML reads.
 namespace ESRI.ArcGIS.Mapping.Core
 {
     using System.Collections.Generic;
@@ -47,6 +47,16 @@ namespace ESRI.ArcGIS.Mapping.Core
                 writer.WriteAttributeString("Visible", "False");
             if (layer.Opacity != 1)
                 writer.WriteAttributeString("Opacity", layer.Opacity.ToString(CultureInfo.InvariantCulture));
+            // Where a base map layer's tiles come from.
+            ArcGISTiledMapServiceLayer tiledLayer = layer as ArcGISTiledMapServiceLayer;
+            if (tiledLayer != null && !string.IsNullOrEmpty(tiledLayer.Url))
+                writer.WriteAttributeString("Url", tiledLayer.Url);
+            ESRI.ArcGIS.Client.Bing.TileLayer bingLayer = layer as ESRI.ArcGIS.Client.Bing.TileLayer;
+            if (bingLayer != null)
+            {
+                writer.WriteAttributeString("LayerStyle", bingLayer.LayerStyle ?? string.Empty);
+                writer.WriteAttributeString("Token", bingLayer.Token ?? string.Empty);
+            }
             string layerName = MapApplication.GetLayerName(layer);
             if (!string.IsNullOrEmpty(layerName))
                 WriteAttachedAttribute("MapApplication.LayerName", ExtensibilityNamespace, layerName);
