@@ -45,6 +45,9 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._valueCommands = ['SymbolBord
     'ThemeBackgroundStartGradientColor', 'ThemeBackgroundEndGradientColor', 'ThemeBackgroundTextColor', 'ThemeAccentColor', 'ThemeAccentTextColor',
     'ThemeSelectionColor', 'ThemeSelectionOutlineColor', 'ChangeHeatMapIntensity'];
 
+// The base map gallery's buttons send ChangeBaseMap, which the application answers though it does not list it.
+ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._changeBaseMapCommand = 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeBaseMap';
+
 // The component whose map last had the focus; the flyout pages (003) ask for it by this window function.
 window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = null;
 window.esri_arcgis_mapping_sharepoint_webpart_getCurrentMapWebPart = function () {
@@ -66,12 +69,11 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
     // Ribbon page component members.
     init: function () { },
     getId: function () { return this._componentId; },
-    getFocusedCommands: function () { return this._commands; },
+    getFocusedCommands: function () { return this._commands.concat([ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._changeBaseMapCommand]); },
     getGlobalCommands: function () { return [this._contextualGroupCommand]; },
     isFocusable: function () { return true; },
-    // The base map gallery's buttons send ChangeBaseMap, which the application answers though it does not list it.
     canHandleCommand: function (commandId) {
-        return commandId === this._contextualGroupCommand || commandId === 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeBaseMap' || Array.contains(this._commands, commandId);
+        return commandId === this._contextualGroupCommand || Array.contains(this.getFocusedCommands(), commandId);
     },
     handleCommand: function (commandId, properties, sequenceNumber) {
         var type = ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart;
