@@ -61,8 +61,14 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
         return plugin && plugin.content ? plugin.content[this._silverlightControlId] : null;
     },
 
+    // The ribbon registers focused commands when the map takes the focus; those that arrive later are registered
+    // here while it has the focus, so that they reach this component.
     _setCommands: function (commandsJson) {
         this._commands = commandsJson ? Sys.Serialization.JavaScriptSerializer.deserialize(commandsJson) || [] : [];
+        if (window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart === this._componentId) {
+            var dispatcher = SP.Ribbon.PageManager.get_instance().get_commandDispatcher();
+            for (var i = 0; i < this._commands.length; i++) dispatcher.registerCommandHandler(this._commands[i], this);
+        }
         RefreshCommandUI();
     },
 
