@@ -60,9 +60,11 @@ namespace Tests.WebParts
             RibbonBuilder.MakeExtensionControlsConfigurableInEditMode(ribbon, Component);
 
             var values = new HashSet<string>(ribbon.SelectNodes("//@*").Cast<XmlAttribute>().Select(a => a.Value));
-            // Two containers 011 still registers hold nothing now: the selection tools sit on the layer tab and the
-            // configurable controls button in the ribbon group, where MapWebPart and MigrationHelper name them.
-            var legacy = new[] { "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ToolsTab", "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.MapTabConfigurableControlsGroup" };
+            // Containers 011 still registers hold nothing now: the selection tools sit on the layer tab and the
+            // configurable controls button in the ribbon group, where MapWebPart and MigrationHelper name them; the two
+            // base map commands that nothing handles have no button.
+            var legacy = new[] { "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ToolsTab", "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.MapTabConfigurableControlsGroup",
+                "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.BrowseForBaseMap", "ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.EnterUrlForBaseMap" };
             Assert.Empty(commandTableOfTheMapApp().Except(legacy).Where(c => !values.Contains(c)));
 
             var buttons = ribbon.SelectNodes("//Gallery[@Command='ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.BaseMapGallery']/GalleryButton").Cast<XmlElement>().ToList();
