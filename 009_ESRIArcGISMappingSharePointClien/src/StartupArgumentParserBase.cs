@@ -38,7 +38,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             SiteUrl = GetStringValueFromHiddenField("SiteUrl");
             RootSiteUrl = GetStringValueFromHiddenField("RootSiteUrl");
             WebApplicationUrl = GetStringValueFromHiddenField("WebApplicationUrl");
-            SharePointServerVersion = GetStringValueFromHiddenField("SharePointServerVersion");
+            // The hosts write the version's name ("SP2010", "SP2013"); the apps compare the year.
+            string version = GetStringValueFromHiddenField("SharePointServerVersion");
+            SharePointServerVersion = version != null && version.StartsWith("SP") ? version.Substring(2) : version;
 
             string culture = GetStringValueFromHiddenField("Culture");
             if (!string.IsNullOrEmpty(culture))

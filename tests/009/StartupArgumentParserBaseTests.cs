@@ -15,7 +15,7 @@ namespace Tests.ClientCore
                 { "SiteUrl", "http://portal.test/sites/maps" },
                 { "RootSiteUrl", "http://portal.test" },
                 { "WebApplicationUrl", "http://portal.test" },
-                { "SharePointServerVersion", "2013" },
+                { "SharePointServerVersion", "SP2013" },
                 { "Culture", "fr-FR" },
             });
 
