@@ -21,6 +21,7 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart = function (componentId, silv
     this._commands = [];
     this._layer = null;
     this._autoUpdateType = null;
+    this._hasFocus = false;
     this._contextualGroupCommand = componentId + '_ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.EnableContextualGroup';
 };
 
@@ -65,7 +66,7 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
     // here while it has the focus, so that they reach this component.
     _setCommands: function (commandsJson) {
         this._commands = commandsJson ? Sys.Serialization.JavaScriptSerializer.deserialize(commandsJson) || [] : [];
-        if (window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart === this._componentId) {
+        if (this._hasFocus) {
             var dispatcher = SP.Ribbon.PageManager.get_instance().get_commandDispatcher();
             for (var i = 0; i < this._commands.length; i++) dispatcher.registerCommandHandler(this._commands[i], this);
         }
@@ -108,12 +109,14 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
         return application.handleCommand(commandId, properties, sequenceNumber || 0);
     },
     receiveFocus: function () {
+        this._hasFocus = true;
         window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = this._componentId;
         var application = this._application();
         if (application) application.receiveFocus();
         return true;
     },
     yieldFocus: function () {
+        this._hasFocus = false;
         var application = this._application();
         if (application) application.yieldFocus();
         return true;
