@@ -21,6 +21,7 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart = function (componentId, silv
     this._commands = [];
     this._layer = null;
     this._autoUpdateType = null;
+    this._hasFocus = false;
     this._contextualGroupCommand = componentId + '_ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.EnableContextualGroup';
 };
 
@@ -45,6 +46,9 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._valueCommands = ['SymbolBord
     'ThemeBackgroundStartGradientColor', 'ThemeBackgroundEndGradientColor', 'ThemeBackgroundTextColor', 'ThemeAccentColor', 'ThemeAccentTextColor',
     'ThemeSelectionColor', 'ThemeSelectionOutlineColor', 'ChangeHeatMapIntensity'];
 
+// The base map gallery's buttons send ChangeBaseMap, which the application answers though it does not list it.
+ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._changeBaseMapCommand = 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeBaseMap';
+
 // The component whose map last had the focus; the flyout pages (003) ask for it by this window function.
 window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = null;
 window.esri_arcgis_mapping_sharepoint_webpart_getCurrentMapWebPart = function () {
@@ -58,20 +62,25 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
         return plugin && plugin.content ? plugin.content[this._silverlightControlId] : null;
     },
 
+    // The ribbon registers focused commands when the map takes the focus; those that arrive later are registered
+    // here while it has the focus, so that they reach this component.
     _setCommands: function (commandsJson) {
         this._commands = commandsJson ? Sys.Serialization.JavaScriptSerializer.deserialize(commandsJson) || [] : [];
+        if (this._hasFocus) {
+            var dispatcher = SP.Ribbon.PageManager.get_instance().get_commandDispatcher();
+            for (var i = 0; i < this._commands.length; i++) dispatcher.registerCommandHandler(this._commands[i], this);
+        }
         RefreshCommandUI();
     },
 
     // Ribbon page component members.
     init: function () { },
     getId: function () { return this._componentId; },
-    getFocusedCommands: function () { return this._commands; },
+    getFocusedCommands: function () { return this._commands.concat([ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._changeBaseMapCommand]); },
     getGlobalCommands: function () { return [this._contextualGroupCommand]; },
     isFocusable: function () { return true; },
-    // The base map gallery's buttons send ChangeBaseMap, which the application answers though it does not list it.
     canHandleCommand: function (commandId) {
-        return commandId === this._contextualGroupCommand || commandId === 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeBaseMap' || Array.contains(this._commands, commandId);
+        return commandId === this._contextualGroupCommand || Array.contains(this.getFocusedCommands(), commandId);
     },
     handleCommand: function (commandId, properties, sequenceNumber) {
         var type = ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart;
@@ -100,12 +109,14 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
         return application.handleCommand(commandId, properties, sequenceNumber || 0);
     },
     receiveFocus: function () {
+        this._hasFocus = true;
         window.esri_arcgis_mapping_sharepoint_webpart_currentMapWebPart = this._componentId;
         var application = this._application();
         if (application) application.receiveFocus();
         return true;
     },
     yieldFocus: function () {
+        this._hasFocus = false;
         var application = this._application();
         if (application) application.yieldFocus();
         return true;
