@@ -1,8 +1,10 @@
 /*
  * Keeps the hidden library of configuration files that the map web part loads at start: the map
- * document, the layout and the tools configuration. A new library is created and filled with the
- * framework's defaults. A library from an earlier version is brought to this version's files
- * instead: each file that differs from the new default is kept under a backup name and replaced.
+ * document, the layout and the tools configuration; beside them the Location column's map document
+ * (the same default map) and the colour ramp documents that the ribbon's colour scheme page reads
+ * (embedded here). A new library is created and filled with the framework's defaults. A library
+ * from an earlier version is brought to this version's files instead: each file that differs from
+ * the new default is kept under a backup name and replaced.
  */
 using System;
 using ESRI.ArcGIS.Mapping.SharePoint.Core.Resources;
@@ -58,6 +60,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.MAP_DOCUMENT_NAME, configurationXml);
             ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.DEFAULT_LAYOUT_DOCUMENT_NAME, layoutXaml);
             ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.DEFAULT_TOOLS_DOCUMENT_NAME, toolsXml);
+            ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.LOCATION_FIELD_MAP_DOCUMENT_NAME, configurationXml);
+            ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.DEFAULT_LINEAR_GRADIENT_BRUSHES_DOCUMENT_NAME, EmbeddedFileHelper.GetEmbeddedFileContent(ListConstants.DEFAULT_LINEAR_GRADIENT_BRUSHES_DOCUMENT_NAME));
+            ListHelperUtility.AddFileToFolderAndBackUpExsiting(folder, user, ListConstants.HEAT_MAP_GRADIENT_BRUSHES_DOCUMENT_NAME, EmbeddedFileHelper.GetEmbeddedFileContent(ListConstants.HEAT_MAP_GRADIENT_BRUSHES_DOCUMENT_NAME));
         }
     }
 }

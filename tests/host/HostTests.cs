@@ -50,7 +50,8 @@ namespace HostTests
             Assert.Contains("AllowSignInOverHttpProxy = False", output);
             Assert.Contains("EsriMapsProxy = proxy.ashx", output);
             Assert.Matches("GeometryService = http", output);
-            foreach (string file in new[] { "MapWebPartStartupMapDocument.xaml", "DefaultLayout.xaml", "DefaultTools.xml", "Basic.png", "Basic.xaml",
+            foreach (string file in new[] { "MapWebPartStartupMapDocument.xaml", "DefaultLayout.xaml", "DefaultTools.xml", "LocationOnMapStartupMapDocument.xaml",
+                                            "DefaultLinearGradientBrushes.xaml", "HeatMapLinearGradientBrushes.xaml", "Basic.png", "Basic.xaml",
                                             "PrintLayoutList.xml", "WithMapElements.png", "WithMapElements.xaml", "Markers.json" })
                 Assert.Contains("FileLeafRef = " + file, output);
             Assert.Contains("ArcGISGeometryType = MarkerSymbol", output);
