@@ -29,7 +29,10 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart = function (componentId, silv
 ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._flyoutPages = {
     'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.LayerTransparency': { page: 'Slider.xaml', callback: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeLayerTransparency', width: 190, height: 60 },
     'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.ConfigurePopUpFields': { page: 'PopupFieldsConfig.xaml', width: 400, height: 300 },
-    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.Symbol': { page: 'SymbolSelector.xaml', width: 320, height: 320 }
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.Symbol': { page: 'SymbolSelector.xaml', width: 320, height: 320 },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.ConfigureAttributeDisplay': { page: 'AttributeDisplayFieldsConfig.xaml', width: 190, height: 300 },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.ColorScheme': { page: 'ColorRamp.xaml', width: 190, height: 200 },
+    'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.QueryCommands.HeatMapIntensity': { page: 'HeatMapIntensitySlider.xaml', width: 190, height: 60 }
 };
 
 // The drop-downs filled when they open: the command their items send and, for fixed lists, the items
@@ -40,7 +43,8 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._dropDowns = {
     'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.PopulateQueryCommands.Attribute': { command: 'ESRI.ArcGIS.Mapping.SharePoint.MapWebPart.Commands.ChangeAttribute', items: null }
 };
 
-// Commands whose value the application reads as the first argument: a colour (hex) or a spinner's value.
+// Commands whose value the application reads as the first argument: a colour (hex) or a spinner's value. A flyout page
+// (003) sends ChangeHeatMapIntensity with that argument already in place.
 ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart._valueCommands = ['SymbolBorderColor', 'SymbolFillColor', 'ClusterFillColor', 'ClusterForeColor',
     'ThemeBackgroundStartGradientColor', 'ThemeBackgroundEndGradientColor', 'ThemeBackgroundTextColor', 'ThemeAccentColor', 'ThemeAccentTextColor',
     'ThemeSelectionColor', 'ThemeSelectionOutlineColor', 'ChangeHeatMapIntensity'];
@@ -89,7 +93,7 @@ ESRI.ArcGIS.Mapping.SharePoint.WebParts.MapWebPart.prototype = {
         var application = this._application();
         if (!application) return false;
         var name = commandId.substring(commandId.lastIndexOf('.') + 1);
-        if (properties && Array.contains(type._valueCommands, name) && commandId.indexOf('.Commands.') > -1) {
+        if (properties && (properties.Color !== undefined || properties.Value !== undefined) && Array.contains(type._valueCommands, name) && commandId.indexOf('.Commands.') > -1) {
             properties = [properties.Color !== undefined ? properties.Color : properties.Value];
         }
         else if (properties && name === 'ChangeBaseMap') {
