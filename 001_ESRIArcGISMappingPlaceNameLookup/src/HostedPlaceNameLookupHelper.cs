@@ -31,7 +31,7 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup {
     #region Methods
 
     public void DoLookup(LookupItem[] lookupItems, Action<string> onComplete, Action onError) {
-      var publisher = new Publisher(sharingUrl, null, false);
+      var publisher = new Publisher(sharingUrl, token, false);
       publisher.GenerateFeatures("csv", CreateCsv(lookupItems, lookupFields), CreateParameters(lookupType, lookupFields), true, false, (post) => {
         if (!post.ErrorOccured && post.FeatureCollection != null) {
           var json = ExtractFeatureSetJSON((IDictionary<string, object>)post.FeatureCollection);
@@ -90,11 +90,17 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup {
         sb.Append(lookupFields.Select((p) => {
           object value = null;
           if (lookupItem.LookupValues != null) lookupItem.LookupValues.TryGetValue(p, out value);
-          return value ?? string.Empty;
+          return EscapeCsvValue(value);
         }).Aggregate((s1, s2) => s1 + "," + s2));
         sb.AppendLine("," + lookupItem.Id);
       }
       return sb.ToString();
+    }
+
+    private static string EscapeCsvValue(object value) {
+      var text = value == null ? string.Empty : value.ToString();
+      if (text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0) return text;
+      return "\"" + text.Replace("\"", "\"\"") + "\"";
     }
 
     #endregion

@@ -92,6 +92,22 @@ namespace PlaceNameLookupTests
         }
 
         [Fact]
+        public void HostedLookup_SendsItsTokenAndQuotesValuesHoldingCommas()
+        {
+            using (var server = new LocalHttpServer(r => Tuple.Create(200, GenerateAnswer)))
+            {
+                var helper = new HostedPlaceNameLookupHelper("US Counties", new[] { "NAME", "STATE" }, server.BaseUrl + "/sharing/", "tok123");
+
+                helper.DoLookup(new[] { Item("Kent, Maryland", "MD") }, j => { }, () => { });
+
+                var request = server.Requests.Single();
+                Assert.Equal("tok123", request.Form["token"]);
+                var nl = Environment.NewLine;
+                Assert.Equal("NAME,STATE,FID" + nl + "\"Kent, Maryland\",MD,0" + nl, request.Form["text"]);
+            }
+        }
+
+        [Fact]
         public void HostedLookup_FailedRequestCallsErrorCallback()
         {
             using (var server = new LocalHttpServer(r => Tuple.Create(500, "down")))
