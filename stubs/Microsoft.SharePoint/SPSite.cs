@@ -31,6 +31,13 @@ namespace Microsoft.SharePoint
             UserToken = userToken;
         }
 
+        // Opens the site collection with that id as the token's user.
+        public SPSite(Guid id, SPUserToken userToken)
+            : this(id)
+        {
+            UserToken = userToken;
+        }
+
         public SPUserToken UserToken { get; private set; }
 
         public Microsoft.SharePoint.Workflow.SPWorkflowManager WorkflowManager { get { return new Microsoft.SharePoint.Workflow.SPWorkflowManager(this); } }

@@ -383,10 +383,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                             assocDataObj = JsonSerializer.Deserialize<GeocodeWorkflowAssociationData>(assocData);
                             if (assocDataObj != null && assocDataObj.InitiateWorkflowOnFinish == true)
                             {
-                                // The order is association, workflow manager, list.
+                                // The order is association ID, site ID, web ID, list ID, content type ID, user token.
                                 // RunWorkflowOnListItems reads the array by these indexes, so both
                                 // places must change together.
-                                object[] state = new object[] { association, SPContext.Current.Site.WorkflowManager, list };
+                                object[] state = new object[] { association.Id, SPContext.Current.Site.ID, SPContext.Current.Web.ID, list != null ? list.ID : Guid.Empty, associationParams.ContentTypeId, SPContext.Current.Web.CurrentUser.UserToken };
 
                                 // Starting workflows on every item runs on a pool thread, so the
                                 // page can redirect without waiting for it. Any failure there is
@@ -442,15 +442,26 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
             try
             {
                 object[] stateInfo = workflowInfo as object[];
-                SPWorkflowAssociation association = stateInfo[0] as SPWorkflowAssociation;
-                SPWorkflowManager manager = stateInfo[1] as SPWorkflowManager;
-                SPList list = stateInfo[2] as SPList;
+                Guid associationId = (Guid)stateInfo[0];
+                Guid siteId = (Guid)stateInfo[1];
+                Guid webId = (Guid)stateInfo[2];
+                Guid listId = (Guid)stateInfo[3];
+                SPContentTypeId contentTypeId = (SPContentTypeId)stateInfo[4];
+                SPUserToken userToken = stateInfo[5] as SPUserToken;
 
-                SPListItemCollection items = list.Items;
-
-                foreach (SPListItem item in items)
+                using (SPSite site = new SPSite(siteId, userToken))
+                using (SPWeb web = site.OpenWeb(webId))
                 {
-                    manager.StartWorkflow(item, association, association.AssociationData, true);
+                    SPList list = web.Lists[listId];
+                    SPWorkflowAssociation association = list.WorkflowAssociations[associationId] ?? list.ContentTypes[contentTypeId].WorkflowAssociations[associationId];
+                    SPWorkflowManager manager = site.WorkflowManager;
+
+                    SPListItemCollection items = list.Items;
+
+                    foreach (SPListItem item in items)
+                    {
+                        manager.StartWorkflow(item, association, association.AssociationData, true);
+                    }
                 }
             }
             catch { }
