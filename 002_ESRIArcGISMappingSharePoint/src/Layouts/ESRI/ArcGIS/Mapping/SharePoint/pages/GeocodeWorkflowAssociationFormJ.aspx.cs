@@ -249,6 +249,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                         }
                         catch
                         {
+                            throw;
                         }
                     }
 
@@ -424,15 +425,23 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                                 SPListItemCollection listItems = list.Items;
                                 foreach (SPListItem item in listItems)
                                 {
-                                    site.WorkflowManager.StartWorkflow(item, association, association.AssociationData, true);
+                                    try
+                                    {
+                                        site.WorkflowManager.StartWorkflow(item, association, association.AssociationData, true);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        System.Diagnostics.Trace.TraceError("Failed to start workflow on list item {0}: {1}", item.ID, ex);
+                                    }
                                 }
                             }
                         }
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                System.Diagnostics.Trace.TraceError("Failed to start workflows on list items: {0}", ex);
             }
         }
 
