@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 using ESRI.ArcGIS.Mapping.Controls;
 using ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard.Resources;
 using ESRI.ArcGIS.Mapping.Core;
@@ -23,7 +24,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
 
             // The handler updates the control whenever the locator is changed on the view model,
             // including by the assignment further down.
-            viewModel.PropertyChanged += delegate(object o, PropertyChangedEventArgs e)
+            locatorChangedHandler = delegate(object o, PropertyChangedEventArgs e)
                                              {
                                                  if (e.PropertyName == "LocatorInfo")
                                                  {
@@ -31,6 +32,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                                                      AddressFieldsMappingControl.RefreshBindings();
                                                  }
                                              };
+            viewModel.PropertyChanged += locatorChangedHandler;
             
             AddressFieldsMappingControl.Fields = viewModel.Fields;
             
@@ -77,6 +79,22 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                                                   : Strings.Next;
 
             
+        }
+
+        private PropertyChangedEventHandler locatorChangedHandler;
+
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            var viewModel = WizardApplication.Instance.ViewModel;
+            viewModel.PropertyChanged -= locatorChangedHandler;
+            viewModel.PropertyChanged += locatorChangedHandler;
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+            WizardApplication.Instance.ViewModel.PropertyChanged -= locatorChangedHandler;
         }
 
         private void AddressFieldsBackButton_Click(object sender, RoutedEventArgs e)
