@@ -174,7 +174,14 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
             // find the external data field.
             SPList spList = listItem.ParentList;
-            SPField spLookupField = spList.Fields[spList.GetRootFolderProperty("ExternalDataFieldName") as string];
+            SPField spLookupField = null;
+            try
+            {
+                spLookupField = spList.Fields[spList.GetRootFolderProperty("ExternalDataFieldName") as string];
+            }
+            catch (ArgumentException)
+            {
+            }
             if (spLookupField == null)
                 return null;
 
