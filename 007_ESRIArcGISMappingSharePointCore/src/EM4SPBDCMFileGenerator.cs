@@ -648,7 +648,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             writer.WriteAttributeString("Type", property.Type);
             // Value is written as element text through XmlWriter's typed conversion, so strings
             // come out as they are and bools in XML form.
-            writer.WriteValue(property.Value);
+            writer.WriteValue(property.Value ?? string.Empty);
             writer.WriteEndElement();
         }
 

@@ -12,7 +12,7 @@ namespace CoreTests
     {
         static readonly XNamespace Bdc = "http://schemas.microsoft.com/windows/2007/BusinessDataCatalog";
 
-        static XDocument Generate(BdcGeometryPattern pattern)
+        static XDocument Generate(BdcGeometryPattern pattern, string geometryServiceUrl = "http://gis.example/Geometry/GeometryServer")
         {
             var id = new BDCDbField { BdcDbFieldName = "ParcelId", BdcDbFieldType = "System.Int32", IsKey = true, IsReadOnly = true };
             var generator = new EM4SPBdcmFileGenerator
@@ -24,7 +24,7 @@ namespace CoreTests
                 GeometryColumnName = "Shape",
                 NativeSpatialType = "Microsoft.SqlServer.Types.SqlGeography",
                 GeometryPattern = pattern,
-                GeometryServiceUrl = "http://gis.example/Geometry/GeometryServer",
+                GeometryServiceUrl = geometryServiceUrl,
                 IdentityField = id,
                 FieldInfos = new List<BDCDbField>
                 {
@@ -98,6 +98,15 @@ namespace CoreTests
             {
                 Assert.Equal("false", Property(method, "IsPointData"));
                 Assert.Equal(new[] { "ParcelId", "Owner", "Area", "BCSShapeColumn" }, EntityDescriptorNames(method));
+            }
+        }
+
+        [Fact]
+        public void ModelWithoutGeometryServiceHasAnEmptyGeometryServiceUrl()
+        {
+            foreach (XElement method in Generate(BdcGeometryPattern.LatLng, null).Descendants(Bdc + "Method"))
+            {
+                Assert.Equal("", Property(method, "GeometryServiceUrl"));
             }
         }
     }
