@@ -33,7 +33,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 }
                 SPWeb web = site.GetSPWebNoDisposeRequired();
                 //get the library
-                var spList = web.Lists["ArcGIS Framework Files"];
+                var spList = web.Lists.TryGetList("ArcGIS Framework Files");
                 SPDocumentLibrary spLibrary = spList as SPDocumentLibrary;
                 if (spLibrary == null)
                 {
