@@ -72,9 +72,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 Attributes=new Dictionary<string,object>()}
                 };
             geoEnrichmentParameters.Features = features;
-            // Both input and output use WKID 4326, whatever spatial reference the passed geometry
-            // carries.
-            geoEnrichmentParameters.InSR = new SpatialReference(4326);
+            // Input uses the passed geometry's spatial reference, falling back to WKID 4326 when it
+            // has none; output uses WKID 4326.
+            geoEnrichmentParameters.InSR = geometry.SpatialReference ?? new SpatialReference(4326);
             geoEnrichmentParameters.OutSR = new SpatialReference(4326);
 
             GeoEnrichmentHelper.LocationServer = new LocationServer(GeoEnrichServerUrl, 50, 4);
