@@ -54,8 +54,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     // Joins the item's values for each mapped field in mapping order, separated by
                     // commas. For example, "1 Main St" and "Springfield" give "1 Main
                     // St,Springfield".
-                    currentLocationData = configuration.AddressFieldsMapping.Select(p => SharepointUtils.GetFieldValueForListItem(listItem, p.Value))
-                        .Aggregate((s1, s2) => s1 + "," + s2);
+                    currentLocationData = string.Join(",", configuration.AddressFieldsMapping.Select(p => SharepointUtils.GetFieldValueForListItem(listItem, p.Value))
+                        .ToArray());
                 }
 
                 return currentLocationData;
