@@ -122,10 +122,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             // compared against two fixed online locator service addresses.
             var layers = from SPListItem item in locatorUrlList.Items
                          where
-                             new SPFieldUrlValue(item[ListConstants.LocatorConfigList_Url].ToString()).Url ==
+                             item[ListConstants.LocatorConfigList_Url] != null &&
+                             (new SPFieldUrlValue(item[ListConstants.LocatorConfigList_Url].ToString()).Url ==
                                         "http://tasks.arcgisonline.com/ArcGIS/rest/services/Locators/TA_Address_EU/GeocodeServer"
                                     || new SPFieldUrlValue(item[ListConstants.LocatorConfigList_Url].ToString()).Url ==
-                                        "http://tasks.arcgisonline.com/ArcGIS/rest/services/Locators/TA_Address_NA/GeocodeServer"
+                                        "http://tasks.arcgisonline.com/ArcGIS/rest/services/Locators/TA_Address_NA/GeocodeServer")
                          select item;
             // ToList collects the matches first, so the deletes do not change the collection being
             // enumerated.
