@@ -98,7 +98,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                         {
                             lt = lt.Replace(" ", "");
                         }
-                        if (!Enum.IsDefined(typeof(LocatorType), lt))
+                        if (lt == null || !Enum.IsDefined(typeof(LocatorType), lt))
                         {
                             continue;
                         }
