@@ -46,7 +46,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     extension.Url = extUrl;
                     if (CanAddExtension(extension))
                     {
-                        AddExtenstionsEntry(extension);
+                        AddExtenstionsEntry(SPContext.Current.Web, extension);
                         string redirectArgs =
                             string.Format("ExtensionUrl={0}&ExtensionName={1}&ExtensionAdded=true", HttpUtility.UrlPathEncode(extension.Url), HttpUtility.UrlPathEncode(extension.Name));
                         SPUtility.Redirect("ESRI.ArcGIS.Mapping.SharePoint/pages/ViewExtension.aspx", SPRedirectFlags.CheckUrl | SPRedirectFlags.RelativeToLayoutsPage, HttpContext.Current, redirectArgs);
@@ -71,7 +71,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
             SPSecurity.RunWithElevatedPrivileges(() =>
             {
-                SPWeb web = SPContext.Current.Web;
+                SPSite elevatedSite = new SPSite(SPContext.Current.Site.ID);
+                SPWeb web = elevatedSite.OpenWeb(SPContext.Current.Web.ID);
                 ZipForge unzipper = new ZipForge();
                 try
                 {
@@ -141,7 +142,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                                 throw new Exception(Strings.ExtensionPackageUnzipError, ex);
                             }
                             //5. Add entry in the Extension list of Document library
-                            AddExtenstionsEntry(extension);
+                            AddExtenstionsEntry(web, extension);
                         }
                         catch (Exception ex)
                         {
@@ -158,6 +159,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                 finally
                 {
                     unzipper.CloseArchive();
+                    web.Dispose();
+                    elevatedSite.Dispose();
                 }
                 
                 string redirectArgs =
@@ -205,7 +208,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
         private static string DownloadManifestFromSharePoint(string url)
         {
-            string extensionUrl = GetManifestUrlFromExtensionUrl(url);
+            string extensionUrl = url + "/manifest.json.txt";
             SPFile file = SPContext.Current.Site.RootWeb.GetFile(extensionUrl);
             if (file.Exists)
             {
@@ -284,9 +287,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             return true;
         }
 
-        private static void AddExtenstionsEntry(Extension extension)
+        private static void AddExtenstionsEntry(SPWeb web, Extension extension)
         {
-            SPList exList = SPContext.Current.Web.Lists.TryGetList("Esri Maps Extensions");
+            SPList exList = web.Lists.TryGetList("Esri Maps Extensions");
             if (exList == null)
             {
                 throw new Exception(Strings.ExtensionListMissing);
@@ -324,7 +327,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
         private static bool ContainsExtenstionEntry(SPList list, string extensionName)
         {
             SPQuery query = new SPQuery();
-            query.Query = string.Format("<Where><Eq><FieldRef Name=\"{0}\" /><Value Type=\"Text\">{1}</Value></Eq></Where>", ListConstants.Title, SecurityElement.Escape(extensionName));
+            query.Query = string.Format("<Where><Eq><FieldRef Name=\"{0}\" /><Value Type=\"Text\">{1}</Value></Eq></Where>", ListConstants.Title, SecurityElement.Escape(SPEncode.HtmlEncode(extensionName)));
             query.RowLimit = 1;
             query.ViewFields = "";
             SPListItemCollection items = list.GetItems(query);
