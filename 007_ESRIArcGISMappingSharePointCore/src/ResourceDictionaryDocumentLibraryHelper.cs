@@ -131,19 +131,25 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
 
                             // The site-level content type is added to the web only if no content
                             // type with that name exists there yet.
-                            if (web.AvailableContentTypes[ListConstants.LinkToDocumentCustomContentType] == null)
+                            SPContentType existingLinkType = web.AvailableContentTypes[ListConstants.LinkToDocumentCustomContentType];
+                            if (existingLinkType == null)
                             {
                                 web.ContentTypes.Add(linkType);
                                 linkType.Update();
                                 web.Update();
+                            }
+                            else
+                            {
+                                linkType = existingLinkType;
                             }
 
                             symbolsList.ContentTypes.Add(linkType);
                             symbolsList.Update();
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Logger.LogError(ex);
                     }
                 }
             }
