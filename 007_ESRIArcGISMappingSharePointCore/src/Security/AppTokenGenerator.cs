@@ -62,9 +62,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
            Dictionary<string, string> credentials = CredentialsManager.GetCredentials(site, fields, permissionsLevel);
            if (credentials != null)
            {
-               string appId = credentials["AppId"];
-               string appSecret = credentials["AppSecret"];
-               string serverUrl = credentials["ArcGISConnection"];
+               string appId = credentials.ContainsKey("AppId") ? credentials["AppId"] : null;
+               string appSecret = credentials.ContainsKey("AppSecret") ? credentials["AppSecret"] : null;
+               string serverUrl = credentials.ContainsKey("ArcGISConnection") ? credentials["ArcGISConnection"] : null;
 
                string url = TargetApplicationsManager.GetTargetApplicationPortalUrl(site, permissionsLevel);
 
