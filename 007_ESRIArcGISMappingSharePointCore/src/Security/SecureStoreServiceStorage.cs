@@ -93,11 +93,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
 
         /// <summary>
         /// Writes every entry of fields as one group credential set for the site and permission
-        /// level. Exceptions inside the block are caught and discarded, so the method returns
-        /// normally either way.
+        /// level. Exceptions inside the block are captured and rethrown after elevation ends.
         /// </summary>
         public void SetCredentials(SPSite site, Dictionary<string, string> fields, PermissionsLevel permissionsLevel)
         {
+            Exception error = null;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 string targetApplicationId = TargetApplicationsManager.GetTargetApplicationIdBySite(site, permissionsLevel);
@@ -119,11 +119,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                         {
                             foreach (var appField in appFields)
                             {
-                                // Recreation happens only when an existing field is absent from
+                                // Recreation happens when an existing field is absent from
                                 // the new keys. For example, stored fields User and Password with
                                 // new keys User and AppSecret gives Password missing, so the
                                 // application is deleted and rebuilt with User and AppSecret. New
-                                // keys added beside all existing fields do not trigger this.
+                                // keys added beside all existing fields are caught by the count check.
                                 if (!fields.ContainsKey(appField.Name))
                                 {
                                     doDeleteApp = true;
@@ -131,7 +131,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                                 }
                             }
                         }
-                        if (doDeleteApp)
+                        if (doDeleteApp || (appFields != null && appFields.Count != fields.Count))
                         {
                             // DeleteCredentials resolves the same target application id and
                             // removes it before CreateTargetApplication builds it again under the
@@ -161,11 +161,17 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                     // are regenerated for this site and level.
                     TokenProvider.ResetTokenGeneratorBySite(site, permissionsLevel);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    error = ex;
                 }
 
             });
+
+            if (error != null)
+            {
+                throw error;
+            }
         }
 
         /// <summary>
