@@ -163,11 +163,13 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                                            TotalSeconds,
                                    };
 
-                        WebClient c = new WebClient();
-                        string parms = string.Format("f=json&token={0}", info.token);
-                        c.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                        c.Headers[HttpRequestHeader.Referer] = System.Environment.MachineName;
-                        c.UploadString(serverUrl, parms);
+                        using (WebClient c = new WebClient())
+                        {
+                            string parms = string.Format("f=json&token={0}", info.token);
+                            c.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                            c.Headers[HttpRequestHeader.Referer] = System.Environment.MachineName;
+                            c.UploadString(serverUrl, parms);
+                        }
                     }
                 }
             }
