@@ -129,8 +129,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
             
             string tokenGeneratorId = GetTokenGeneratorId(site, permissionsLevel);
 
-            if (tokenGeneratorsByTargetApplicationIds.ContainsKey(tokenGeneratorId))
-                return tokenGeneratorsByTargetApplicationIds[tokenGeneratorId];
+            lock (_lock)
+            {
+                if (tokenGeneratorsByTargetApplicationIds.ContainsKey(tokenGeneratorId))
+                    return tokenGeneratorsByTargetApplicationIds[tokenGeneratorId];
+            }
 
             ITokenGenerator tokenGenerator = null;
 
