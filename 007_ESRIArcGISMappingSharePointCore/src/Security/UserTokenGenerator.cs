@@ -69,8 +69,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                     try
                     {
                         string uriToOpen = string.Format("{0}/sharing/rest/generateToken?username={1}&password={2}&f=json&expiration=20160&client=referer&referer={3}", url.Replace("http://", "https://"), Uri.EscapeDataString(userName ?? String.Empty), Uri.EscapeDataString(password ?? String.Empty), Uri.EscapeDataString(site.Url ?? String.Empty));
-                        WebClient wc = new WebClient();
-                        response = wc.UploadString(new Uri(uriToOpen), "");
+                        using (WebClient wc = new WebClient())
+                        {
+                            response = wc.UploadString(new Uri(uriToOpen), "");
+                        }
                     }
                     catch
                     {
