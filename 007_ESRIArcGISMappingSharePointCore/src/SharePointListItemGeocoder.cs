@@ -543,10 +543,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     // we should remove this "null" key, or ToString() will generate "null=" in the query.
                     param.Remove(null);
                 }
-                // The collection's ToString form-encodes values. Decoding that text and escaping
-                // it with EscapeUriString escapes spaces as %20 but leaves reserved characters
-                // such as ':' and ',' as they are.
-                builder.Query = Uri.EscapeUriString(System.Web.HttpUtility.UrlDecode(param.ToString()));
+                // The collection's ToString form-encodes keys and values, writing spaces as '+'
+                // and a literal '+' as %2b, so each '+' is turned into %20 here.
+                builder.Query = param.ToString().Replace("+", "%20");
 
                 var ctor = typeof(System.Net.HttpWebRequest).GetConstructor(
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,

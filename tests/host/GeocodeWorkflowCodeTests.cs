@@ -13,8 +13,10 @@ namespace HostTests
 
     public class GeocodeWorkflowCodeTests
     {
-        [Fact]
-        public void GeocodesTheItemAgainstTheLocator()
+        [Theory]
+        [InlineData("380 New York St")]
+        [InlineData("380 New York St #4 & Co")]
+        public void GeocodesTheItemAgainstTheLocator(string street)
         {
             const string answer = "{\"spatialReference\":{\"wkid\":4326},\"candidates\":[{\"address\":\"380 New York St, Redlands\",\"location\":{\"x\":-117.195,\"y\":34.057},\"score\":98,\"attributes\":{}}]}";
             using (var locator = new LocalHttpServer(request => Tuple.Create(200, answer)))
@@ -40,7 +42,7 @@ namespace HostTests
                 field.SetConfiguration(JsonSerializer.Serialize(configuration));
                 field.Update();
                 SPListItem item = list.Items.Add();
-                item["Street"] = "380 New York St";
+                item["Street"] = street;
                 item.Update();
 
                 int candidates;
@@ -48,8 +50,8 @@ namespace HostTests
                 LocationOnMapColumnValue value = new SharePointListItemGeocoder().GeocodeListItem(item, configuration, out candidates, out address);
 
                 Assert.Equal(1, candidates);
-                Assert.Equal("380 New York St", address);
-                Assert.Contains("Address=380 New York St", Uri.UnescapeDataString(locator.Requests[0].Query));
+                Assert.Equal(street, address);
+                Assert.Contains("Address=" + street, Uri.UnescapeDataString(locator.Requests[0].Query));
                 Assert.Equal(-117.195, value.SelectedCandidate.Location.X, 3);
                 Assert.Equal(-117.195, Convert.ToDouble(item["ShapeX"]), 3);
                 Assert.Contains("380 New York St, Redlands", (string)item[field.Id]);
