@@ -6,7 +6,7 @@
  * dictionary with the keys UserName, AppId and AppSecret or Password, ArcGISConnection and
  * AutoSignGuest. They pass that dictionary to CredentialsManager.SetCredentials. Every method
  * depends on SPContext.Current, so it only works inside a request for a site, and the write and
- * delete methods swallow all exceptions, giving the caller no failure signal.
+ * delete methods pass any exception on to the caller.
  */
 using System;
 using System.Collections.Generic;
@@ -81,7 +81,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     }
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         /// <summary>
@@ -131,14 +131,14 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     }
                 }
             }
-            catch { }
+            catch { throw; }
 
         }
 
         /// <summary>
         /// Enum.Parse here is case-sensitive, so "Workflow" or "AppLogin" must match exactly;
-        /// numeric text such as "1" parses as AppLogin, and an unknown name throws and is
-        /// swallowed.
+        /// numeric text such as "1" parses as AppLogin, and an unknown name throws to the
+        /// caller.
         /// </summary>
         public static void DeleteConfiguration(string credentialType)
         {
@@ -150,7 +150,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                     CredentialsManager.DeleteCredentials(SPContext.Current.Site, permissionsLevel);
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public static string GetAllowSigninOverHttp()
