@@ -367,7 +367,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             }
             if (IsEditMode)
             {
-                ToolPane pane = esriMapToolPart.Parent as ToolPane;
+                ToolPane pane = esriMapToolPart != null ? esriMapToolPart.Parent as ToolPane : null;
                 if (pane != null)
                 {
                     if (pane.OK != null)
