@@ -88,6 +88,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             _preventUpdate = true;
 
             object cfg = GetNamedThreadData("LocationFieldConfiguration");
+            SetNamedThreadData("LocationFieldConfiguration", null);
             if (cfg != null)
             {
                 LocationFieldConfiguration config = JsonSerializer.Deserialize<LocationFieldConfiguration>((string)cfg);
@@ -110,6 +111,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
                 _preventUpdate = true;
 
                 object cfg = GetNamedThreadData("LocationFieldConfiguration");
+                SetNamedThreadData("LocationFieldConfiguration", null);
                 if (cfg != null)
                 {
                     LocationFieldConfiguration config = 
@@ -178,7 +180,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
             }
             set
             {
+                if (_locationFieldConfiguration != null)
+                    _locationFieldConfiguration.PropertyChanged -= Configuration_PropertyChanged;
                 SetConfiguration(JsonSerializer.Serialize<LocationFieldConfiguration>(value));
+                _locationFieldConfiguration = value;
+                if (value != null)
+                    value.PropertyChanged += new PropertyChangedEventHandler(Configuration_PropertyChanged);
             }
         }
 
