@@ -158,6 +158,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts {
           _extensionBehaviors.Value = part.ExtensionBehaviors;
         }
 
+        _proxyUrl.Value = part.ProxyUrl;
+
         if (part.ToolsConfiguration_User != null && part.ToolsConfiguration_User.Length > 2) {
           _toolsConfiguration.Value = part.ToolsConfiguration_User;
         } else {
