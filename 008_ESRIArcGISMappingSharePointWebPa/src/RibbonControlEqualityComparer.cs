@@ -15,7 +15,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.WebParts
     {
       if (obj.ID == null)
       {
-        return obj.GetHashCode();
+        return 0;
       }
 
       return obj.ID.GetHashCode();
