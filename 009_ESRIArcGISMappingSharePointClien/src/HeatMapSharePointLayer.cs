@@ -255,12 +255,15 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                         }
                         if (null != helper)
                             helper.ProjectPoints(new PointCollection(group), MapSpatialReference, null);
+                        else if (--processGroups == 0)
+                            this.OnLayerChanged();
                     }
                 }
                 this.SpatialReference = MapSpatialReference;
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                onInitFailed(new ExceptionEventArgs(ex, null));
             }
         }
 
