@@ -62,7 +62,17 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                     },
                     delegate(object o, ClientRequestFailedEventArgs e)
                     {
-                        OnGetConnectionsFailed(new ExceptionEventArgs(e.Exception, userState));
+                        if (Dispatcher != null)
+                        {
+                            Dispatcher.BeginInvoke(delegate()
+                            {
+                                OnGetConnectionsFailed(new ExceptionEventArgs(e.Exception, userState));
+                            });
+                        }
+                        else
+                        {
+                            OnGetConnectionsFailed(new ExceptionEventArgs(e.Exception, userState));
+                        }
                     });
             }
             else
@@ -129,7 +139,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             }
 
             //Add the current site as a connection unless a SharePoint connection already covers it.
-            if (Connections.FirstOrDefault(new Func<Connection, bool>((Connection c) => { return c.ConnectionType == ConnectionType.SharePoint && SiteUrl.StartsWith(c.Url, StringComparison.OrdinalIgnoreCase); })) == null)
+            if (Connections.FirstOrDefault(new Func<Connection, bool>((Connection c) => { return c.ConnectionType == ConnectionType.SharePoint && c.Url != null && SiteUrl.StartsWith(c.Url, StringComparison.OrdinalIgnoreCase); })) == null)
             {
                 Connections.Insert(0,
                 new Connection()

@@ -54,6 +54,26 @@ namespace Tests.ClientCore
         }
 
         [Fact]
+        public void ASharePointConnectionWithoutUrlIsListed()
+        {
+            SPSite site = SPFarm.Local.CreateSite("http://nourl.test");
+            SPList list = site.RootWeb.Lists[site.RootWeb.Lists.Add("Esri Maps Connections", "", SPListTemplateType.GenericList)];
+            list.Fields.Add("URL", SPFieldType.URL, false);
+            list.Fields.Add("Server", SPFieldType.Choice, false, true, new StringCollection { "SharePoint", "ArcGIS Server", "Spatial Data Service" });
+            SPListItem item = list.Items.Add();
+            item["Title"] = "Old site";
+            item["Server"] = "SharePoint";
+            item.Update();
+
+            List<Connection> connections = getConnections(new SharePointConnectionsProvider("http://nourl.test", "http://nourl.test"));
+
+            Assert.Equal(2, connections.Count);
+            Assert.Equal("http://nourl.test", connections[0].Url);
+            Assert.Equal("Old site", connections[1].Name);
+            Assert.Null(connections[1].Url);
+        }
+
+        [Fact]
         public void SavedConnectionsIncludingOnesAddedAtRunTimeAreReadBack()
         {
             var first = new SharePointConnectionsProvider("http://portal.test", "http://portal.test/sites/maps")
