@@ -115,6 +115,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             }
             catch (Exception)
             {
+                if (onGraphicsAddComplete != null)
+                {
+                    onGraphicsAddComplete(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -143,6 +147,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
 
             // Count the groups that remain to be processed
             int processGroups = graphicsBySpatialReferenceWKID.Count;
+            if (processGroups == 0)
+            {
+                GraphicsGroupProcessed(onGraphicsAddComplete, processGroups);
+                return;
+            }
 
             // For all graphics for which we project, the projection handler should do the following for consistency with the base class method
             
@@ -210,7 +219,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
             ESRI.ArcGIS.Client.Geometry.SpatialReference spatialReferenceToApplyToGeometriesWithoutSpatialReference,
             GeometryType restrictToGeometryType)
         {
-            if (xFieldName != null && yFieldName != null && 
+            if (!string.IsNullOrEmpty(xFieldName) && !string.IsNullOrEmpty(yFieldName) && 
                 (restrictToGeometryType == GeometryType.Point || restrictToGeometryType == GeometryType.Auto))
             {
                 return CreateFromCoordinates(result,

@@ -58,5 +58,22 @@ namespace Tests.ClientCore
             Assert.All(layer.Graphics, g => Assert.IsType<MapPoint>(g.Geometry));
             Assert.Equal(new[] { 32633, 4326 }, layer.Graphics.Select(g => g.Geometry.SpatialReference.WKID).OrderByDescending(w => w).ToArray());
         }
+
+        [Fact]
+        public void RowsWithoutShapesStillCompleteTheUpdate()
+        {
+            var layer = new MapWebPartConnectionLayer
+            {
+                ShapeColumnName = "Shape",
+                Data = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Shape", null } } }
+            };
+            bool completed = false;
+            layer.UpdateCompleted += (s, e) => completed = true;
+
+            layer.Initialize();
+
+            Assert.Empty(layer.Graphics);
+            Assert.True(completed);
+        }
     }
 }
