@@ -169,7 +169,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
         private void errorDisplay_Completed(object sender, EventArgs e)
         {
-            ESRI.ArcGIS.Client.Extensibility.MapApplication.Current.HideWindow(errorDisplay);
+            ESRI.ArcGIS.Client.Extensibility.MapApplication.Current.HideWindow(sender as ErrorDisplay ?? errorDisplay);
         }
     }
 }
