@@ -195,6 +195,17 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                     WebClient webClient = WebClientFactory.CreateWebClient();
                     webClient.DownloadStringCompleted += (s, args) =>
                     {
+                        if (args.Error != null)
+                        {
+                            Logger.Instance.LogError(args.Error);
+                            return;
+                        }
+
+                        if (args.Cancelled)
+                        {
+                            return;
+                        }
+
                         this.View.loadToolPanels(args.Result);
                     };
 
