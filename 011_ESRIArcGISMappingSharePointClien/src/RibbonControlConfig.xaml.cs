@@ -32,13 +32,14 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
         {
             get
             {
-                if (commandInstance == null)
+                if (commandInstance == null || commandInstance.GetType() != cbxCommands.SelectedItem as Type)
                 {
                     string commandKey = string.Format("{0}.Command", RibbonControl.ID);
                     if (RibbonCommandHelper.Instance.InitializedCommands.ContainsKey(commandKey))
                         commandInstance = RibbonCommandHelper.Instance.InitializedCommands[commandKey];
 
-                    commandInstance = commandInstance ?? (Activator.CreateInstance(cbxCommands.SelectedItem as Type) as ICommand);
+                    if (commandInstance == null || commandInstance.GetType() != cbxCommands.SelectedItem as Type)
+                        commandInstance = Activator.CreateInstance(cbxCommands.SelectedItem as Type) as ICommand;
                 }
                 return commandInstance;
             }
@@ -164,6 +165,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
             string commandKey = string.Format("{0}.Command", RibbonControl.ID);
             if (!RibbonCommandHelper.Instance.InitializedCommands.ContainsKey(commandKey))
                 RibbonCommandHelper.Instance.InitializedCommands.Add(commandKey, CommandInstance);
+            else
+                RibbonCommandHelper.Instance.InitializedCommands[commandKey] = CommandInstance;
 
             if (OkClicked != null)
                 OkClicked(this, EventArgs.Empty);
