@@ -390,7 +390,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
 
                                 // Starting workflows on every item runs on a pool thread, so the
                                 // page can redirect without waiting for it. Any failure there is
-                                // swallowed and never reaches the error page.
+                                // traced and never reaches the error page.
                                 ThreadPool.QueueUserWorkItem(new WaitCallback(RunWorkflowOnListItems), state);
                             }
                         }
@@ -434,8 +434,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
 
         /// <summary>
         /// Starts the association on every item in the list, passing the association's own data as
-        /// initiation data. It stops at the first item that throws, and items already started keep
-        /// their workflows.
+        /// initiation data. An item that throws is traced and the next one is started.
         /// </summary>
         private void RunWorkflowOnListItems(object workflowInfo)
         {
@@ -460,11 +459,21 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
 
                     foreach (SPListItem item in items)
                     {
-                        manager.StartWorkflow(item, association, association.AssociationData, true);
+                        try
+                        {
+                            manager.StartWorkflow(item, association, association.AssociationData, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError("Failed to start workflow on list item {0}: {1}", item.ID, ex);
+                        }
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError("Failed to start workflows on list items: {0}", ex);
+            }
         }
 
         /// <summary>
