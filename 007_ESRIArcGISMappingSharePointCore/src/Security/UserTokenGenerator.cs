@@ -54,9 +54,9 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
             Dictionary<string, string> credentials = CredentialsManager.GetCredentials(site, fields, credentialType);
             if (credentials != null)
             {
-                string userName = credentials["UserName"];
-                string password = credentials["Password"];
-                string serverUrl = credentials["ArcGISConnection"];
+                string userName = credentials.ContainsKey("UserName") ? credentials["UserName"] : null;
+                string password = credentials.ContainsKey("Password") ? credentials["Password"] : null;
+                string serverUrl = credentials.ContainsKey("ArcGISConnection") ? credentials["ArcGISConnection"] : null;
 
                 //request to generate a token for the server 
                 //http://servername.domain.com/portalinstance/sharing/rest/generateToken?username=username&password
