@@ -176,10 +176,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
 
         /// <summary>
         /// Removes the whole target application, with all its fields and stored values, if it
-        /// exists; failures are ignored.
+        /// exists; a failure is rethrown after elevation ends.
         /// </summary>
         public void DeleteCredentials(SPSite site, PermissionsLevel permissionsLevel)
         {
+            Exception error = null;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
                 string targetApplicationId = TargetApplicationsManager.GetTargetApplicationIdBySite(site, permissionsLevel);
@@ -190,10 +191,16 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                         SecureStore.DeleteApplication(targetApplicationId);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    error = ex;
                 }
             });
+
+            if (error != null)
+            {
+                throw error;
+            }
         }
 
         /// <summary>
