@@ -192,6 +192,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.Core
                     // Call the helper to project the current group
                     projectionHelper.ProjectGraphics(graphicsGroup.ToList(), MapSpatialReference, null);
                 }
+                else
+                {
+                    GraphicsGroupProcessed(onGraphicsAddComplete, --processGroups);
+                }
             }
         }
 
