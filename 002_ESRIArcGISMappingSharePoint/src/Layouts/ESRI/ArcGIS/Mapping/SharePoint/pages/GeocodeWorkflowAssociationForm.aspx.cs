@@ -286,8 +286,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
 
                         try
                         {
-                            // If creation fails, the error is swallowed. The lookup below then
-                            // returns null, and the field configuration steps are skipped.
+                            // If creation fails, the error is passed on to the error page, as in
+                            // the J form, instead of skipping the field configuration steps.
                             locationField = SPContext.Current.List.Fields.CreateNewField("ESRI.ArcGIS.Mapping.SharePoint.Location", ListConstants.LocationOnMapDisplayName) as LocationOnMapCustomField;
 
                             if (locationField != null)
@@ -298,6 +298,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                         }
                         catch
                         {
+                            throw;
                         }
                     }
 
