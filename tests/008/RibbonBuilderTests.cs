@@ -36,7 +36,7 @@ namespace Tests.WebParts
         // system commands before the extension commands.
         private static IEnumerable<string> commandTableOfTheMapApp([CallerFilePath] string testFile = null)
         {
-            string source = File.ReadAllText(Path.Combine(Path.GetDirectoryName(testFile), "..", "..", "011_ESRIArcGISMappingSharePointClien", "src", "RibbonCommandHelper.cs"));
+            string source = File.ReadAllText(Path.Combine(Path.GetDirectoryName(testFile), "..", "..", "ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart", "src", "RibbonCommandHelper.cs"));
             int start = source.IndexOf("private Dictionary<string, ICommand> getRibbonCommands()");
             string table = source.Substring(start, source.IndexOf("// Configurable commands", start) - start);
             return Regex.Matches(table, "\"(ESRI\\.ArcGIS\\.Mapping\\.SharePoint\\.MapWebPart\\.[^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).Distinct();
