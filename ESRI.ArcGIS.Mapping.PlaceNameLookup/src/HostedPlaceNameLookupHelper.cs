@@ -61,14 +61,14 @@ namespace ESRI.ArcGIS.Mapping.PlaceNameLookup {
     }
 
     private string CreateParameters(string lookupType, IEnumerable<string> fields) {
-      IDictionary<string, string> foo = new Dictionary<string, string>();
-      foreach (var field in fields) foo[field] = field;
+      IDictionary<string, string> lookupFieldsByName = new Dictionary<string, string>();
+      foreach (var field in fields) lookupFieldsByName[field] = field;
 
       var parameters = new {
         sourceLocationType = lookupType,
         sourceCountry = new { wkid = 4326 },
         locationType = "lookup",
-        lookupFields = foo,
+        lookupFields = lookupFieldsByName,
         uploadFormat = "true",
         sourceSchema = new {
           type = LookupItem.IdFieldName,

@@ -189,8 +189,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
             if (!string.IsNullOrEmpty(parser.StartupToolsConfigurationFileUrl))
             {
-                Uri tooldConfigFileUrl = null;
-                if (Uri.TryCreate(parser.StartupToolsConfigurationFileUrl, UriKind.RelativeOrAbsolute, out tooldConfigFileUrl))
+                Uri toolsConfigFileUrl = null;
+                if (Uri.TryCreate(parser.StartupToolsConfigurationFileUrl, UriKind.RelativeOrAbsolute, out toolsConfigFileUrl))
                 {
                     WebClient webClient = WebClientFactory.CreateWebClient();
                     webClient.DownloadStringCompleted += (s, args) =>
@@ -209,7 +209,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                         this.View.loadToolPanels(args.Result);
                     };
 
-                    webClient.DownloadStringAsync(tooldConfigFileUrl);
+                    webClient.DownloadStringAsync(toolsConfigFileUrl);
                 }
             }
         }

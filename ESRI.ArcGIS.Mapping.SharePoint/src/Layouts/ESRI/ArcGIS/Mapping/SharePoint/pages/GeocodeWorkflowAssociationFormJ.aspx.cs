@@ -345,10 +345,10 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Layouts.ESRI.ArcGIS.Mapping.SharePoint.
                         var associationData = association.AssociationData;
                         if(!string.IsNullOrEmpty(associationData))
                         {
-                            var acosstData = JsonSerializer.Deserialize<GeocodeWorkflowAssociationData>(associationData);
-                            if(acosstData != null)
+                            var assocDataObj = JsonSerializer.Deserialize<GeocodeWorkflowAssociationData>(associationData);
+                            if(assocDataObj != null)
                             {
-                                if (acosstData.InitiateWorkflowOnFinish == true)
+                                if (assocDataObj.InitiateWorkflowOnFinish == true)
                                 {
                                     Object[] queueData = new Object[] { currentWeb.Url, currentList.ID, association.Id, currentWeb.CurrentUser != null ? currentWeb.CurrentUser.UserToken : null, };
                                     System.Threading.ThreadPool.QueueUserWorkItem(RunWorkflowOnListItems, queueData);
