@@ -68,7 +68,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
             // Only the centre of the geometry's extent is sent, so a line or polygon is reduced to
             // one point for the country lookup.
             Feature[] features = new Feature[1] {
-            new Feature(){Geometry=(Geometry)geometry.Extent.GetCenter(),
+            new Feature(){Geometry=geometry.Extent.GetCenter(),
                 Attributes=new Dictionary<string,object>()}
                 };
             geoEnrichmentParameters.Features = features;

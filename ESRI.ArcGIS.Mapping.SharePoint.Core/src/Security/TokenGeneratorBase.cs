@@ -47,7 +47,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
             timerGarbageCollect.Elapsed += new ElapsedEventHandler(
                 (object source, ElapsedEventArgs e) =>
                 {
-                    double timestamp = ((TimeSpan)(DateTime.UtcNow - new DateTime(1970, 1, 1))).TotalSeconds;
+                    double timestamp = (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
                     lock (_lock)
                     {
                         foreach (var kvp in _serverToken.ToList())
@@ -159,7 +159,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                                    {
                                        token = responseJson["token"] as string,
                                        expires =
-                                           ((TimeSpan) (DateTime.UtcNow - new DateTime(1970, 1, 1))).
+                                           (DateTime.UtcNow - new DateTime(1970, 1, 1)).
                                            TotalSeconds,
                                    };
 
