@@ -40,5 +40,24 @@ namespace CoreTests
                     new[] { request.Parameter("client_id"), request.Parameter("client_secret"), request.Parameter("grant_type") });
             }
         }
+
+        [Fact]
+        public void AServerTokenIsKeptUntilThePortalsExpiryThenFetchedAgain()
+        {
+            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            var expiries = new Queue<long>(new[] { now - 60000, now + 3600000 });
+            using (var portal = LocalHttpServer.Secure(r => r.Path.EndsWith("/generateToken")
+                ? Tuple.Create(200, "{\"token\":\"server-" + expiries.Count + "\",\"expires\":" + expiries.Dequeue() + "}")
+                : Tuple.Create(200, "{\"access_token\":\"tok-1\",\"expires_in\":7200}")))
+            {
+                SPSite site = SiteWithAppCredentials(portal);
+                string serverUrl = portal.BaseUrl + "/arcgis/rest/services";
+
+                Assert.Equal("server-2", TokenProvider.GetServerToken(site, serverUrl, PermissionsLevel.Workflow));
+                Assert.Equal("server-1", TokenProvider.GetServerToken(site, serverUrl, PermissionsLevel.Workflow));
+                Assert.Equal("server-1", TokenProvider.GetServerToken(site, serverUrl, PermissionsLevel.Workflow));
+                Assert.Equal(2, portal.Requests.Count(q => q.Path.EndsWith("/generateToken")));
+            }
+        }
     }
 }

@@ -94,7 +94,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
         {
             lock (_lock)
             {
-                if(reset || !_serverToken.ContainsKey(serverUrl) )
+                if(reset || !_serverToken.ContainsKey(serverUrl) || _serverToken[serverUrl].expires <= (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds)
                 {
                     TokenInfo info = FetchServerToken(serverUrl, site, permissionsLevel);
                     if (info != null)
@@ -158,9 +158,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core.Security
                         info = new TokenInfo()
                                    {
                                        token = responseJson["token"] as string,
-                                       expires =
-                                           (DateTime.UtcNow - new DateTime(1970, 1, 1)).
-                                           TotalSeconds,
+                                       // the response gives the expiry in milliseconds since 1970
+                                       expires = Convert.ToDouble(responseJson["expires"]) / 1000,
                                    };
 
                         using (WebClient c = new WebClient())
