@@ -210,9 +210,12 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Core
                                         }
                                         else
                                         {
-                                            // A null source value clears the list column without
-                                            // marking the item changed, so the clearing is saved
-                                            // only if another field or the shape also changed.
+                                            // A null source value clears the list column, and
+                                            // marks the item changed when the column held a value.
+                                            if (SPlistItem[myBdcFieldName + ": " + bdcField.BdcDbFieldName] != null)
+                                            {
+                                                updateFlag = true;
+                                            }
                                             SPlistItem[myBdcFieldName + ": " + bdcField.BdcDbFieldName] = null;
                                         }
                                     }

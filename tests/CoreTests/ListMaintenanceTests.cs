@@ -83,6 +83,11 @@ namespace CoreTests
             Assert.Equal("Cy", added["Parcel: Owner"]);
             Assert.Equal(-117.2, Convert.ToDouble(added["ShapeX"]), 6);
 
+            // A value gone from its row is cleared on the item, though nothing else in the row changed.
+            TableConnector.Rows = new[] { Row(18, null), Row(17, "Bo"), Row(20, "Cy") };
+            helper.updateConnectList(list);
+            Assert.Null(list.Items.Cast<SPListItem>().Single(i => Equals(i["Title"], "18"))["Parcel: Owner"]);
+
             // A table left empty empties the list.
             TableConnector.Rows = new DynamicType[0];
             helper.updateConnectList(list);
