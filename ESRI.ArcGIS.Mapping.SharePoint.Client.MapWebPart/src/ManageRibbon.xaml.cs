@@ -197,11 +197,11 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                                         IsAllAllowedFalse = false;
                                         IsAllAllowedTrue = false;
                                     }
-                                    
-                                    group.Parent = tab;
-                                    
-                                    ((TreeViewItem)treeViewItemForTab).Items.Add(treeViewItemForGroup);
                                 }
+
+                                group.Parent = tab;
+
+                                ((TreeViewItem)treeViewItemForTab).Items.Add(treeViewItemForGroup);
                             }
                         }
 
@@ -622,6 +622,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 Description = "",
                 Parent = ribbonTab,
                 IsCustomGroup = true,
+                Controls = new List<RibbonControl>(),
                 Template = "Ribbon.Templates.ArcGISMapWebPartTemplate",
                 Image32by32Popup = String.Format("/_layouts/{0}ESRI.ArcGIS.Mapping.SharePoint/images/Icon_Tools.png", (Sharepointserverversion == "2013" ? "15/" : ""))
             };
@@ -687,7 +688,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                 Command = String.Format("{0}.Command", Id),
                 Title = "",
                 Description = "",
-                IsCustomTab=true
+                IsCustomTab=true,
+                Groups = new List<RibbonGroup>()
             };
 
             showRibbonConfigDialog(newTab);
@@ -1022,6 +1024,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
                         selectedNode.HeaderTemplate = null;
                         selectedNode.HeaderTemplate = this.RibbonTabNodeDataTemplate;
+
+                        saveConfiguration();
                     }
                    );
 
@@ -1051,6 +1055,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
 
                         selectedNode.HeaderTemplate = null;
                         selectedNode.HeaderTemplate = this.RibbonTabGroupNodeDataTemplate;
+
+                        saveConfiguration();
                     }
                    );
 
@@ -1084,6 +1090,8 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.MapWebPart
                        
                         selectedNode.HeaderTemplate = null;
                         selectedNode.HeaderTemplate = this.RibbonControlNodeDataTemplate;
+
+                        saveConfiguration();
                     }
                    );
 
