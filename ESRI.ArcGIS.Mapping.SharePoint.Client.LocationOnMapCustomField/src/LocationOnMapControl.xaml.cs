@@ -1811,19 +1811,20 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
         /// </returns>
         private MapPoint updateLocationBasedOnCoordinateFields()
         {
-            // These default names are used when no coordinate field name is configured, and they
-            // match the names written by updateDOMCoordinateFieldsAndListItemFields.
+            // These default names are used when no coordinate field name is configured (empty or
+            // the placeholder "-None-"), and they match the names written by
+            // updateDOMCoordinateFieldsAndListItemFields.
             string triggerAttributeNameLongitude = "ShapeX";
             string triggerAttributeNameLatitude = "ShapeY";
 
             if (this.LocationFieldConfiguration.CoordinateFieldsMapping != null)
             {
-                if (!string.IsNullOrEmpty(this.LocationFieldConfiguration.CoordinateFieldsMapping.XCoordinateFieldName))
+                if (!string.IsNullOrEmpty(this.LocationFieldConfiguration.CoordinateFieldsMapping.XCoordinateFieldName) && !string.Equals(this.LocationFieldConfiguration.CoordinateFieldsMapping.XCoordinateFieldName, "-None-"))
                 {
                     triggerAttributeNameLongitude = this.LocationFieldConfiguration.CoordinateFieldsMapping.XCoordinateFieldName;
                 }
 
-                if (!string.IsNullOrEmpty(this.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName))
+                if (!string.IsNullOrEmpty(this.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName) && !string.Equals(this.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName, "-None-"))
                 {
                     triggerAttributeNameLatitude = this.LocationFieldConfiguration.CoordinateFieldsMapping.YCoordinateFieldName;
                 }
@@ -2096,7 +2097,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.LocationOnMapCustomField
                 }
 
                 string clientId = element.ClientID;
-                if (!string.IsNullOrEmpty(clientId) && LocationFieldConfiguration.AddressFieldsMapping.ContainsValue(internalFieldName))
+                if (!string.IsNullOrEmpty(clientId) && LocationFieldConfiguration.AddressFieldsMapping != null && LocationFieldConfiguration.AddressFieldsMapping.ContainsValue(internalFieldName))
                 {
                     bool hasFieldValueChanged = false;
                     // A repeated internal field name means several form elements feed one mapped
