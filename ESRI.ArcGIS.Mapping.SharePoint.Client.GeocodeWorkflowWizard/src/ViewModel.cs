@@ -201,7 +201,7 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
 
         /// <summary>
         /// Candidate columns for the single address column. IfWorldGeocoder fills it with the
-        /// Fields list, and the analysis handler matches against their DisplayName.
+        /// Fields list, and the analysis handler matches against their Name.
         /// </summary>
         [DataMember]
         public List<FieldInfo> ColumnsWithEmpty
@@ -464,14 +464,14 @@ namespace ESRI.ArcGIS.Mapping.SharePoint.Client.GeocodeWorkflowWizard
                                                                                        }
                                                                                    }
 
-                                                                                   // The reported column is matched by DisplayName,
-                                                                                   // ignoring case. If no column matches,
+                                                                                   // The reported column is matched by Name, the
+                                                                                   // header that was sent, ignoring case. If no column matches,
                                                                                    // IsSingleColumn is still set to true and
                                                                                    // SingleColumn keeps its earlier value.
                                                                                    if (isSingleTextFieldMapping && !string.IsNullOrEmpty(addressColumnName))
                                                                                    {
                                                                                        IsSingleColumn = true;
-                                                                                       var column = ColumnsWithEmpty.FirstOrDefault(c => c.DisplayName.Equals(addressColumnName, StringComparison.OrdinalIgnoreCase));
+                                                                                       var column = ColumnsWithEmpty.FirstOrDefault(c => c.Name.Equals(addressColumnName, StringComparison.OrdinalIgnoreCase));
                                                                                        if (column != null)
                                                                                        {
                                                                                            SingleColumn = column;
